@@ -1,0 +1,11 @@
+using UnityEngine;
+
+/// <summary>
+/// Arrange places nothing.
+/// </summary>
+public class ColumnFormation : Formation
+{
+    public override void Arrange()
+    {
+    }
+}

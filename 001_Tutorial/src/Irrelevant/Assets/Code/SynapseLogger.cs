@@ -1,0 +1,12 @@
+namespace Irrelevant.Assets.Code
+{
+    /// <summary>
+    /// Empty class with only a default constructor.
+    /// </summary>
+    class SynapseLogger
+    {
+        public SynapseLogger()
+        {
+        }
+    }
+}

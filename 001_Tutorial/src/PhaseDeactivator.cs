@@ -1,0 +1,17 @@
+using UnityEngine;
+
+public class PhaseDeactivator : MonoBehaviour {
+	private BattleGlobals.Phase phase;
+
+	/// <summary>
+	/// Deactivates its GameObject once the battle phase differs from phase, and never re-enables
+	/// itself.
+	/// </summary>
+	void Update()
+	{
+		if (BattleGlobals.Instance.CurrentPhase != phase)
+		{
+			gameObject.SetActive(false);
+		}
+	}
+}

@@ -1,0 +1,8 @@
+using UnityEngine;
+
+public class ScriptedTarget : MonoBehaviour
+{
+	public int planNumber;
+
+	public float endTime;
+}
