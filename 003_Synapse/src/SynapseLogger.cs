@@ -9,9 +9,6 @@ namespace Synapse
         public static SynapseLogger Instance { get { return instance; } }
 
         private ISynapseLogger logger = null;
-        /// <summary>
-        /// The assigned logger is stored but the Log methods below never forward to it.
-        /// </summary>
         public ISynapseLogger Logger { set { logger = value; } }
 
         // Singleton
@@ -19,12 +16,15 @@ namespace Synapse
 
         public void Log(string msg)
         {
+            if (logger != null) { logger.Log(msg); }
         }
         public void LogWarning(string msg)
         {
+            if (logger != null) { logger.LogWarning(msg); }
         }
         public void LogError(string msg)
         {
+            if (logger != null) { logger.LogError(msg); }
         }
     }
 }
