@@ -256,12 +256,12 @@ public class AfterActionReport : MonoBehaviour {
 			blueTanksLostText.text = string.Format("{0:n0}",
 			                                       (from e in BattleGlobals.Instance.ActiveElements.Where
 			                                        	(e=>e.Force==blueForce && (e.BehaviorState == BehaviorStateSnapshot.BehaviorState.Dead || e.BehaviorState == BehaviorStateSnapshot.BehaviorState.Burning)
-			                                        	 && e.classification == Element.Classification.ArmoredVehicle)
+			                                        	 && e.classification == Element.Classification.Vehicle)
 			                                        select e).Count());
 			redTanksLostText.text = string.Format("{0:n0}",
 			                                      (from e in BattleGlobals.Instance.ActiveElements.Where
 			                                       (e=>e.Force==redForce && (e.BehaviorState == BehaviorStateSnapshot.BehaviorState.Dead || e.BehaviorState == BehaviorStateSnapshot.BehaviorState.Burning)
-			                                        && e.classification == Element.Classification.ArmoredVehicle)
+			                                        && e.classification == Element.Classification.Vehicle)
 			                                       select e).Count());
 
 			blueVehiclesLostText.text = string.Format("{0:n0}",

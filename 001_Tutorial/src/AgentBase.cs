@@ -374,7 +374,7 @@ public class AgentBase : MonoBehaviour, IAgent {
 	/// </summary>
 	public void Setup() {
 		if (element != null && BattleGlobals.Instance.GetPlayer(element.playerId).IsAI) {
-			if (BattleGlobals.Instance.CurrentPhase == BattleGlobals.TimePhase.PREP) {
+			if (BattleGlobals.Instance.CurrentPhase == BattleGlobals.Phase.Setup) {
 				if (scriptedSetupPositions != null) {
 					SetupPositioner sp = this.GetComponent<SetupPositioner>();
 					if (sp != null) {
@@ -1046,10 +1046,10 @@ public class AgentBase : MonoBehaviour, IAgent {
 			// Uses 90% of nominal range. Armored targets need a munition with an armor threat of
 			// at least 0.2.
 			if (munition.numAvailable > 0 && distance < munition.weapon.nominalMaxRange * 0.9f) {
-				if (target.targetType == Element.TargetType.Armored && munition.armorThreatLevel >= 0.2) {
+				if (target.targetType == Weapon.TargetType.Armor && munition.armorThreatLevel >= 0.2) {
 					isWithinEngagementRange = true;
 				}
-				else if (target.targetType != Element.TargetType.Armored) {
+				else if (target.targetType != Weapon.TargetType.Armor) {
 					isWithinEngagementRange = true;
 				}
 			}

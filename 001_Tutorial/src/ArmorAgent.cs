@@ -72,7 +72,7 @@ public class ArmorAgent : AgentBase, ISimulator
     {
         bool retVal = false;
         // Only armor-classified elements consider standing; others always return false.
-        if(element.classification == ElementClassification.Armor)
+        if(element.classification == Element.Classification.Vehicle)
         {
             float dist = (e.xform.position - xform.position).magnitude;
             if (dist <= 180f)

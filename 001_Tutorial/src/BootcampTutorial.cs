@@ -1388,7 +1388,7 @@ public class BootcampTutorial : MonoBehaviour
                 bool complete = false;
                 // The target is only judged once the FO has settled into one of these idle or
                 // deployed states, which means the Target order has been carried out.
-                if (fo.BehaviorState == BehaviorStateSnapshot.BehaviorState.OrderedDeploy ||
+                if (fo.BehaviorState == BehaviorStateSnapshot.BehaviorState.Idle ||
                     fo.BehaviorState == BehaviorStateSnapshot.BehaviorState.CrouchIdle ||
                     fo.BehaviorState == BehaviorStateSnapshot.BehaviorState.ProneIdle ||
                     fo.BehaviorState == BehaviorStateSnapshot.BehaviorState.Spotting)

@@ -1,6 +1,5 @@
 using System.Collections.Generic;
 using UnityEngine;
-using CombatMission;
 
 /// <summary>
 /// Coordinates the computer opponent's agents: bounding overwatch pairs, firing position checks,

@@ -1,5 +1,4 @@
 using UnityEngine;
-using CombatMission;
 
 /// <summary>
 /// Broadcasts dead reckoning messages for all network recipients.

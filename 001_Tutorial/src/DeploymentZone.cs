@@ -1,7 +1,6 @@
 using System.Collections.Generic;
 using System.Linq;
 using UnityEngine;
-using UG.maps;
 
 /// <summary>
 /// Scale on X and Z to change the deployment region as defined in the mission editor
@@ -99,7 +98,7 @@ public class DeploymentZone : MonoBehaviour
   {
     // Once deployment ends the border line and the zone itself go away, after which placement
     // queries no longer find this zone.
-    if ( BattleGlobals.Instance.CurrentPhase != BattleGlobals.Phase.Deployment )
+    if ( BattleGlobals.Instance.CurrentPhase != BattleGlobals.Phase.Setup )
     {
       Vector.DestroyLine( ref vectorLine );
       Destroy( this.gameObject );

@@ -1,5 +1,4 @@
 using UnityEngine;
-using UG.maps;
 
 [RequireComponent(typeof(Element))]
 public class DestroyWhenDead : MonoBehaviour, ISimulator

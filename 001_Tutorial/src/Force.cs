@@ -1,9 +1,5 @@
 using UnityEngine;
-using Common;
-using Common.Definition;
 using Synapse;
-using SimulationClient;
-using DisruptorCommon;
 
 public class Force : MonoBehaviour
 {

@@ -53,7 +53,7 @@ public class ForwardObserver : MonoBehaviour, ISimulator
             {
                 // Any single idle battery clears the order and spotting, even while other
                 // batteries are still active.
-                if (battery.CurrentActivity == SupportBattery.SupportActivity.Nothing)
+                if (battery.CurrentActivity == SupportBattery.SupportActivity.Idle)
                 {
                     element.OrderedTargetPos = Vector3.zero;
                     IsSpotting = false;

@@ -6,7 +6,7 @@ public class NGUIWidgetTutorialStep : Tutorial.TutorialStep
     {
         // Widgets are looked up when the step starts, not at construction, so they only need to
         // exist by then.
-        Init = (step) =>
+        OnStart = (step) =>
         {
             var uiCamera = GameObject.Find("/NGUI/Camera").camera;
             var widget = GameObject.Find(widgetPath);

@@ -1,10 +1,8 @@
-using KGFUtils;
 using OpenKit;
 using System;
 using System.Collections;
 using System.Collections.Generic;
 using UnityEngine;
-using MiscUtil.Conversion;
 using CombatMissionCommon;
 
 /// <summary>
@@ -105,7 +103,7 @@ public class OpenKitManager : MonoBehaviour, ISocialService {
             OKManager.ShowLeaderboards();
         } else if (leaderboard == SocialManager.Leaderboard.Online) {
             OKManager.ShowLeaderboard(onlineLeaderboardOpenKitId);
-        } else if (leaderboard == SocialManager.Leaderboard.Scenario) {
+        } else if (leaderboard == SocialManager.Leaderboard.Solo) {
 			if (scenarioLeaderboardIds.ContainsKey(Globals.Instance.SelectedScenarioId))
             OKManager.ShowLeaderboard(scenarioLeaderboardIds[Globals.Instance.SelectedScenarioId]);
         }
@@ -115,7 +113,7 @@ public class OpenKitManager : MonoBehaviour, ISocialService {
         // Zero means no leaderboard. A scenario missing from the map keeps it at zero, and the
         // upload is skipped with a warning.
         int websiteId = 0;
-        if (leaderboard == SocialManager.Leaderboard.Scenario) {
+        if (leaderboard == SocialManager.Leaderboard.Solo) {
 			if (scenarioLeaderboardIds.ContainsKey(Globals.Instance.SelectedScenarioId))
             websiteId = scenarioLeaderboardIds[Globals.Instance.SelectedScenarioId];
         } else {

@@ -1,7 +1,7 @@
 using UnityEngine;
 
 public class PhaseDeactivator : MonoBehaviour {
-	private BattleGlobals.Phase phase;
+	public BattleGlobals.Phase phase;
 
 	/// <summary>
 	/// Deactivates its GameObject once the battle phase differs from phase, and never re-enables

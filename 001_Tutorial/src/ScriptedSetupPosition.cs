@@ -26,7 +26,7 @@ public class ScriptedSetupPosition : MonoBehaviour
 	void Update ()
 	{
 		// Destroy these events when we arrive at the Simentation phase
-		if (BattleGlobals.Instance.CurrentPhase != BattlePhase.INACTIVE)
+		if (BattleGlobals.Instance.CurrentPhase > BattleGlobals.Phase.Setup)
 		{
 			Destroy(this);
 		}

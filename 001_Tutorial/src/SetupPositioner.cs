@@ -117,13 +117,13 @@ public class SetupPositioner : MonoBehaviour {
 		// Once placement ends or the element belongs to another force, this component removes
 		// itself and clears the problem marker. The shared drag flag is reset only when placement
 		// has ended.
-		if (BattleGlobals.Instance.CurrentPhase != BattleGlobals.BattlePhase.Placement || element.Force != BattleGlobals.Instance.LocalPlayer.Force) {
+		if (BattleGlobals.Instance.CurrentPhase != BattleGlobals.Phase.Setup || element.Force != BattleGlobals.Instance.LocalPlayer.Force) {
 			if (selectableItem != null) {
 				selectableItem.ShowProblem = false;
 			}
 			Destroy(this);
 			
-			if (BattleGlobals.Instance.CurrentPhase != BattleGlobals.BattlePhase.Placement) {
+			if (BattleGlobals.Instance.CurrentPhase != BattleGlobals.Phase.Setup) {
 				isAnyDragging = false; // temporary measure until bug fix published in EasyTouch 2.8-2.11
 			}
 			

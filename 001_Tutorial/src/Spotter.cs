@@ -751,7 +751,7 @@ public class Spotter : MonoBehaviour, ISimulator
 						if ( ammo == null )
 							continue;
 						
-						if (candidate.Element.targetType == Munition.TargetType.Softskin && ammo.armorPriority == 0)
+						if (candidate.Element.targetType == Weapon.TargetType.Soft && ammo.armorPriority == 0)
 							continue;
 						
 						float maxDist = weapon.nominalMaxRange;

@@ -83,6 +83,12 @@ public class Tutorial : MonoBehaviour
 			WrongOrder
 		}
 
+		public enum CameraAnimationType
+		{
+			Regular,
+			Hold
+		}
+
 		/// <summary>
 		/// Serves as the SmoothDamp smooth time and shrinks each frame, so the fade speeds up as it
 		/// nears zero.
@@ -112,7 +118,7 @@ public class Tutorial : MonoBehaviour
 		
 		public Tutorial Tutorial { get; set; }
 		public Func<TutorialStep, bool> IsComplete { get; set; }
-		public Action<TutorialStep> Init { get; set; }
+		public Action<TutorialStep> OnStart { get; set; }
 		
 		public TutorialAnimation Animation { get; set; }
 		
@@ -124,6 +130,7 @@ public class Tutorial : MonoBehaviour
 		public Vector3 CameraFacing { get; set; }
 		
 		public float CameraZoom { get; set; }
+		public CameraAnimationType CameraAnimation { get; set; }
 
         public float Time { get; set; }
 
@@ -346,11 +353,11 @@ public class Tutorial : MonoBehaviour
 				
 	            if(currentStep != null)
 	            {
-	                // Init runs before the fields below are read, so it can still fill in
+	                // OnStart runs before the fields below are read, so it can still fill in
 	                // positions, zoom and other settings.
-	                if (currentStep.Init != null)
+	                if (currentStep.OnStart != null)
 	                {
-	                    currentStep.Init(currentStep);
+	                    currentStep.OnStart(currentStep);
 	                }
 					
 					if(currentStep.CameraZoom != 0)

@@ -250,7 +250,7 @@ public static class Utility
 		oas.audioSource.priority = priority;
 		oas.audioSource.Play ();
 	}
-	public static T GetRandomItem<T> (T[] items)
+	public static T GetRandomItem<T> (this T[] items)
 	{
 		T item = default(T);
 		if (null != items && items.Length > 0)
@@ -273,7 +273,7 @@ public static class Utility
 		dest.width = source.width + amount * 2;
 		dest.height = source.height + amount * 2;
 	}
-	public static string WordWrap (string str, int width)
+	public static string WordWrap (this string str, int width)
 	{
 		string[] words = Explode (str, splitChars);
 		int curLineLength = 0;

@@ -1,5 +1,4 @@
 using System;
-using Ionic.BZip2;
 public class VoiceSnapshot
 {
 	public VoiceSnapshot ()

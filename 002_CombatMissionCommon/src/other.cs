@@ -19,6 +19,8 @@ namespace CombatMissionCommon {
         /// </summary>
         None,
         Lan,
-        Internet
+        Internet,
+        Solo = None, Offline = None, Local = None, LOCAL = None, LocalGame = None, LocalMultiplayer = None,
+        Online = Internet
     }
 }

@@ -1,7 +1,7 @@
 using UnityEngine;
 
-namespace Tutorial
-{
+using static Tutorial;
+
     /// <summary>
     /// A tutorial step that passes once the player gives the element a move order that ends near a
     /// target building.
@@ -20,7 +20,7 @@ namespace Tutorial
             AnimationDuration = 3f;
             ShowTarget = true;
             ShowTargetSize = 8f;
-            Init = (step) => { InitMoveBuildingTutorialStep(step); };
+            OnStart = (step) => { InitMoveBuildingTutorialStep(step); };
             IsComplete = (step) => { return MoveIsComplete(step); };
         }
 
@@ -77,4 +77,3 @@ namespace Tutorial
             return complete;
         }
     }
-}

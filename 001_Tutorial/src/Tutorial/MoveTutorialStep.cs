@@ -1,7 +1,7 @@
 using UnityEngine;
 
-namespace Tutorial
-{
+using static Tutorial;
+
     /// <summary>
     /// A tutorial step that passes once the element gets a waypoint with the required command near
     /// the animation's end point.
@@ -92,8 +92,7 @@ namespace Tutorial
             AnimationDuration = 3f;
             ShowTarget = true;
             ShowTargetSize = 8f;
-            Init = (step) => { InitMoveTutorialStep(step); };
+            OnStart = (step) => { InitMoveTutorialStep(step); };
             IsComplete = (step) => { return MoveIsComplete(step); };
         }
     }
-}

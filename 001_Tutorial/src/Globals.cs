@@ -1,0 +1,119 @@
+using System.Collections.Generic;
+using UnityEngine;
+using CombatMissionCommon;
+
+/// <summary>
+/// State that lasts across scenes: the game being set up or played, its players, and the
+/// player's saved settings.
+/// </summary>
+public class Globals
+{
+	public const string version = "1.0";
+
+	private static Globals instance;
+
+	private List<CmPlayer> players = new List<CmPlayer>();
+	private bool prefersRealtime = true;
+	private int visualQuality;
+	private bool hasCompletedBootcamp;
+
+	public static Globals Instance
+	{
+		get
+		{
+			if (instance == null)
+			{
+				instance = new Globals();
+			}
+			return instance;
+		}
+	}
+
+	public ConnectionType ConnectionType { get; set; }
+	public ScenarioManager.ScenarioId SelectedScenarioId { get; set; }
+	public bool IsHost { get; set; }
+	public string ReplayFilename { get; set; }
+	public bool IsResumingGame { get; set; }
+	public bool IsTutorial { get; set; }
+	public int GameOnlineId { get; set; }
+	public string LocalNickname { get; set; }
+
+	public bool PrefersRealtime
+	{
+		get { return prefersRealtime; }
+		set
+		{
+			prefersRealtime = value;
+			PlayerPrefs.SetInt("PrefersRealtime", value ? 1 : 0);
+		}
+	}
+
+	public int VisualQuality
+	{
+		get { return visualQuality; }
+		set
+		{
+			visualQuality = value;
+			PlayerPrefs.SetInt("VisualQuality", value);
+		}
+	}
+
+	public bool HasCompletedBootcamp
+	{
+		get { return hasCompletedBootcamp; }
+		set
+		{
+			hasCompletedBootcamp = value;
+			PlayerPrefs.SetInt("HasCompletedBootcamp", value ? 1 : 0);
+		}
+	}
+
+	/// <summary>
+	/// Whether the game being played runs in real time rather than in turns.
+	/// </summary>
+	public bool IsRealtime
+	{
+		get { throw new System.NotImplementedException(); }
+	}
+
+	/// <summary>
+	/// Whether this side moves units from the other side's dead-reckoning messages.
+	/// </summary>
+	public bool ShouldDeadReckon
+	{
+		get { throw new System.NotImplementedException(); }
+	}
+
+	/// <summary>
+	/// Whether this side sends dead-reckoning messages for its simulation.
+	/// </summary>
+	public bool ShouldSendDeadReckon
+	{
+		get { throw new System.NotImplementedException(); }
+	}
+
+	public IEnumerable<CmPlayer> Players
+	{
+		get { return players; }
+	}
+
+	public void ClearPlayers()
+	{
+		players.Clear();
+	}
+
+	public void AddPlayer(CmPlayer player)
+	{
+		players.Add(player);
+	}
+
+	/// <summary>
+	/// Restores the saved settings.
+	/// </summary>
+	public void Load()
+	{
+		prefersRealtime = PlayerPrefs.GetInt("PrefersRealtime", 1) == 1;
+		visualQuality = PlayerPrefs.GetInt("VisualQuality", 0);
+		hasCompletedBootcamp = PlayerPrefs.GetInt("HasCompletedBootcamp", 0) == 1;
+	}
+}

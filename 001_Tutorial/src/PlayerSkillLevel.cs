@@ -1,0 +1,7 @@
+/// <summary>
+/// The skill of opponent a player asks for when matching online.
+/// </summary>
+public enum PlayerSkillLevel
+{
+	Anyone
+}

@@ -1,0 +1,84 @@
+using System;
+using System.Collections.Generic;
+using UnityEngine;
+
+/// <summary>
+/// An objective on the battlefield worth victoryPoints to the force that holds the ground within
+/// radius of it. Every enabled location is listed in ActiveLocations.
+/// </summary>
+public class VictoryLocation : MonoBehaviour
+{
+	public enum VictoryState
+	{
+		Neutral,
+		Force0,
+		Force1,
+		Contested
+	}
+
+	private static List<VictoryLocation> activeLocations = new List<VictoryLocation>();
+
+	public Transform xform;
+	public float radius;
+	public float victoryPoints;
+
+	void Awake()
+	{
+		xform = transform;
+	}
+
+	void OnEnable()
+	{
+		activeLocations.Add(this);
+	}
+
+	void OnDisable()
+	{
+		activeLocations.Remove(this);
+	}
+
+	public static IEnumerable<VictoryLocation> ActiveLocations
+	{
+		get { return activeLocations; }
+	}
+
+	public static bool AreAnyActive
+	{
+		get { return activeLocations.Count > 0; }
+	}
+
+	/// <summary>
+	/// Recalculates every active location, committing who holds it.
+	/// </summary>
+	public static void CalculateAllScores()
+	{
+		foreach (VictoryLocation location in activeLocations)
+		{
+			location.CalculateScores(true);
+		}
+	}
+
+	/// <summary>
+	/// The victory points the force holds.
+	/// </summary>
+	public static float GetScore(Force force)
+	{
+		throw new NotImplementedException();
+	}
+
+	/// <summary>
+	/// The local player's (blue) and the opponent's (red) claim on this location, as last
+	/// calculated.
+	/// </summary>
+	public float BlueScore { get; private set; }
+	public float RedScore { get; private set; }
+
+	/// <summary>
+	/// Works out BlueScore and RedScore; with commit, also who holds the location. Without it,
+	/// nothing that a later commit cannot overwrite is kept.
+	/// </summary>
+	public void CalculateScores(bool commit)
+	{
+		throw new NotImplementedException();
+	}
+}
