@@ -11,7 +11,7 @@ public class BattleGlobals : MonoBehaviour
 {
 	/// <summary>
 	/// Unknown (also named None) is the first member, so a phase nobody set reads as not yet
-	/// known.
+	/// known. Setup comes before every phase of play (ScriptedSetupPosition compares with it).
 	/// </summary>
 	public enum Phase
 	{

@@ -112,8 +112,8 @@ public class Globals
 	/// </summary>
 	public void Load()
 	{
-		prefersRealtime = PlayerPrefs.GetInt("PrefersRealtime", 1) == 1;
-		visualQuality = PlayerPrefs.GetInt("VisualQuality", 0);
-		hasCompletedBootcamp = PlayerPrefs.GetInt("HasCompletedBootcamp", 0) == 1;
+		prefersRealtime = !PlayerPrefs.HasKey("PrefersRealtime") || PlayerPrefs.GetInt("PrefersRealtime") == 1;
+		visualQuality = PlayerPrefs.HasKey("VisualQuality") ? PlayerPrefs.GetInt("VisualQuality") : 0;
+		hasCompletedBootcamp = PlayerPrefs.HasKey("HasCompletedBootcamp") && PlayerPrefs.GetInt("HasCompletedBootcamp") == 1;
 	}
 }

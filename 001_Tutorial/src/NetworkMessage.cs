@@ -1,3 +1,4 @@
+using System;
 using System.IO;
 using UnityEngine;
 
@@ -48,11 +49,11 @@ public abstract class NetworkMessage
 	{
 		if (signed)
 		{
-			writer.Write((short)Mathf.Clamp(Mathf.Round(value / range * short.MaxValue), -short.MaxValue, short.MaxValue));
+			writer.Write((short)Math.Round(Mathf.Clamp(value / range, -1f, 1f) * short.MaxValue));
 		}
 		else
 		{
-			writer.Write((ushort)Mathf.Clamp(Mathf.Round(value / range * ushort.MaxValue), 0, ushort.MaxValue));
+			writer.Write((ushort)Math.Round(Mathf.Clamp(value / range, 0f, 1f) * ushort.MaxValue));
 		}
 	}
 
