@@ -104,7 +104,7 @@ public class ArmorAgent : AgentBase, ISimulator
     {
         get
         {
-            return SimulationStep.EarlyUpdate;
+            return SimulationStep.EarlyUpdate | SimulationStep.Update;
         }
     }
 

@@ -1,6 +1,8 @@
 using System;
 using System.Collections.Generic;
+using System.Linq;
 using UnityEngine;
+using CombatMissionCommon;
 
 /// <summary>
 /// The hub of a battle scene: the phase and turn flow, the simulation loop and its clock, the
@@ -26,9 +28,19 @@ public class BattleGlobals : MonoBehaviour
 	}
 
 	/// <summary>
+	/// A turn, and in realtime one minute of the clock, is 1200 simulation frames of 0.05 s.
+	/// </summary>
+	public const float TurnLength = 60f;
+	private const int FramesPerTurn = 1200;
+
+	/// <summary>
 	/// Turns left in a turn-based game, minutes left in a realtime one.
 	/// </summary>
 	public int turnsRemaining;
+	/// <summary>
+	/// Simulation frames calculated per displayed frame in the Calculation phase.
+	/// </summary>
+	public int calculationFramesPerUpdate = 40;
 	public bool debugBehaviors;
 	public Material deploymentBorderRedMaterial;
 	public Material deploymentBorderBlueMaterial;
@@ -42,16 +54,84 @@ public class BattleGlobals : MonoBehaviour
 	/// </summary>
 	public int[] initiallySpottedForceIndices;
 	public WaypointEditor waypointEditor;
+	/// <summary>
+	/// One clip per RadioSnapshot.RadioMessage, in the enum's order.
+	/// </summary>
+	public AudioClip[] radioMessageClips;
 
 	private List<Element> activeElements = new List<Element>();
+	private List<ISimulator> simulators = new List<ISimulator>();
+	private HashSet<ISimulator> registeredSimulators = new HashSet<ISimulator>();
+	private List<Building> buildings = new List<Building>();
+	private List<AgentBase> agents = new List<AgentBase>();
+	private List<CmPlayer> players = new List<CmPlayer>();
+	private int nextSimulationObjectId = 1;
+	private bool isSimulating;
+	private int simulationFrame;
+	private float turnStartTime;
+	private bool hasOpponentOrdered;
+	private int blueForceRoundsFired;
+	private int redForceRoundsFired;
+	private List<ExplosionSnapshot> explosions = new List<ExplosionSnapshot>();
 
 	public static BattleGlobals Instance { get; private set; }
 
 	public event Action<Phase> OnPhaseChanged;
 
+	/// <summary>
+	/// The turn being recorded, or the last one calculated: the message the host sends, and the
+	/// record a replay keeps.
+	/// </summary>
+	public TurnCalculatedMessage CurrentTurnRecord { get; private set; }
+
 	void Awake()
 	{
 		Instance = this;
+		CurrentTurnRecord = new TurnCalculatedMessage();
+		CreatePlayers();
+	}
+
+	void Start()
+	{
+		NetworkManager.Instance.Network.HandleSceneLoading(false);
+		if (IsOnline)
+		{
+			AddMessageHandlers();
+		}
+		Conductor.CanSurrender = FindObjectsOfType(typeof(Tutorial)).Length == 0;
+		CameraController.OnIntroComplete += BattleGUI.HandleIntroComplete;
+		SetPhase(Phase.Setup);
+		Broadcast("InitializeScenario");
+		Conductor.InitializeAgents();
+		foreach (AgentBase agent in agents)
+		{
+			agent.Setup();
+		}
+	}
+
+	void Update()
+	{
+		if (CurrentPhase == Phase.Calculation)
+		{
+			UpdateCalculation();
+		}
+		else if (CurrentPhase == Phase.Playback)
+		{
+			UpdatePlayback();
+		}
+		else if (CurrentPhase == Phase.Realtime && !IsRealTimePaused && turnsRemaining > 0 && (!IsOnline || Globals.Instance.IsHost))
+		{
+			StepSimulation();
+			if (simulationFrame == FramesPerTurn)
+			{
+				EndSimulation();
+				if (turnsRemaining > 0)
+				{
+					StartSimulation();
+				}
+			}
+			ApplySurrender();
+		}
 	}
 
 	/// <summary>
@@ -60,6 +140,9 @@ public class BattleGlobals : MonoBehaviour
 	public static void Shutdown()
 	{
 		Instance = null;
+		AgentBase.currentScriptedPlan = -1;
+		SelectableItem.AreCommandsLocked = false;
+		Conductor.CanSurrender = true;
 	}
 
 	public BattleGUI BattleGUI { get; set; }
@@ -81,7 +164,12 @@ public class BattleGlobals : MonoBehaviour
 
 	public bool IsTerribleQuality
 	{
-		get { throw new NotImplementedException(); }
+		get { return Application.loadedLevelName.Contains("TerribleQuality"); }
+	}
+
+	private bool IsOnline
+	{
+		get { return Globals.Instance.ConnectionType != ConnectionType.None; }
 	}
 
 	#region Phase and turn flow
@@ -98,7 +186,7 @@ public class BattleGlobals : MonoBehaviour
 
 	public bool IsGameOver
 	{
-		get { throw new NotImplementedException(); }
+		get { return turnsRemaining <= 0 || players.Any(p => p.HasSurrendered); }
 	}
 
 	/// <summary>
@@ -106,22 +194,85 @@ public class BattleGlobals : MonoBehaviour
 	/// </summary>
 	public float TimeRemaining
 	{
-		get { throw new NotImplementedException(); }
+		get { return turnsRemaining * TurnLength - SimulationTimeElapsed; }
 	}
 
+	private void SetPhase(Phase phase)
+	{
+		CurrentPhase = phase;
+		if (OnPhaseChanged != null)
+		{
+			OnPhaseChanged(phase);
+		}
+	}
+
+	/// <summary>
+	/// Ends setup or the orders phase, or skips the rest of a playback; other phases end by
+	/// themselves.
+	/// </summary>
 	public void AdvancePhase()
 	{
-		throw new NotImplementedException();
+		if (CurrentPhase == Phase.Setup && Globals.Instance.IsRealtime)
+		{
+			Broadcast("HandleOrdersPhaseComplete");
+			StartSimulation();
+			SetPhase(Phase.Realtime);
+		}
+		else if ((CurrentPhase == Phase.Setup || CurrentPhase == Phase.Orders) && !IsGameOver)
+		{
+			Broadcast("HandleOrdersPhaseComplete");
+			if (!IsOnline)
+			{
+				SetPhase(Phase.Calculation);
+			}
+			else
+			{
+				HasLocalPlayerOrdered = true;
+				NetworkManager.Instance.Network.SendMessage(new AllTurnOrdersMessage());
+				SetPhase(Globals.Instance.IsHost && hasOpponentOrdered ? Phase.Calculation : Phase.WaitingForNetwork);
+			}
+		}
+		else if (CurrentPhase == Phase.Playback && Globals.Instance.ReplayFilename == null)
+		{
+			EnterOrders();
+		}
+	}
+
+	private void EnterOrders()
+	{
+		PlaybackTime = TurnLength;
+		HasLocalPlayerOrdered = hasOpponentOrdered = false;
+		SetPhase(Phase.Orders);
 	}
 
 	public void ToggleRealtimePause()
 	{
-		throw new NotImplementedException();
+		IsRealTimePaused = !IsRealTimePaused;
 	}
 
 	public void Surrender()
 	{
-		throw new NotImplementedException();
+		LocalPlayer.WantsSurrender = true;
+		if (IsOnline)
+		{
+			NetworkManager.Instance.Network.SendMessage(new SurrenderMessage { PlayerId = (ushort)LocalPlayer.Id });
+		}
+		ApplySurrender();
+	}
+
+	/// <summary>
+	/// A player who wants to surrender has surrendered, with its force, and the game is over.
+	/// </summary>
+	private void ApplySurrender()
+	{
+		foreach (CmPlayer player in players)
+		{
+			if (player.WantsSurrender && !player.HasSurrendered)
+			{
+				player.HasSurrendered = player.Force.HasSurrendered = true;
+				turnsRemaining = 0;
+			}
+		}
 	}
 
 	#endregion
@@ -153,7 +304,160 @@ public class BattleGlobals : MonoBehaviour
 	/// </summary>
 	public float PlaybackTimeTotal
 	{
-		get { throw new NotImplementedException(); }
+		get { return Globals.Instance.ReplayFilename != null && !Globals.Instance.IsResumingGame ? PlaybackTime : turnStartTime + PlaybackTime; }
+	}
+
+	private void UpdateCalculation()
+	{
+		if (!isSimulating)
+		{
+			if (!BattleGUI.IsReadyForCalculation)
+			{
+				return;
+			}
+			StartSimulation();
+		}
+		for (int i = 0; i < calculationFramesPerUpdate && simulationFrame < FramesPerTurn; i++)
+		{
+			StepSimulation();
+		}
+		if (IsOnline)
+		{
+			NetworkManager.Instance.Network.SendMessage(new CalculationMessage { Progress = SimulationTimeElapsed / TurnLength });
+		}
+		if (simulationFrame == FramesPerTurn)
+		{
+			EndSimulation();
+			if (IsOnline)
+			{
+				NetworkManager.Instance.Network.SendMessage(CurrentTurnRecord);
+			}
+			BeginPlayback();
+		}
+	}
+
+	/// <summary>
+	/// Plays the turn that starts at turnStartTime; the elements' trackers and weapons already hold
+	/// its snapshots (calculated here, or fed by PlayTurnRecord).
+	/// </summary>
+	public void BeginPlayback()
+	{
+		PlaybackTime = 0;
+		foreach (ExplosionSnapshot explosion in CurrentTurnRecord.ExMsg.Snapshots)
+		{
+			explosion.HasPlayed = false;
+		}
+		SetPhase(Phase.Playback);
+	}
+
+	private void UpdatePlayback()
+	{
+		if (!BattleGUI.isPlaybackPaused)
+		{
+			PlaybackTime += Time.deltaTime;
+		}
+		foreach (ExplosionSnapshot explosion in CurrentTurnRecord.ExMsg.Snapshots)
+		{
+			if (!explosion.HasPlayed && explosion.Time <= PlaybackTimeTotal)
+			{
+				explosion.HasPlayed = true;
+				CameraController.HandleExplosion(explosion.Position, explosion.ForceFactor);
+			}
+		}
+		if (PlaybackTime >= TurnLength && Globals.Instance.ReplayFilename == null)
+		{
+			EnterOrders();
+		}
+	}
+
+	private void StartSimulation()
+	{
+		isSimulating = true;
+		simulationFrame = 0;
+		SimulationTimeElapsed = 0;
+		turnStartTime = SimulationTimeTotal;
+		HaveReinforcementsArrivedThisTurn = false;
+		CurrentTurnRecord = new TurnCalculatedMessage();
+		BattleGUI.HandleSimulationStarting();
+		Broadcast("HandleSimulationStarting");
+	}
+
+	/// <summary>
+	/// One simulation frame: the conductor first and last, and between them each step of every
+	/// simulator that takes part in it, in registration (element id) order.
+	/// </summary>
+	private void StepSimulation()
+	{
+		foreach (CmPlayer player in players)
+		{
+			player.ClearKnownSimulationObjects();
+		}
+		Conductor.SimulationEarliestUpdate();
+		ISimulator[] frameSimulators = simulators.ToArray();
+		RunStep(frameSimulators, SimulationStep.EarliestUpdate);
+		RunStep(frameSimulators, SimulationStep.EarlyUpdate);
+		RunStep(frameSimulators, SimulationStep.Update);
+		RunStep(frameSimulators, SimulationStep.LateUpdate);
+		Conductor.SimulationLateUpdate();
+		simulationFrame++;
+		SimulationTimeElapsed = simulationFrame * SimulationFrameTime;
+		SimulationTimeTotal = turnStartTime + SimulationTimeElapsed;
+	}
+
+	private void RunStep(ISimulator[] frameSimulators, SimulationStep step)
+	{
+		foreach (ISimulator simulator in frameSimulators)
+		{
+			if ((simulator.Steps & step) != 0 && registeredSimulators.Contains(simulator) && (MonoBehaviour)simulator != null)
+			{
+				if (step == SimulationStep.EarliestUpdate)
+					simulator.SimulationEarliestUpdate();
+				else if (step == SimulationStep.EarlyUpdate)
+					simulator.SimulationEarlyUpdate();
+				else if (step == SimulationStep.Update)
+					simulator.SimulationUpdate();
+				else
+					simulator.SimulationLateUpdate();
+			}
+		}
+	}
+
+	private void EndSimulation()
+	{
+		isSimulating = false;
+		ScoreManager.HandleSimulationEnding();
+		Broadcast("HandleSimulationEnded");
+		turnsRemaining--;
+		TurnNumber++;
+		ApplySurrender();
+		SimResultsMessage results = CurrentTurnRecord.SimResultsMsg;
+		results.NumTurnsRemaining = turnsRemaining;
+		foreach (Element element in activeElements)
+		{
+			results.ElementStatuses.Add(new ElementStatusDTO { SimulationObjectId = element.SimulationObjectId, CurrentWaypointIndex = (short)element.CurrentWaypointIndex });
+			if (element.OccupiedVehicle != null || element.OccupiedBuilding != null)
+			{
+				results.ElementOccupations.Add(new ElementOccupationDTO {
+					SimulationObjectId = (ushort)element.SimulationObjectId,
+					OccupiedVehicleId = (ushort)(element.OccupiedVehicle == null ? 0 : element.OccupiedVehicle.Element.SimulationObjectId),
+					OccupiedBuildingId = (ushort)(element.OccupiedBuilding == null ? 0 : element.OccupiedBuilding.id),
+					IsGroupLeader = element.Group != null && element.IsLeader });
+			}
+		}
+	}
+
+	/// <summary>
+	/// Sends a message to every element and its parts.
+	/// </summary>
+	private void Broadcast(string message)
+	{
+		foreach (Element element in activeElements.ToArray())
+		{
+			if (element != null && element.gameObject.activeInHierarchy)
+			{
+				element.gameObject.BroadcastMessage(message, SendMessageOptions.DontRequireReceiver);
+			}
+		}
 	}
 
 	#endregion
@@ -166,26 +470,59 @@ public class BattleGlobals : MonoBehaviour
 	}
 
 	/// <summary>
-	/// Called more than once for the same element; repeats are ignored.
+	/// Called more than once for the same element; repeats are ignored. The element gets its id,
+	/// its simulators join the loop, its agent the conductor, and its simulation object is
+	/// initialized before its first Update.
 	/// </summary>
 	public void RegisterSimulationObject(Element element)
 	{
-		throw new NotImplementedException();
+		if (element == null || activeElements.Contains(element))
+		{
+			return;
+		}
+		activeElements.Add(element);
+		element.simulationObjectId = nextSimulationObjectId++;
+		element.playerId = element.forceIndex;
+		HaveReinforcementsArrivedThisTurn |= CurrentPhase != Phase.Unknown && CurrentPhase != Phase.Setup;
+		foreach (MonoBehaviour part in element.GetComponentsInChildren<MonoBehaviour>())
+		{
+			ISimulator simulator = part as ISimulator;
+			if (simulator != null && !registeredSimulators.Contains(simulator) && Utility.GetComponentInParents(part.gameObject, typeof(Element)) == (object)element)
+			{
+				simulators.Add(simulator);
+				registeredSimulators.Add(simulator);
+			}
+			if (part is AgentBase && !agents.Contains((AgentBase)part))
+			{
+				agents.Add((AgentBase)part);
+				Conductor.Register((AgentBase)part);
+			}
+		}
+		element.SendMessage("InitializeRegisteredSimulationObject", SendMessageOptions.DontRequireReceiver);
 	}
 
 	public void UnregisterSimulator(ISimulator simulator)
 	{
-		throw new NotImplementedException();
+		simulators.Remove(simulator);
+		registeredSimulators.Remove(simulator);
 	}
 
 	public void RegisterBuilding(Building building)
 	{
-		throw new NotImplementedException();
+		if (!buildings.Contains(building))
+		{
+			buildings.Add(building);
+		}
 	}
 
 	public void UnregisterBuilding(Building building)
 	{
-		throw new NotImplementedException();
+		buildings.Remove(building);
+	}
+
+	private Element FindElement(int simulationObjectId)
+	{
+		return activeElements.FirstOrDefault(e => e != null && e.SimulationObjectId == simulationObjectId);
 	}
 
 	#endregion
@@ -198,12 +535,43 @@ public class BattleGlobals : MonoBehaviour
 
 	public IEnumerable<CmPlayer> Players
 	{
-		get { throw new NotImplementedException(); }
+		get { return players; }
 	}
 
 	public CmPlayer GetPlayer(int playerId)
 	{
-		throw new NotImplementedException();
+		return players.FirstOrDefault(p => p.Id == playerId);
+	}
+
+	/// <summary>
+	/// A local game pits the player, on the force chosen in the menu (or a random one), against the
+	/// computer on the other; an online game takes its two players from Globals. A player's id is
+	/// its force's index, which is also its elements' playerId.
+	/// </summary>
+	private void CreatePlayers()
+	{
+		if (IsOnline)
+		{
+			players.AddRange(Globals.Instance.Players.OrderBy(p => p.NativeId));
+			for (int i = 0; i < players.Count; i++)
+			{
+				players[i].Force = players[i].Force ?? ForceManager.Instance.GetForce(i);
+			}
+		}
+		else
+		{
+			Force chosen = ForceManager.Instance.Forces.FirstOrDefault(f => f.IsPreferredByLocalPlayer) ?? ForceManager.Instance.GetForce(UnityEngine.Random.value < 0.5f ? 0 : 1);
+			players.Add(new CmPlayer(Globals.Instance.LocalNickname ?? LocalizationManager.Instance.GetString("Guest")) { IsLocal = true, IsConnected = true, Force = chosen });
+			players.Add(new CmPlayer("AI") { IsAI = true, Force = ForceManager.Instance.GetForce(1 - chosen.ForceIndex) });
+		}
+		foreach (CmPlayer player in players)
+		{
+			player.Id = player.Force.ForceIndex;
+		}
+		LocalPlayer = players.First(p => p.IsLocal);
+		OpponentPlayer = players.First(p => p != LocalPlayer);
+		forceBlueSpriteName = LocalPlayer.Force.spriteName;
+		forceRedSpriteName = OpponentPlayer.Force.spriteName;
 	}
 
 	#endregion
@@ -212,77 +580,229 @@ public class BattleGlobals : MonoBehaviour
 
 	public int BlueForceRoundsFired
 	{
-		get { throw new NotImplementedException(); }
+		get { return blueForceRoundsFired; }
 	}
 
 	public int RedForceRoundsFired
 	{
-		get { throw new NotImplementedException(); }
+		get { return redForceRoundsFired; }
 	}
 
 	public void RecordSnapshots(Element element, List<PositionSnapshot> snapshots)
 	{
-		throw new NotImplementedException();
+		CurrentTurnRecord.PosSnapsMsgs.Add(new SimObjectPositionSnapshotsMessage { SimulationObjectId = element.SimulationObjectId, Snapshots = new List<PositionSnapshot>(snapshots) });
 	}
 
 	public void RecordSnapshots(Element element, List<BehaviorStateSnapshot> snapshots)
 	{
-		throw new NotImplementedException();
+		CurrentTurnRecord.BehSnapsMsgs.Add(new SimObjectBehaviorStateSnapshotsMessage { SimulationObjectId = element.SimulationObjectId, Snapshots = new List<BehaviorStateSnapshot>(snapshots) });
 	}
 
 	public void RecordSnapshots(Element element, List<VisibilitySnapshot> snapshots)
 	{
-		throw new NotImplementedException();
+		CurrentTurnRecord.VisSnapsMsgs.Add(new SimObjectVisibilitySnapshotsMessage { SimulationObjectId = element.SimulationObjectId, Snapshots = new List<VisibilitySnapshot>(snapshots) });
 	}
 
 	public void RecordSnapshots(Element element, List<TurretAngleSnapshot> snapshots)
 	{
-		throw new NotImplementedException();
+		CurrentTurnRecord.TurretSnapsMsgs.Add(new SimObjectTurretAngleSnapshotsMessage { SimulationObjectId = element.SimulationObjectId, Snapshots = new List<TurretAngleSnapshot>(snapshots) });
 	}
 
 	public void RecordSnapshots(Element element, List<VoiceSnapshot> snapshots)
 	{
-		throw new NotImplementedException();
+		CurrentTurnRecord.VoiceSnapsMsgs.Add(new SimObjectVoiceSnapshotsMessage { SimulationObjectId = element.SimulationObjectId, Snapshots = new List<VoiceSnapshot>(snapshots) });
 	}
 
+	/// <summary>
+	/// Shots are also counted per force for the after-action report (blue is the local player's).
+	/// </summary>
 	public void RecordSnapshots(Element element, List<ShotSnapshot> snapshots)
 	{
-		throw new NotImplementedException();
+		CurrentTurnRecord.ShotSnapsMsgs.Add(new SimObjectShotSnapshotsMessage { SimulationObjectId = element.SimulationObjectId, Snapshots = new List<ShotSnapshot>(snapshots) });
+		if (element.Force == LocalPlayer.Force)
+			blueForceRoundsFired += snapshots.Count;
+		else
+			redForceRoundsFired += snapshots.Count;
 	}
 
 	public void RecordSnapshots(Element element, List<ImpactSnapshot> snapshots)
 	{
-		throw new NotImplementedException();
+		CurrentTurnRecord.ImpactSnapsMsgs.Add(new SimObjectImpactSnapshotsMessage { SimulationObjectId = element.SimulationObjectId, Snapshots = new List<ImpactSnapshot>(snapshots) });
 	}
 
 	public void RecordSnapshots(Element element, List<DamageSnapshot> snapshots)
 	{
-		throw new NotImplementedException();
+		CurrentTurnRecord.DamageSnapsMsgs.Add(new SimObjectDamageSnapshotsMessage { SimulationObjectId = element.SimulationObjectId, Snapshots = new List<DamageSnapshot>(snapshots) });
 	}
 
 	public void RecordSnapshots(Element element, List<RadioSnapshot> snapshots)
 	{
-		throw new NotImplementedException();
+		CurrentTurnRecord.RadioSnapsMsgs.Add(new SimObjectRadioSnapshotsMessage { SimulationObjectId = element.SimulationObjectId, Snapshots = new List<RadioSnapshot>(snapshots) });
 	}
 
 	public void RecordLaunches(Element element, int weaponId, List<ProjectileLaunch> launches)
 	{
-		throw new NotImplementedException();
+		CurrentTurnRecord.LaunchesMsgs.Add(new SimObjectLaunchesMessage { SimulationObjectId = element.SimulationObjectId, Launches = new List<ProjectileLaunch>(launches) });
 	}
 
 	public void RecordCrater(Element element, int weaponId, int munitionId, Vector3 pos, float birthTime)
 	{
-		throw new NotImplementedException();
+		CurrentTurnRecord.CraterMessages.Add(new CraterMessage { SimulationObjectId = element.SimulationObjectId, WeaponId = weaponId, MunitionId = munitionId, Position = pos, BirthTime = birthTime });
 	}
 
 	public void RecordExplosionSnapshot(ExplosionSnapshot snapshot)
 	{
-		throw new NotImplementedException();
+		CurrentTurnRecord.ExMsg.Snapshots.Add(snapshot);
 	}
 
 	public void PlayRadioMessage(RadioSnapshot.RadioMessage message)
 	{
-		throw new NotImplementedException();
+		if (radioMessageClips != null && (int)message < radioMessageClips.Length)
+		{
+			Utility.PlayAudioClip(radioMessageClips[(int)message], Camera.main.transform.position, 1f, 100f, 1000f);
+		}
+	}
+
+	/// <summary>
+	/// Hands a recorded turn to the parts that play it back (the host's TurnCalculatedMessage on a
+	/// client, or a turn read from a replay), sets the clock to the turn's start, and makes it the
+	/// current record. BeginPlayback then plays it.
+	/// </summary>
+	public void PlayTurnRecord(TurnCalculatedMessage turn)
+	{
+		CurrentTurnRecord = turn;
+		turnStartTime = SimulationTimeTotal - TurnLength;
+		foreach (Element element in activeElements)
+		{
+			element.BroadcastMessage("HandleSimulationStarting", SendMessageOptions.DontRequireReceiver);
+		}
+		foreach (CraterMessage crater in turn.CraterMessages)
+		{
+			WithWeapon(crater.SimulationObjectId, crater.WeaponId, w => w.GetMunition(crater.MunitionId).InstantiateCrater(crater.Position, crater.BirthTime));
+		}
+		Feed(turn.PosSnapsMsgs, m => m.SimulationObjectId, (e, m) => e.Tracker.AddPositionSnapshots(m.Snapshots));
+		Feed(turn.BehSnapsMsgs, m => m.SimulationObjectId, (e, m) => e.Tracker.AddBehaviorStateSnapshots(m.Snapshots));
+		Feed(turn.TurretSnapsMsgs, m => m.SimulationObjectId, (e, m) => e.Tracker.AddTurretAngleSnapshots(m.Snapshots));
+		Feed(turn.VisSnapsMsgs, m => m.SimulationObjectId, (e, m) => e.Tracker.AddVisibilitySnapshots(m.Snapshots));
+		Feed(turn.RadioSnapsMsgs, m => m.SimulationObjectId, (e, m) => e.GetComponent<SupportBattery>().AddRadioSnapshots(m.Snapshots));
+		Feed(turn.VoiceSnapsMsgs, m => m.SimulationObjectId, (e, m) => e.GetComponent<Soldier>().AddVoiceSnapshots(m.Snapshots));
+		Feed(turn.DamageSnapsMsgs, m => m.SimulationObjectId, (e, m) => m.Snapshots.ForEach(s => e.GetComponentsInChildren<ElementComponent>().First(c => c.componentName == s.componentName).AddDamageSnapshot(s)));
+		Feed(turn.ShotSnapsMsgs, m => m.SimulationObjectId, (e, m) => m.Snapshots.ForEach(s => WithWeapon(e.SimulationObjectId, s.WeaponId, w => w.AddShotSnapshot(s))));
+		Feed(turn.ImpactSnapsMsgs, m => m.SimulationObjectId, (e, m) => m.Snapshots.ForEach(s => WithWeapon(e.SimulationObjectId, s.WeaponId, w => w.AddImpactSnapshot(s))));
+		Feed(turn.LaunchesMsgs, m => m.SimulationObjectId, (e, m) => m.Launches.ForEach(l => WithWeapon(e.SimulationObjectId, l.WeaponId, w => w.AddLaunch(l))));
+		turnsRemaining = turn.SimResultsMsg.NumTurnsRemaining;
+	}
+
+	private void Feed<T>(IEnumerable<T> sections, Func<T, int> id, Action<Element, T> consumer)
+	{
+		foreach (T section in sections)
+		{
+			Element element = FindElement(id(section));
+			if (element != null)
+			{
+				consumer(element, section);
+			}
+		}
+	}
+
+	private void WithWeapon(int simulationObjectId, int weaponId, Action<Weapon> action)
+	{
+		Element element = FindElement(simulationObjectId);
+		Weapon weapon = element == null ? null : element.GetComponentsInChildren<Weapon>().FirstOrDefault(w => w.WeaponId == weaponId);
+		if (weapon != null)
+		{
+			action(weapon);
+		}
+	}
+
+	#endregion
+
+	#region Online battles
+
+	private void AddMessageHandlers()
+	{
+		NetworkBase network = NetworkManager.Instance.Network;
+		network.AddMessageHandler(typeof(AllTurnOrdersMessage), msg => {
+			hasOpponentOrdered = true;
+			if (Globals.Instance.IsHost && HasLocalPlayerOrdered)
+			{
+				SetPhase(Phase.Calculation);
+			}
+		});
+		network.AddMessageHandler(typeof(OrdersMessage), msg => {
+			OrdersMessage orders = (OrdersMessage)msg;
+			WithElement(orders.SimulationObjectId, e => e.AddWaypoint((Command)orders.OrderType, new Vector3(orders.LocationX, orders.LocationY, orders.LocationZ), orders.Sequence == 0, false));
+		});
+		network.AddMessageHandler(typeof(MultiOrdersMessage), msg => {
+			MultiOrdersMessage orders = (MultiOrdersMessage)msg;
+			WithElement(orders.SimulationObjectId, e => {
+				e.ClearWaypoints();
+				for (int i = 0; i < orders.OrderType.Count; i++)
+				{
+					e.AddWaypoint((Command)orders.OrderType[i], new Vector3(orders.LocationX[i], orders.LocationY[i], orders.LocationZ[i]), false, false);
+				}
+			});
+		});
+		network.AddMessageHandler(typeof(TargetObjectMessage), msg => {
+			TargetObjectMessage target = (TargetObjectMessage)msg;
+			Element targetElement = FindElement(target.TargetObjectId);
+			Building building = buildings.FirstOrDefault(b => b.id == target.TargetBuildingId);
+			WithElement(target.SimulationObjectId, e => e.OrderedTarget = targetElement != null ? targetElement.gameObject : building != null ? building.gameObject : null);
+		});
+		network.AddMessageHandler(typeof(TargetPositionMessage), msg => WithElement(((TargetPositionMessage)msg).SimulationObjectId, e => e.OrderedTargetPos = ((TargetPositionMessage)msg).targetPos));
+		network.AddMessageHandler(typeof(TurnCalculatedMessage), msg => {
+			PlayTurnRecord((TurnCalculatedMessage)msg);
+			ApplySurrender();
+			BeginPlayback();
+		});
+		network.AddMessageHandler(typeof(SimResultsMessage), msg => turnsRemaining = ((SimResultsMessage)msg).NumTurnsRemaining);
+		network.AddMessageHandler(typeof(SurrenderMessage), msg => {
+			GetPlayer(((SurrenderMessage)msg).PlayerId).WantsSurrender = true;
+			ApplySurrender();
+		});
+		network.AddMessageHandler(typeof(PauseMessage), msg => {
+			ToggleRealtimePause();
+			BattleGUI.ShowPopupMessage(((PauseMessage)msg).Text);
+		});
+		network.AddMessageHandler(typeof(DeadReckonStateMessage), msg => WithReckoner(((DeadReckonStateMessage)msg).SimulationObjectId, r => r.ProcessDeadReckonStateMessage((DeadReckonStateMessage)msg)));
+		network.AddMessageHandler(typeof(BehaviorStateMessage), msg => WithReckoner(((BehaviorStateMessage)msg).SimulationObjectId, r => r.ReceiveBehaviorState(((BehaviorStateMessage)msg).BehaviorState)));
+		network.AddMessageHandler(typeof(TurretAngleMessage), msg => WithReckoner(((TurretAngleMessage)msg).SimulationObjectId, r => r.ProcessTurretAngleMessage((TurretAngleMessage)msg)));
+		network.AddMessageHandler(typeof(SuppressionMessage), msg => {
+			SuppressionMessage suppression = (SuppressionMessage)msg;
+			WithElement(suppression.SimulationObjectId, e => {
+				e.Suppression = suppression.Suppression;
+				e.IsBroken = suppression.IsBroken;
+			});
+		});
+		network.AddMessageHandler(typeof(ImpactMessage), msg => {
+			ImpactMessage impact = (ImpactMessage)msg;
+			WithWeapon(impact.simulationObjectId, impact.weaponId, w => w.Impact(impact.munitionId, impact.impactType, impact.impactPosition, impact.announcementType));
+		});
+		network.AddMessageHandler(typeof(ShootMessage), msg => {
+			ShootMessage shot = (ShootMessage)msg;
+			WithWeapon(shot.SimulationObjectId, shot.WeaponId, w => w.Shoot(shot.position, w.GetMunition(shot.MunitionId), shot.velocity, 10f));
+		});
+		network.AddMessageHandler(typeof(VoiceMessage), msg => WithElement(((VoiceMessage)msg).SimulationObjectId, e => e.GetComponent<Soldier>().PlayVoiceClip(((VoiceMessage)msg).VoiceSnapshotType)));
+	}
+
+	private void WithElement(int simulationObjectId, Action<Element> action)
+	{
+		Element element = FindElement(simulationObjectId);
+		if (element != null)
+		{
+			action(element);
+		}
+	}
+
+	private void WithReckoner(int simulationObjectId, Action<DeadReckoner> action)
+	{
+		WithElement(simulationObjectId, e => {
+			DeadReckoner reckoner = e.GetComponent<DeadReckoner>();
+			if (reckoner != null)
+			{
+				action(reckoner);
+			}
+		});
 	}
 
 	#endregion

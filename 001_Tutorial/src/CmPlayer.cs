@@ -33,6 +33,11 @@ public class CmPlayer
 		knownSimulationObjects.Add(element);
 	}
 
+	public void ClearKnownSimulationObjects()
+	{
+		knownSimulationObjects.Clear();
+	}
+
 	public override string ToString()
 	{
 		return Nickname + " (" + Id + (IsLocal ? ", local" : "") + (IsAI ? ", AI" : "") + ")";

@@ -36,7 +36,7 @@ public class ForwardObserver : MonoBehaviour, ISimulator
 
     public SimulationStep Steps
     {
-        get { return SimulationStep.Update; }
+        get { return SimulationStep.Update | SimulationStep.LateUpdate; }
     }
 
     public void SimulationEarlyUpdate()
