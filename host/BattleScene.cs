@@ -183,7 +183,7 @@ public static class BattleScene
 	static GameObject Child (GameObject parent, string name)
 	{
 		GameObject go = new GameObject (name);
-		go.transform.SetParent (parent.transform, false);
+		go.transform.parent = parent.transform;
 		return go;
 	}
 
