@@ -22,11 +22,13 @@ public static class Program
 		return 0;
 	}
 
-	// Sets the engine's scene hand-off and opens the menu.
+	// Sets the engine's scene hand-off and opens the menu on its first page.
 	public static void Start ()
 	{
 		Engine.SceneBuilder = BuildScene;
 		Engine.LoadScene ("SplashGUI");
+		Engine.Frame ();
+		Settle (true);
 	}
 
 	public static void BuildScene (string scene)
@@ -106,8 +108,7 @@ public static class Program
 			Engine.SetKey (key, true);
 			Engine.Frame ();
 			Engine.SetKey (key, false);
-			Engine.Frame ();
-			return true;
+			return Settle (true);
 		case "wait":
 			Wait (words [1]);
 			return true;
@@ -128,19 +129,31 @@ public static class Program
 		return float.Parse (word, CultureInfo.InvariantCulture);
 	}
 
-	// An object by name or "A/B/C" path, among the active ones.
+	// An object by name or "A/B/C" path, among the active ones on screen.
 	static GameObject Find (string name)
 	{
 		GameObject go = GameObject.Find (name);
-		if (go == null) {
-			Console.WriteLine ("(no active object " + name + ")");
+		if (go == null || !OnScreen (go)) {
+			Console.WriteLine ("(no active object " + name + " on screen)");
+			return null;
 		}
 		return go;
 	}
 
+	// The menu slides the pages it does not show off screen, to x = -4 or 4.
+	static bool OnScreen (GameObject go)
+	{
+		return SplashGUIGlobals.Instance == null || Math.Abs (go.transform.position.x) < 2;
+	}
+
+	// Frames until two in a row find the menu done sliding and no scene it loads still on the way.
 	static bool Settle (bool delivered)
 	{
-		Engine.Frame ();
+		for (int i = 0, calm = 0; i < WaitLimit && calm < 2 && !Engine.QuitRequested; i++) {
+			Engine.Frame ();
+			bool busy = SplashGUIGlobals.Instance != null && SplashGUIGlobals.Instance.IsTransitioning || Application.loadedLevelName == "Transition";
+			calm = busy ? 0 : calm + 1;
+		}
 		return delivered;
 	}
 
@@ -210,7 +223,7 @@ public static class Program
 	{
 		for (int i = 0; i < WaitLimit && !Engine.QuitRequested; i++) {
 			if (ScreenLines ().Any (s => s.Contains (text))) {
-				return true;
+				return Settle (true);
 			}
 			Engine.Frame ();
 		}
@@ -218,17 +231,21 @@ public static class Program
 		return false;
 	}
 
-	// What the screen would show: the scene, the battle phase, and the visible labels.
+	// What the screen would show: the scene, the menu page or the battle phase, and the visible labels (a toggle's with its tick).
 	public static List<string> ScreenLines ()
 	{
 		List<string> lines = new List<string> ();
 		lines.Add ("scene " + Application.loadedLevelName);
+		if (SplashGUIGlobals.Instance != null) {
+			lines.Add ("page " + SplashGUIGlobals.Instance.CurrentPage);
+		}
 		if (BattleGlobals.Instance != null) {
 			lines.Add ("phase " + BattleGlobals.Instance.CurrentPhase);
 		}
 		foreach (UILabel label in UnityEngine.Object.FindObjectsOfType (typeof(UILabel)).OfType<UILabel> ()) {
-			if (label.enabled && label.gameObject.activeInHierarchy && label.alpha > 0 && !string.IsNullOrEmpty (label.text)) {
-				lines.Add (label.name + ": " + label.text.Replace ("\n", " "));
+			if (label.enabled && label.gameObject.activeInHierarchy && label.alpha > 0 && !string.IsNullOrEmpty (label.text) && OnScreen (label.gameObject)) {
+				UIToggle toggle = label.GetComponent<UIToggle> ();
+				lines.Add (label.name + ": " + label.text.Replace ("\n", " ") + (toggle == null ? "" : toggle.value ? " [x]" : " [ ]"));
 			}
 		}
 		return lines;

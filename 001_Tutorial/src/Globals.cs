@@ -16,6 +16,7 @@ public class Globals
 	private bool prefersRealtime = true;
 	private int visualQuality;
 	private bool hasCompletedBootcamp;
+	private bool isHost;
 
 	public static Globals Instance
 	{
@@ -31,7 +32,15 @@ public class Globals
 
 	public ConnectionType ConnectionType { get; set; }
 	public ScenarioManager.ScenarioId SelectedScenarioId { get; set; }
-	public bool IsHost { get; set; }
+	/// <summary>
+	/// A game with no network is always run by this side.
+	/// </summary>
+	public bool IsHost
+	{
+		get { return ConnectionType == ConnectionType.None || isHost; }
+		set { isHost = value; }
+	}
+
 	public string ReplayFilename { get; set; }
 	public bool IsResumingGame { get; set; }
 	public bool IsTutorial { get; set; }
@@ -73,7 +82,7 @@ public class Globals
 	/// </summary>
 	public bool IsRealtime
 	{
-		get { throw new System.NotImplementedException(); }
+		get { return PrefersRealtime; }
 	}
 
 	/// <summary>
@@ -81,7 +90,7 @@ public class Globals
 	/// </summary>
 	public bool ShouldDeadReckon
 	{
-		get { throw new System.NotImplementedException(); }
+		get { return ConnectionType != ConnectionType.None && IsRealtime && !IsHost; }
 	}
 
 	/// <summary>
@@ -89,7 +98,7 @@ public class Globals
 	/// </summary>
 	public bool ShouldSendDeadReckon
 	{
-		get { throw new System.NotImplementedException(); }
+		get { return ConnectionType != ConnectionType.None && IsRealtime && IsHost; }
 	}
 
 	public IEnumerable<CmPlayer> Players

@@ -46,7 +46,14 @@ public class UIScrollView : MonoBehaviour {
 
 public class UIToggle : MonoBehaviour {
 	public bool value { get; set; }
-	void OnClick() { if (enabled) value = !value; }
+	// Toggles of one group (not 0) act as radio buttons: a click ticks this one and clears the rest.
+	public int group;
+	void OnClick() {
+		if (!enabled) return;
+		if (group == 0) { value = !value; return; }
+		foreach (UIToggle other in Object.FindObjectsOfType(typeof(UIToggle))) if (other.group == group) other.value = false;
+		value = true;
+	}
 }
 
 public class UIInput : MonoBehaviour {
