@@ -27,7 +27,6 @@ public static class Program
 	{
 		Engine.SceneBuilder = BuildScene;
 		Engine.LoadScene ("SplashGUI");
-		Engine.Frame ();
 		Settle (true);
 	}
 
