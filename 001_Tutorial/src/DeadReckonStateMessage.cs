@@ -25,6 +25,14 @@ public class DeadReckonStateMessage : NetworkMessage
         get { return Mathf.Atan2(facing.y, facing.x); }
     }
 
+    /// <summary>
+    /// A lost state is replaced by the next one a third of a second later.
+    /// </summary>
+    public override bool IsGuaranteed
+    {
+        get { return false; }
+    }
+
     public override NetworkMessageType MessageType
     {
         get { return NetworkMessageType.DeadReckonState; }

@@ -1,4 +1,6 @@
 using System;
+using System.Collections.Generic;
+using System.IO;
 using UnityEngine;
 
 /// <summary>
@@ -11,6 +13,12 @@ public abstract class NetworkBase : MonoBehaviour
 	/// Raised with a title and a message when the connection fails.
 	/// </summary>
 	public event Action<string, string> OnNetworkError;
+
+	/// <summary>
+	/// One handler per message type. The network outlives scenes, so a handler registered again in
+	/// the next battle replaces the one of the destroyed object.
+	/// </summary>
+	private Dictionary<Type, Action<NetworkMessage>> messageHandlers = new Dictionary<Type, Action<NetworkMessage>>();
 
 	public abstract float Ping { get; }
 
@@ -34,12 +42,19 @@ public abstract class NetworkBase : MonoBehaviour
 
 	public void AddMessageHandler(Type messageType, Action<NetworkMessage> handler)
 	{
-		throw new NotImplementedException();
+		messageHandlers[messageType] = handler;
 	}
 
+	/// <summary>
+	/// Hands the message to the handler for its type; a message nobody handles is dropped.
+	/// </summary>
 	protected void HandleMessage(NetworkMessage msg)
 	{
-		throw new NotImplementedException();
+		Action<NetworkMessage> handler;
+		if (messageHandlers.TryGetValue(msg.GetType(), out handler))
+		{
+			handler(msg);
+		}
 	}
 
 	protected void RaiseError(string title, string message)
@@ -50,9 +65,58 @@ public abstract class NetworkBase : MonoBehaviour
 		}
 	}
 
+	/// <summary>
+	/// Makes the message that ToDotNetBytes wrote: the type byte says which, then it reads its body.
+	/// Bytes after the message are ignored.
+	/// </summary>
 	protected NetworkMessage FromDotNetBytes(byte[] data)
 	{
-		throw new NotImplementedException();
+		BinaryReader reader = new BinaryReader(new MemoryStream(data));
+		NetworkMessage msg = CreateMessage((NetworkMessageType)reader.ReadByte());
+		msg.Read(reader);
+		return msg;
+	}
+
+	static NetworkMessage CreateMessage(NetworkMessageType type)
+	{
+		switch (type)
+		{
+		case NetworkMessageType.Orders: return new OrdersMessage();
+		case NetworkMessageType.MultiOrders: return new MultiOrdersMessage();
+		case NetworkMessageType.Occupation: return new OccupationMessage();
+		case NetworkMessageType.Pause: return new PauseMessage();
+		case NetworkMessageType.ReinforcementArrivalMessage: return new ReinforcementArrivalMessage();
+		case NetworkMessageType.ShootMessage: return new ShootMessage();
+		case NetworkMessageType.SimObjectBehaviorStateSnapshots: return new SimObjectBehaviorStateSnapshotsMessage();
+		case NetworkMessageType.SimObjectDamageSnapshots: return new SimObjectDamageSnapshotsMessage();
+		case NetworkMessageType.SimObjectExplosionSnapshots: return new SimObjectExplosionSnapshotsMessage();
+		case NetworkMessageType.SimObjectImpactSnapshots: return new SimObjectImpactSnapshotsMessage();
+		case NetworkMessageType.SimObjectLaunches: return new SimObjectLaunchesMessage();
+		case NetworkMessageType.SimObjectPositionSnapshots: return new SimObjectPositionSnapshotsMessage();
+		case NetworkMessageType.SimObjectRadioSnapshots: return new SimObjectRadioSnapshotsMessage();
+		case NetworkMessageType.SimObjectShotSnapshots: return new SimObjectShotSnapshotsMessage();
+		case NetworkMessageType.SimObjectTurretAngleSnapshots: return new SimObjectTurretAngleSnapshotsMessage();
+		case NetworkMessageType.SimObjectVisibilitySnapshots: return new SimObjectVisibilitySnapshotsMessage();
+		case NetworkMessageType.SimObjectVoiceSnapshots: return new SimObjectVoiceSnapshotsMessage();
+		case NetworkMessageType.SimResults: return new SimResultsMessage();
+		case NetworkMessageType.Suppression: return new SuppressionMessage();
+		case NetworkMessageType.Surrender: return new SurrenderMessage();
+		case NetworkMessageType.TargetObject: return new TargetObjectMessage();
+		case NetworkMessageType.TargetPosition: return new TargetPositionMessage();
+		case NetworkMessageType.TurnCalculatedMessage: return new TurnCalculatedMessage();
+		case NetworkMessageType.TurretAngle: return new TurretAngleMessage();
+		case NetworkMessageType.VisibilityMessage: return new VisibilityMessage();
+		case NetworkMessageType.VoiceMessage: return new VoiceMessage();
+		case NetworkMessageType.DeadReckonState: return new DeadReckonStateMessage();
+		case NetworkMessageType.BehaviorState: return new BehaviorStateMessage();
+		case NetworkMessageType.Impact: return new ImpactMessage();
+		case NetworkMessageType.Crater: return new CraterMessage();
+		case NetworkMessageType.Chat: return new ChatMessage();
+		case NetworkMessageType.AAR: return new AARMessage();
+		case NetworkMessageType.Calculation: return new CalculationMessage();
+		case NetworkMessageType.AllTurnOrders: return new AllTurnOrdersMessage();
+		default: throw new InvalidDataException("Unknown message type " + type);
+		}
 	}
 
 	protected byte[] ToDotNetBytes(NetworkMessage msg)
@@ -60,8 +124,11 @@ public abstract class NetworkBase : MonoBehaviour
 		return msg.Serialize();
 	}
 
+	/// <summary>
+	/// Forgets the handlers, whose objects are gone once the network is switched off.
+	/// </summary>
 	protected void BaseOnDisable()
 	{
-		throw new NotImplementedException();
+		messageHandlers.Clear();
 	}
 }

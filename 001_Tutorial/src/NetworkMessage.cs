@@ -15,11 +15,11 @@ public abstract class NetworkMessage
 	public abstract void Read(BinaryReader reader);
 
 	/// <summary>
-	/// Whether the message must arrive. Messages that say nothing are sent unreliably.
+	/// Whether the message must arrive. Only a state that is soon sent again may be lost.
 	/// </summary>
 	public virtual bool IsGuaranteed
 	{
-		get { return false; }
+		get { return true; }
 	}
 
 	/// <summary>

@@ -197,7 +197,8 @@ public class PhotonNetwork : NetworkBase
 			if (joined)
 			{
 				UnityEngine.Debug.Log("Joined");
-				if (LoadPlayers())					
+				// A host's match is completed once, in Update.
+				if (opponentJoinedHandler == null && LoadPlayers())					
 				{					
 					handler(true, string.Empty);					
 				}
@@ -238,7 +239,7 @@ public class PhotonNetwork : NetworkBase
 		bool connected = false;
 		
 		// Players are rebuilt from the room only when both are present. The local player is found
-		// by comparing nicknames.
+		// by comparing player ids.
 		if (client.CurrentRoom != null && client.CurrentRoom.PlayerCount == 2)
 		{
 			Globals.Instance.ClearPlayers();
@@ -249,7 +250,7 @@ public class PhotonNetwork : NetworkBase
 				player.IsConnected = true;
 				// NativeId holds the Photon player id as text.
 				player.NativeId = photonPlayer.Value.ID.ToString();
-				player.IsLocal = player.Nickname == Globals.Instance.LocalNickname;
+				player.IsLocal = photonPlayer.Value.ID == client.LocalPlayer.ID;
 				Globals.Instance.AddPlayer(player);
 				UnityEngine.Debug.Log("Added player " + player);
 			}

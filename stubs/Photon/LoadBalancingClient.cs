@@ -109,8 +109,14 @@ namespace ExitGames.Client.Photon.LoadBalancing
 
 		public bool OpCreateRoom(string roomName, bool isVisible, bool isOpen, byte maxPlayers, Hashtable customRoomProperties, string[] propsListedInLobby)
 		{
-			return loadBalancingPeer.Send(OperationCode.CreateGame, new Dictionary<byte, object> {
+			bool sent = loadBalancingPeer.Send(OperationCode.CreateGame, new Dictionary<byte, object> {
 				{ ParameterCode.Properties, customRoomProperties ?? new Hashtable() }, { Wire.PlayerName, PlayerName }, { Wire.IsVisible, isVisible }, { Wire.IsOpen, isOpen } });
+			// The room being made is current, still empty, from the request on, so that a waiting host does not take it for lost.
+			if (sent)
+			{
+				CurrentRoom = new Room { CustomProperties = customRoomProperties };
+			}
+			return sent;
 		}
 
 		public bool OpLeaveRoom()
@@ -121,7 +127,8 @@ namespace ExitGames.Client.Photon.LoadBalancing
 		public virtual void OnOperationResponse(OperationResponse operationResponse)
 		{
 			Dictionary<byte, object> parameters = operationResponse.Parameters;
-			if (operationResponse.OperationCode == OperationCode.Leave)
+			if (operationResponse.OperationCode == OperationCode.Leave
+			 || (operationResponse.OperationCode == OperationCode.CreateGame && operationResponse.ReturnCode != ErrorCode.Ok))
 			{
 				CurrentRoom = null;
 			}

@@ -1,0 +1,111 @@
+using System;
+using System.Collections.Generic;
+using System.Diagnostics;
+using System.Linq;
+using System.Threading;
+using UnityEngine;
+using Xunit;
+
+namespace Game.Tests.Network
+{
+	// Two clients of the game's own PhotonNetwork in one process, through the relay stand-in.
+	public class MatchTests : IDisposable
+	{
+		PhotonRelay.RelayServer relay = new PhotonRelay.RelayServer ();
+
+		public MatchTests ()
+		{
+			Engine.Reset ();
+			Environment.SetEnvironmentVariable ("PHOTON_RELAY_ADDRESS", "127.0.0.1:" + relay.Start (0));
+		}
+
+		public void Dispose ()
+		{
+			Engine.Reset ();
+			relay.Stop ();
+		}
+
+		static PhotonNetwork Client (string name)
+		{
+			PhotonNetwork network = new GameObject (name).AddComponent<PhotonNetwork> ();
+			network.Init ();
+			network.Login ("Player", "none", null);
+			return network;
+		}
+
+		// Runs frames until the condition holds, then a few more so that late repeats show.
+		static void FramesUntil (Func<bool> condition)
+		{
+			Stopwatch watch = Stopwatch.StartNew ();
+			while (!condition ()) {
+				Assert.True (watch.ElapsedMilliseconds < 5000, "timed out");
+				Engine.Frame ();
+				Thread.Sleep (5);
+			}
+			for (int i = 0; i < 10; i++) {
+				Engine.Frame ();
+				Thread.Sleep (5);
+			}
+		}
+
+		// Each match result, with the players (shared by both clients here) as they were when it came.
+		class Result
+		{
+			public List<string> calls = new List<string> ();
+			public Action<bool, string> Handler {
+				get {
+					return (ok, text) => calls.Add (ok + " local="
+						+ string.Join (",", Globals.Instance.Players.Where (p => p.IsLocal).Select (p => p.NativeId))
+						+ " players=" + Globals.Instance.Players.Count ());
+				}
+			}
+		}
+
+		[Fact]
+		public void TwoPlayersOfTheSameNameMatchAndChat ()
+		{
+			PhotonNetwork host = Client ("Host"), joiner = Client ("Joiner");
+			Result hosted = new Result (), joined = new Result ();
+			host.CreateMatch (3, PlayerSkillLevel.Anyone, PlayerStyle.TurnBased, 0, hosted.Handler);
+			FramesUntil (() => Globals.Instance.IsHost);
+			joiner.CreateMatch (3, PlayerSkillLevel.Anyone, PlayerStyle.TurnBased, 1, joined.Handler);
+			FramesUntil (() => hosted.calls.Count > 0 && joined.calls.Count > 0);
+			Assert.Equal (new[] { "True local=1 players=2" }, hosted.calls);
+			Assert.Equal (new[] { "True local=2 players=2" }, joined.calls);
+
+			List<ChatMessage> heard = new List<ChatMessage> ();
+			joiner.AddMessageHandler (typeof (ChatMessage), msg => heard.Add ((ChatMessage)msg));
+			host.AddMessageHandler (typeof (ChatMessage), msg => Assert.Fail ("a message came back to its sender"));
+			host.SendMessage (new ChatMessage { PlayerId = 1, Text = "Hold the bridge" });
+			FramesUntil (() => heard.Count > 0);
+			Assert.Equal ("1 Hold the bridge", string.Join (";", heard.Select (m => m.PlayerId + " " + m.Text)));
+		}
+
+		[Fact]
+		public void CancelledMatchIsNotJoined ()
+		{
+			PhotonNetwork first = Client ("First"), second = Client ("Second");
+			Result cancelled = new Result (), hosted = new Result ();
+			first.CreateMatch (3, PlayerSkillLevel.Anyone, PlayerStyle.Realtime, 0, cancelled.Handler);
+			FramesUntil (() => Globals.Instance.IsHost);
+			first.CancelMatch ();
+			FramesUntil (() => true);
+			second.CreateMatch (3, PlayerSkillLevel.Anyone, PlayerStyle.Realtime, 0, hosted.Handler);
+			FramesUntil (() => Globals.Instance.IsHost);
+			Assert.Empty (cancelled.calls);
+			Assert.Empty (hosted.calls);
+		}
+
+		[Fact]
+		public void NoServerRaisesTheNetworkError ()
+		{
+			relay.Stop ();
+			List<string> errors = new List<string> ();
+			PhotonNetwork network = new GameObject ("Offline").AddComponent<PhotonNetwork> ();
+			network.OnNetworkError += (title, text) => errors.Add (title + ": " + text);
+			network.Login ("Player", "none", null);
+			FramesUntil (() => errors.Count > 0);
+			Assert.Equal (new[] { "Network Error: Please try again later. The error was: Network error: ExceptionOnConnect" }, errors);
+		}
+	}
+}
