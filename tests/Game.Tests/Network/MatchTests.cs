@@ -25,9 +25,9 @@ namespace Game.Tests.Network
 			relay.Stop ();
 		}
 
-		static PhotonNetwork Client (string name)
+		static NetworkBase Client (string name)
 		{
-			PhotonNetwork network = new GameObject (name).AddComponent<PhotonNetwork> ();
+			NetworkBase network = new GameObject (name).AddComponent<PhotonNetwork> ();
 			network.Init ();
 			network.Login ("Player", "none", null);
 			return network;
@@ -64,7 +64,7 @@ namespace Game.Tests.Network
 		[Fact]
 		public void TwoPlayersOfTheSameNameMatchAndChat ()
 		{
-			PhotonNetwork host = Client ("Host"), joiner = Client ("Joiner");
+			NetworkBase host = Client ("Host"), joiner = Client ("Joiner");
 			Result hosted = new Result (), joined = new Result ();
 			host.CreateMatch (3, PlayerSkillLevel.Anyone, PlayerStyle.TurnBased, 0, hosted.Handler);
 			FramesUntil (() => Globals.Instance.IsHost);
@@ -73,18 +73,26 @@ namespace Game.Tests.Network
 			Assert.Equal (new[] { "True local=1 players=2" }, hosted.calls);
 			Assert.Equal (new[] { "True local=2 players=2" }, joined.calls);
 
-			List<ChatMessage> heard = new List<ChatMessage> ();
-			joiner.AddMessageHandler (typeof (ChatMessage), msg => heard.Add ((ChatMessage)msg));
-			host.AddMessageHandler (typeof (ChatMessage), msg => Assert.Fail ("a message came back to its sender"));
-			host.SendMessage (new ChatMessage { PlayerId = 1, Text = "Hold the bridge" });
+			List<string> heard = new List<string> ();
+			host.AddMessageHandler (typeof (ChatMessage), msg => heard.Add ("host heard " + ((ChatMessage)msg).Text));
+			joiner.AddMessageHandler (typeof (ChatMessage), msg => heard.Add ("joiner heard " + ((ChatMessage)msg).PlayerId + " " + ((ChatMessage)msg).Text));
+			joiner.SendMessage (new ChatMessage { PlayerId = 2, Text = "Ready" });
 			FramesUntil (() => heard.Count > 0);
-			Assert.Equal ("1 Hold the bridge", string.Join (";", heard.Select (m => m.PlayerId + " " + m.Text)));
+			// While the battle scene loads, what arrives waits until the scene is up.
+			joiner.HandleSceneLoading (true);
+			host.SendMessage (new ChatMessage { PlayerId = 1, Text = "Hold the bridge" });
+			Thread.Sleep (300);
+			Engine.Frame ();
+			Assert.Equal (new[] { "host heard Ready" }, heard);
+			joiner.HandleSceneLoading (false);
+			FramesUntil (() => heard.Count > 1);
+			Assert.Equal (new[] { "host heard Ready", "joiner heard 1 Hold the bridge" }, heard);
 		}
 
 		[Fact]
 		public void CancelledMatchIsNotJoined ()
 		{
-			PhotonNetwork first = Client ("First"), second = Client ("Second");
+			NetworkBase first = Client ("First"), second = Client ("Second");
 			Result cancelled = new Result (), hosted = new Result ();
 			first.CreateMatch (3, PlayerSkillLevel.Anyone, PlayerStyle.Realtime, 0, cancelled.Handler);
 			FramesUntil (() => Globals.Instance.IsHost);
