@@ -112,8 +112,8 @@ public class ArmorAgent : AgentBase, ISimulator
     {
         if(newDesiredStationaryFacing != Vector3.zero)
         {
-            float currentYaw = Mathf.Atan2(simObject.FaceDirection.z, simObject.FaceDirection.x);
-            float yaw = Mathf.Atan2(newDesiredStationaryFacing.z, newDesiredStationaryFacing.x);
+            float currentYaw = Mathf.Atan2(simObject.FaceDirection.z, simObject.FaceDirection.x) * Mathf.Rad2Deg;
+            float yaw = Mathf.Atan2(newDesiredStationaryFacing.z, newDesiredStationaryFacing.x) * Mathf.Rad2Deg;
 
             // Re-face after 30 seconds since the last change, or when the requested yaw exceeds
             // the current one by more than 10; DeltaAngle is signed, so only one turning direction

@@ -1,4 +1,3 @@
-using System;
 using System.Collections.Generic;
 using UnityEngine;
 
@@ -7,7 +6,7 @@ using UnityEngine;
 /// is, its morale, the orders and waypoints it follows, the building or vehicle it occupies, its
 /// munitions and parts, and what the players know of it.
 /// </summary>
-public class Element : MonoBehaviour
+public class Element : MonoBehaviour, ISimulator
 {
 	public enum Classification
 	{
@@ -48,6 +47,19 @@ public class Element : MonoBehaviour
 	/// Given by BattleGlobals when the element registers; also read as SimulationObjectId.
 	/// </summary>
 	public int simulationObjectId;
+	/// <summary>
+	/// Suppression lost per second of simulation time.
+	/// </summary>
+	public float suppressionRecoveryRate = 0.05f;
+
+	private Group group;
+	private BillboardAnimationManager billboardAnimationManager;
+	private BehaviorStateSnapshot.BehaviorState behaviorState;
+	private List<Waypoint> waypoints = new List<Waypoint>();
+	private int currentWaypointIndex;
+	private List<Munition> externalMunitions = new List<Munition>();
+	private bool isVisible = true;
+	private Announcement announcement;
 
 	void Awake()
 	{
@@ -55,6 +67,39 @@ public class Element : MonoBehaviour
 		foreach (ElementComponent component in GetComponentsInChildren<ElementComponent>())
 		{
 			component.Element = this;
+		}
+		group = transform.parent == null ? null : transform.parent.GetComponent<Group>();
+		billboardAnimationManager = GetComponentInChildren<BillboardAnimationManager>();
+	}
+
+	void Start()
+	{
+		// The unit belongs to the player who commands its force.
+		if (BattleGlobals.Instance != null)
+		{
+			foreach (CmPlayer player in BattleGlobals.Instance.Players)
+			{
+				if (player.Force == Force)
+				{
+					playerId = player.Id;
+				}
+			}
+		}
+		// The setup drag picks the unit by the same collider as selection.
+		SetupPositioner positioner = GetComponent<SetupPositioner>();
+		SelectableItem selectableItem = GetComponent<SelectableItem>();
+		if (positioner != null && selectableItem != null && selectableItem.selectionCollider != null)
+		{
+			positioner.SelectionCollider = selectableItem.selectionCollider;
+		}
+	}
+
+	void Update()
+	{
+		Camera camera = Camera.main;
+		if (camera != null)
+		{
+			IconViewportPos = camera.WorldToViewportPoint(xform.TransformPoint(aimPoint) + Vector3.up * 3f);
 		}
 	}
 
@@ -83,7 +128,18 @@ public class Element : MonoBehaviour
 
 	#region State and morale
 
-	public BehaviorStateSnapshot.BehaviorState BehaviorState { get; set; }
+	public BehaviorStateSnapshot.BehaviorState BehaviorState
+	{
+		get { return behaviorState; }
+		set
+		{
+			behaviorState = value;
+			if (billboardAnimationManager != null)
+			{
+				billboardAnimationManager.SetBehaviorState(value);
+			}
+		}
+	}
 
 	/// <summary>
 	/// From 0 to 1.
@@ -91,7 +147,7 @@ public class Element : MonoBehaviour
 	public float Suppression { get; set; }
 
 	public bool IsBroken { get; set; }
-	public bool CanBreak { get; set; }
+	public bool CanBreak { get; set; } = true;
 	public bool IgnoreSuppression { get; set; }
 	public bool IsDedicatedCrew { get; set; }
 	public bool IsHiding { get; set; }
@@ -101,14 +157,45 @@ public class Element : MonoBehaviour
 	/// <summary>
 	/// Simulation time of the unit's last movement and of its last shot.
 	/// </summary>
-	public float PreviousMoveTime { get; set; }
-	public float PreviousShootTime { get; set; }
+	public float PreviousMoveTime { get; set; } = -1000f;
+	public float PreviousShootTime { get; set; } = -1000f;
 
 	public Vector3 Velocity { get; set; }
 
+	/// <summary>
+	/// Fire adds suppression; from the panic threshold on, a unit that can break does.
+	/// </summary>
 	public void Suppress(float amount)
 	{
-		throw new NotImplementedException();
+		if (!IgnoreSuppression && !IsDown)
+		{
+			Suppression = Mathf.Clamp(Suppression + amount, 0f, 1f);
+			if (CanBreak && Suppression >= SuppressionPanicThreshold)
+			{
+				IsBroken = true;
+			}
+		}
+	}
+
+	private bool IsDown
+	{
+		get { return behaviorState == BehaviorStateSnapshot.BehaviorState.Dead || behaviorState == BehaviorStateSnapshot.BehaviorState.Burning; }
+	}
+
+	public void HandleShooting()
+	{
+		PreviousShootTime = BattleGlobals.Instance.SimulationTimeTotal;
+	}
+
+	/// <summary>
+	/// Sent when a part of the unit catches fire.
+	/// </summary>
+	public void Burn()
+	{
+		if (!IsInvincible)
+		{
+			BehaviorState = BehaviorStateSnapshot.BehaviorState.Burning;
+		}
 	}
 
 	/// <summary>
@@ -116,12 +203,12 @@ public class Element : MonoBehaviour
 	/// </summary>
 	public bool ShouldProcessThisFrame
 	{
-		get { throw new NotImplementedException(); }
+		get { return true; }
 	}
 
 	public bool CanMove
 	{
-		get { throw new NotImplementedException(); }
+		get { return !IsDown && !IsBroken && MaxMovementSpeed > 0f; }
 	}
 
 	/// <summary>
@@ -129,7 +216,7 @@ public class Element : MonoBehaviour
 	/// </summary>
 	public float MaxMovementSpeed
 	{
-		get { throw new NotImplementedException(); }
+		get { return SimulationObject == null ? 0f : SimulationObject.MaxPossibleSpeed; }
 	}
 
 	#endregion
@@ -138,12 +225,12 @@ public class Element : MonoBehaviour
 
 	public Group Group
 	{
-		get { throw new NotImplementedException(); }
+		get { return group; }
 	}
 
 	public bool IsLeader
 	{
-		get { throw new NotImplementedException(); }
+		get { return group != null && group.leader != null && group.leader.element == this; }
 	}
 
 	#endregion
@@ -158,19 +245,48 @@ public class Element : MonoBehaviour
 	/// </summary>
 	public Building DestinationBuilding { get; set; }
 
+	/// <summary>
+	/// Takes the building's least occupied slot.
+	/// </summary>
 	public void OccupyBuilding(Building building)
 	{
-		throw new NotImplementedException();
+		UnoccupyBuilding();
+		OccupationSlot slot = building.FindFreeSlot();
+		if (slot != null)
+		{
+			slot.numOccupying++;
+			OccupiedSlot = slot;
+			OccupiedBuilding = building;
+		}
 	}
 
+	/// <summary>
+	/// Puts the unit at its slot in the building.
+	/// </summary>
 	public void DeployInBuilding()
 	{
-		throw new NotImplementedException();
+		if (OccupiedBuilding != null)
+		{
+			xform.position = OccupiedSlot.xform.position;
+			if (OccupiedSlot.isFixedFacing)
+			{
+				OrientableItem orientableItem = GetComponent<OrientableItem>();
+				Vector3 facing = OccupiedSlot.xform.forward;
+				facing.y = 0f;
+				orientableItem.Facing = facing.normalized;
+				xform.LookAt(xform.position + orientableItem.Facing, Vector3.up);
+			}
+		}
 	}
 
 	public void UnoccupyBuilding()
 	{
-		throw new NotImplementedException();
+		if (OccupiedBuilding != null)
+		{
+			OccupiedSlot.numOccupying--;
+			OccupiedSlot = null;
+			OccupiedBuilding = null;
+		}
 	}
 
 	#endregion
@@ -183,8 +299,8 @@ public class Element : MonoBehaviour
 	public Command PendingCommand { get; set; }
 
 	public bool AreOrdersLocked { get; set; }
-	public bool IsMoveEnabled { get; set; }
-	public bool IsStopEnabled { get; set; }
+	public bool IsMoveEnabled { get; set; } = true;
+	public bool IsStopEnabled { get; set; } = true;
 
 	public GameObject OrderedTarget { get; set; }
 
@@ -193,69 +309,199 @@ public class Element : MonoBehaviour
 		get { return OrderedTarget == null ? null : OrderedTarget.GetComponent<Element>(); }
 	}
 
-	public Vector3 OrderedTargetPos { get; set; }
+	/// <summary>
+	/// x at or below 0 means none.
+	/// </summary>
+	public Vector3 OrderedTargetPos { get; set; } = new Vector3(-1f, -1f, -1f);
 
 	public Waypoint CurrentWaypoint
 	{
-		get { throw new NotImplementedException(); }
+		get { return currentWaypointIndex < waypoints.Count ? waypoints[currentWaypointIndex] : null; }
 	}
 
 	public Waypoint LastWaypoint
 	{
-		get { throw new NotImplementedException(); }
+		get { return waypoints.Count > 0 ? waypoints[waypoints.Count - 1] : null; }
 	}
 
 	public int NumberOfWaypoints
 	{
-		get { throw new NotImplementedException(); }
+		get { return waypoints.Count; }
 	}
 
 	public int CurrentWaypointIndex
 	{
-		get { throw new NotImplementedException(); }
+		get { return currentWaypointIndex; }
 	}
 
 	public bool AdvancedOrdersPopupsActive
 	{
-		get { throw new NotImplementedException(); }
+		get
+		{
+			SelectableItem selectableItem = GetComponent<SelectableItem>();
+			return selectableItem != null && selectableItem.AdvancedPopupsActive;
+		}
 	}
 
+	/// <summary>
+	/// Adds a waypoint after the others, or in their place. An infantry waypoint on a building or
+	/// on a vehicle it may board ends inside it. Giving the same single order again changes
+	/// nothing, so orders repeated every tick keep their waypoint.
+	/// </summary>
 	public void AddWaypoint(Command command, Vector3 position, bool replaceExisting, bool isScripted)
 	{
-		throw new NotImplementedException();
+		if (replaceExisting)
+		{
+			if (waypoints.Count == 1 && CurrentWaypoint != null && CurrentWaypoint.command == command && Utility.IsWithin2D(CurrentWaypoint.xform.position, position, 1f))
+			{
+				return;
+			}
+			ClearWaypoints();
+		}
+		GameObject waypointObject = new GameObject(name + " Waypoint");
+		waypointObject.transform.position = position;
+		Waypoint waypoint = waypointObject.AddComponent<Waypoint>();
+		waypoint.element = this;
+		waypoint.command = command;
+		waypoint.IsLocked = isScripted;
+		if (classification == Classification.Infantry)
+		{
+			int mask = (1 << LayerMask.NameToLayer("Building")) | (1 << LayerMask.NameToLayer("Soldier"));
+			foreach (Collider hit in Physics.OverlapSphere(position, 2f, mask))
+			{
+				Building building = Utility.GetComponentInParents(hit.gameObject, typeof(Building)) as Building;
+				Vehicle vehicle = Utility.GetComponentInParents(hit.gameObject, typeof(Vehicle)) as Vehicle;
+				if (building != null && building.HasVacancy)
+				{
+					waypoint.destinationBuilding = building;
+				}
+				else if (vehicle != null && vehicle.CanEmbark(this))
+				{
+					waypoint.destinationVehicle = vehicle;
+				}
+			}
+		}
+		waypoints.Add(waypoint);
 	}
 
 	public void ClearWaypoints()
 	{
-		throw new NotImplementedException();
+		foreach (Waypoint waypoint in waypoints)
+		{
+			Destroy(waypoint.gameObject);
+		}
+		waypoints.Clear();
+		currentWaypointIndex = 0;
+		DestinationBuilding = null;
+	}
+
+	/// <summary>
+	/// Moves on to the next waypoint; past the last, the waypoints are cleared.
+	/// </summary>
+	public void AdvanceWaypoint()
+	{
+		if (++currentWaypointIndex >= waypoints.Count)
+		{
+			ClearWaypoints();
+		}
 	}
 
 	public bool IsAtPosition(Vector3 position)
 	{
-		throw new NotImplementedException();
-	}
-
-	public bool IsPositionBlocked(Vector3 position)
-	{
-		throw new NotImplementedException();
+		return Utility.IsWithin2D(xform.position, position, 2f);
 	}
 
 	/// <summary>
-	/// An order from the command buttons (sent by name from SelectableItem).
+	/// Off the map, under water or inside a building.
+	/// </summary>
+	public bool IsPositionBlocked(Vector3 position)
+	{
+		Heightfield heightfield = BattleGlobals.Instance.Heightfield;
+		return position.x < 0f || position.z < 0f || position.x > heightfield.Width || position.z > heightfield.Length ||
+			heightfield.GetElevationIncludingWater(position.x, position.z) > heightfield.GetElevationIncludingBridges(position.x, position.z) ||
+			Physics.CheckSphere(position, 0.5f, 1 << LayerMask.NameToLayer("Building"));
+	}
+
+	/// <summary>
+	/// An order from the command buttons (sent by name from SelectableItem). Move, MoveFast,
+	/// Reverse, Hunt and Target wait in PendingCommand for the point the player picks through the
+	/// camera controller.
 	/// </summary>
 	public void HandleCommand(Command command)
 	{
-		throw new NotImplementedException();
+		if (AreOrdersLocked && command != Command.Info && command != Command.Unselect)
+		{
+			BattleGlobals.Instance.BattleGUI.NotifyDisabledAction();
+			return;
+		}
+		switch (command)
+		{
+		case Command.Move:
+		case Command.MoveFast:
+		case Command.Reverse:
+		case Command.Hunt:
+			if (IsMoveEnabled)
+			{
+				PendingCommand = command;
+			}
+			else
+			{
+				BattleGlobals.Instance.BattleGUI.NotifyDisabledAction();
+			}
+			break;
+		case Command.Target:
+			PendingCommand = command;
+			break;
+		case Command.Stop:
+			if (IsStopEnabled)
+			{
+				ClearWaypoints();
+				PendingCommand = Command.DoNothing;
+			}
+			else
+			{
+				BattleGlobals.Instance.BattleGUI.NotifyDisabledAction();
+			}
+			break;
+		case Command.Hide:
+			IsHiding = !IsHiding;
+			break;
+		case Command.Disembark:
+			Vehicle vehicle = GetComponent<Vehicle>();
+			if (vehicle != null)
+			{
+				foreach (Element occupant in new List<Element>(vehicle.Occupants))
+				{
+					if (!occupant.IsDedicatedCrew)
+					{
+						vehicle.Disembark(occupant);
+					}
+				}
+			}
+			break;
+		case Command.Info:
+			BattleGlobals.Instance.ElementInfoGUI.Element = this;
+			break;
+		case Command.Unselect:
+			BattleGlobals.Instance.SelectionManager.ClearSelection();
+			break;
+		}
 	}
 
+	/// <summary>
+	/// Selects the unit with its orders popup open.
+	/// </summary>
 	public void HandleIconDoubleTapped()
 	{
-		throw new NotImplementedException();
+		SelectableItem selectableItem = GetComponent<SelectableItem>();
+		BattleGlobals.Instance.SelectionManager.SelectSingle(selectableItem);
+		selectableItem.AdvancedOrdersPopupActive = true;
 	}
 
 	public void ClearOrderedTarget()
 	{
-		throw new NotImplementedException();
+		OrderedTarget = null;
+		OrderedTargetPos = new Vector3(-1f, -1f, -1f);
 	}
 
 	#endregion
@@ -267,7 +513,7 @@ public class Element : MonoBehaviour
 	/// </summary>
 	public IEnumerable<Munition> Munitions
 	{
-		get { throw new NotImplementedException(); }
+		get { return GetComponentsInChildren<Munition>(); }
 	}
 
 	/// <summary>
@@ -275,22 +521,32 @@ public class Element : MonoBehaviour
 	/// </summary>
 	public IEnumerable<Munition> AllMunitions
 	{
-		get { throw new NotImplementedException(); }
+		get
+		{
+			foreach (Munition munition in Munitions)
+			{
+				yield return munition;
+			}
+			foreach (Munition munition in externalMunitions)
+			{
+				yield return munition;
+			}
+		}
 	}
 
 	public IEnumerable<ElementComponent> ElementComponents
 	{
-		get { throw new NotImplementedException(); }
+		get { return GetComponentsInChildren<ElementComponent>(); }
 	}
 
 	public CollisionManager CollisionManager
 	{
-		get { throw new NotImplementedException(); }
+		get { return GetComponentInChildren<CollisionManager>(); }
 	}
 
 	public void AddExternalMunitions(List<Munition> munitions)
 	{
-		throw new NotImplementedException();
+		externalMunitions.AddRange(munitions);
 	}
 
 	#endregion
@@ -299,24 +555,37 @@ public class Element : MonoBehaviour
 
 	public bool isKnownToLocalPlayer
 	{
-		get { throw new NotImplementedException(); }
+		get { return IsKnownToPlayer(BattleGlobals.Instance.LocalPlayer); }
 	}
 
+	/// <summary>
+	/// Set with the unit's visibility to the local player.
+	/// </summary>
 	public bool IsVisible
 	{
-		set { throw new NotImplementedException(); }
+		set { isVisible = value; }
 	}
 
+	/// <summary>
+	/// One icon stands for a group or a unit on its own, while it is seen and in view.
+	/// </summary>
 	public bool IsIconVisible
 	{
-		get { throw new NotImplementedException(); }
+		get
+		{
+			return isVisible && !IsDown && OccupiedVehicle == null && (group == null || IsLeader) &&
+				IconViewportPos.z > 0f && IconViewportPos.x >= 0f && IconViewportPos.x <= 1f && IconViewportPos.y >= 0f && IconViewportPos.y <= 1f;
+		}
 	}
 
 	public Vector3 IconViewportPos { get; set; }
 
+	/// <summary>
+	/// A player knows its own units and those its units have spotted.
+	/// </summary>
 	public bool IsKnownToPlayer(CmPlayer player)
 	{
-		throw new NotImplementedException();
+		return player.Id == playerId || System.Linq.Enumerable.Contains(player.KnownSimulationObjects, this);
 	}
 
 	/// <summary>
@@ -324,7 +593,49 @@ public class Element : MonoBehaviour
 	/// </summary>
 	public void Announce(string text, Vector3 worldPos)
 	{
-		throw new NotImplementedException();
+		if (announcement == null)
+		{
+			announcement = new GameObject(name + " Announcement").AddComponent<Announcement>();
+		}
+		announcement.Announce(text, worldPos);
+	}
+
+	#endregion
+
+	#region ISimulator
+
+	public SimulationStep Steps
+	{
+		get { return SimulationStep.Update; }
+	}
+
+	public Element OwningElement
+	{
+		get { return this; }
+	}
+
+	public void SimulationEarliestUpdate()
+	{
+	}
+
+	public void SimulationEarlyUpdate()
+	{
+	}
+
+	/// <summary>
+	/// Suppression wears off; once below the alert threshold a broken unit rallies.
+	/// </summary>
+	public void SimulationUpdate()
+	{
+		Suppression = Mathf.Max(0f, Suppression - suppressionRecoveryRate * BattleGlobals.Instance.SimulationFrameTime);
+		if (IsBroken && Suppression < SuppressionAlertThreshold)
+		{
+			IsBroken = false;
+		}
+	}
+
+	public void SimulationLateUpdate()
+	{
 	}
 
 	#endregion

@@ -1,4 +1,3 @@
-using System;
 using System.Collections.Generic;
 using UnityEngine;
 
@@ -38,35 +37,87 @@ public class Group : MonoBehaviour
 		get { return leader == null ? null : leader.selectableItem; }
 	}
 
+	private List<Member> members = new List<Member>();
+
 	/// <summary>
 	/// Every member, the leader included.
 	/// </summary>
 	public IEnumerable<Element> Elements
 	{
-		get { throw new NotImplementedException(); }
+		get
+		{
+			foreach (Member member in members)
+			{
+				yield return member.element;
+			}
+		}
 	}
 
 	public IEnumerable<SelectableItem> SelectableItems
 	{
-		get { throw new NotImplementedException(); }
+		get
+		{
+			foreach (Member member in members)
+			{
+				yield return member.selectableItem;
+			}
+		}
 	}
 
 	public int NumMembers
 	{
-		get { throw new NotImplementedException(); }
-	}
-
-	public void AddMember(SelectableItem member)
-	{
-		throw new NotImplementedException();
+		get { return members.Count; }
 	}
 
 	/// <summary>
-	/// Called by each member every simulation step.
+	/// The first member to join leads.
+	/// </summary>
+	public void AddMember(SelectableItem member)
+	{
+		Member record = new Member()
+		{
+			element = member.GetComponent<Element>(),
+			orientableItem = member.GetComponent<OrientableItem>(),
+			selectableItem = member
+		};
+		members.Add(record);
+		if (leader == null)
+		{
+			leader = record;
+		}
+	}
+
+	/// <summary>
+	/// Called by each member every simulation step. A fallen leader hands over to the first
+	/// member still alive.
 	/// </summary>
 	public void SimulationUpdate()
 	{
-		throw new NotImplementedException();
+		if (IsDown(leader.element))
+		{
+			Member successor = members.Find(member => !IsDown(member.element));
+			if (successor != null)
+			{
+				Element previous = leader.element;
+				AgentBase previousAgent = previous.GetComponent<AgentBase>();
+				leader = successor;
+				// The new leader carries on with the orders of the fallen one.
+				for (Waypoint waypoint = previous.CurrentWaypoint; waypoint != null; waypoint = previous.CurrentWaypoint)
+				{
+					successor.element.AddWaypoint(waypoint.command, waypoint.xform.position, false, false);
+					previous.AdvanceWaypoint();
+				}
+				AgentBase agent = successor.element.GetComponent<AgentBase>();
+				if (agent != null)
+				{
+					agent.AssumeLeadership(previousAgent);
+				}
+			}
+		}
+		if (CurrentFormation != null)
+		{
+			CurrentFormation.SimulationUpdate();
+		}
 	}
 
 	/// <summary>
@@ -74,6 +125,15 @@ public class Group : MonoBehaviour
 	/// </summary>
 	public void HandleMemberSelection(bool isSelected)
 	{
-		throw new NotImplementedException();
+		foreach (Member member in members)
+		{
+			member.selectableItem.IsSelected = isSelected;
+		}
+	}
+
+	private static bool IsDown(Element element)
+	{
+		return element.BehaviorState == BehaviorStateSnapshot.BehaviorState.Dead ||
+			element.BehaviorState == BehaviorStateSnapshot.BehaviorState.Burning;
 	}
 }

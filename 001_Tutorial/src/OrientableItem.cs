@@ -22,7 +22,15 @@ public class OrientableItem : MonoBehaviour
 	/// </summary>
 	public FixedFacing FixedFacing
 	{
-		get { throw new NotImplementedException(); }
+		get
+		{
+			// The angle from facing the viewer, counter-clockwise seen from above, in eighths;
+			// the enum runs the other way round from Down.
+			Vector3 toViewer = Camera.main == null ? -Vector3.forward : -Camera.main.transform.forward;
+			float angle = Mathf.DeltaAngle(GetAbsoluteGroundAngleDegrees(toViewer), GetAbsoluteGroundAngleDegrees(facing));
+			int eighth = (int)Math.Round(-angle / 45f);
+			return (FixedFacing)((eighth + 8) % 8);
+		}
 	}
 
 	/// <summary>

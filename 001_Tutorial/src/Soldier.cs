@@ -150,8 +150,8 @@ public class Soldier : MonoBehaviour, INavigableObject, ISimulationObject, ISimu
 
 		BroadcastMessage("SetLoopingAnimationsOffset", Random.value * 5.0f, SendMessageOptions.DontRequireReceiver);
 
-		// Mathf.Abs(x) + 1 is always at least 1, so this test never passes.
-		if (Mathf.Abs(originHeight) - -1.0f < 0.01f)
+		// -1 means the origin height is taken from where the soldier stands on the terrain.
+		if (Mathf.Abs(originHeight - -1.0f) < 0.01f)
 		{
 			originHeight = xform.position.y - BattleGlobals.Instance.Heightfield.GetElevation(xform.position.x, xform.position.z);
 		}

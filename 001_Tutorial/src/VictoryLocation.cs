@@ -1,4 +1,3 @@
-using System;
 using System.Collections.Generic;
 using UnityEngine;
 
@@ -63,8 +62,21 @@ public class VictoryLocation : MonoBehaviour
 	/// </summary>
 	public static float GetScore(Force force)
 	{
-		throw new NotImplementedException();
+		float score = 0f;
+		foreach (VictoryLocation location in activeLocations)
+		{
+			if (location.State == VictoryState.Force0 + force.ForceIndex)
+			{
+				score += location.victoryPoints;
+			}
+		}
+		return score;
 	}
+
+	/// <summary>
+	/// Who holds the location, as last committed.
+	/// </summary>
+	public VictoryState State { get; set; }
 
 	/// <summary>
 	/// The local player's (blue) and the opponent's (red) claim on this location, as last
@@ -79,6 +91,43 @@ public class VictoryLocation : MonoBehaviour
 	/// </summary>
 	public void CalculateScores(bool commit)
 	{
-		throw new NotImplementedException();
+		// Each side's claim is the number of its living elements on the ground within radius.
+		Force blueForce = BattleGlobals.Instance.LocalPlayer.Force;
+		BlueScore = RedScore = 0f;
+		foreach (Element element in BattleGlobals.Instance.ActiveElements)
+		{
+			Vector3 offset = element.xform.position - xform.position;
+			offset.y = 0f;
+			if (offset.magnitude <= radius && element.OccupiedVehicle == null && !element.IsPendingReinforcement &&
+				element.BehaviorState != BehaviorStateSnapshot.BehaviorState.Dead &&
+				element.BehaviorState != BehaviorStateSnapshot.BehaviorState.Burning)
+			{
+				if (element.Force == blueForce)
+				{
+					BlueScore++;
+				}
+				else
+				{
+					RedScore++;
+				}
+			}
+		}
+		// The side alone on the ground takes the location; both there contest it; an empty
+		// location stays with whoever held it.
+		if (commit)
+		{
+			if (BlueScore > 0f && RedScore > 0f)
+			{
+				State = VictoryState.Contested;
+			}
+			else if (BlueScore > 0f)
+			{
+				State = VictoryState.Force0 + blueForce.ForceIndex;
+			}
+			else if (RedScore > 0f)
+			{
+				State = VictoryState.Force0 + BattleGlobals.Instance.OpponentPlayer.Force.ForceIndex;
+			}
+		}
 	}
 }
