@@ -66,7 +66,7 @@ public static class BattleScene
 
 		Button (lowerCenter, "PlaybackButton", "PauseButton", "Play/Pause");
 		Label (lowerCenter, "ProgressText", "");
-		Label (lowerCenter, "SavedGameText", "Game saved");
+		Label (lowerCenter, "SavedGameText", "Game saved").gameObject.AddComponent<TimedDisabler> ().delay = 3f;
 		gui.mainPrompt = Label (lowerCenter, "MainPrompt", "Calculating the turn");
 		gui.quoteText = Label (lowerCenter, "QuoteText", "");
 		gui.timeSlider = Child (lowerCenter, "TimeSlider").AddComponent<UISlider> ();
@@ -201,12 +201,13 @@ public static class BattleScene
 		return label;
 	}
 
-	// A button: its sprite, the adapter that turns NGUI taps into events, and a caption "<name>Text".
+	// A button: its sprite, its caption (so the screen lists it under the name a user taps) and the adapter
+	// that turns NGUI taps into events.
 	static UIButtonAdapter Button (GameObject parent, string name, string sprite, string caption)
 	{
 		GameObject go = Child (parent, name);
 		go.AddComponent<UISprite> ().spriteName = sprite;
-		Label (go, name + "Text", caption);
+		go.AddComponent<UILabel> ().text = caption;
 		return go.AddComponent<UIButtonAdapter> ();
 	}
 }

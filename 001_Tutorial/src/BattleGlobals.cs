@@ -66,6 +66,7 @@ public class BattleGlobals : MonoBehaviour
 	private List<AgentBase> agents = new List<AgentBase>();
 	private List<CmPlayer> players = new List<CmPlayer>();
 	private int nextSimulationObjectId = 1;
+	private bool hasDeployed;
 	private bool isSimulating;
 	private int simulationFrame;
 	private float turnStartTime;
@@ -100,18 +101,25 @@ public class BattleGlobals : MonoBehaviour
 		}
 		Conductor.CanSurrender = FindObjectsOfType(typeof(Tutorial)).Length == 0;
 		CameraController.OnIntroComplete += BattleGUI.HandleIntroComplete;
-		SetPhase(Phase.Setup);
-		Broadcast("InitializeScenario");
-		Conductor.InitializeAgents();
-		foreach (AgentBase agent in agents)
-		{
-			agent.Setup();
-		}
 	}
 
 	void Update()
 	{
-		if (CurrentPhase == Phase.Calculation)
+		if (!hasDeployed)
+		{
+			// After every Start (groups gather their members there, the GUI hooks the phase
+			// changes), and before any other Update: setup begins, the units take their places, and
+			// the computer's agents initialize and deploy by their plan.
+			hasDeployed = true;
+			SetPhase(Phase.Setup);
+			Broadcast("InitializeScenario");
+			Conductor.InitializeAgents();
+			foreach (AgentBase agent in agents)
+			{
+				agent.Setup();
+			}
+		}
+		else if (CurrentPhase == Phase.Calculation)
 		{
 			UpdateCalculation();
 		}

@@ -217,7 +217,7 @@ public class CameraController : MonoBehaviour
 		}
 		if (element.PendingCommand == Command.Target)
 		{
-			element.OrderedTarget = null;
+			element.ClearOrderedTarget();
 			element.OrderedTargetPos = point;
 		}
 		else
@@ -437,6 +437,7 @@ public class CameraController : MonoBehaviour
 		{
 			if (item != null && prompting.PendingCommand == Command.Target && item.element.playerId != prompting.playerId)
 			{
+				prompting.ClearOrderedTarget();
 				prompting.OrderedTarget = item.gameObject;
 				prompting.PendingCommand = Command.DoNothing;
 			}
