@@ -145,12 +145,12 @@ public static class Program
 		return SplashGUIGlobals.Instance == null || Math.Abs (go.transform.position.x) < 2;
 	}
 
-	// Frames until two in a row find the menu done sliding and no scene it loads still on the way.
+	// Frames until two in a row find the menu up and done sliding, and no scene it loads still on the way.
 	static bool Settle (bool delivered)
 	{
 		for (int i = 0, calm = 0; i < WaitLimit && calm < 2 && !Engine.QuitRequested; i++) {
 			Engine.Frame ();
-			bool busy = SplashGUIGlobals.Instance != null && SplashGUIGlobals.Instance.IsTransitioning || Application.loadedLevelName == "Transition";
+			bool busy = SplashGUIGlobals.Instance != null && (SplashGUIGlobals.Instance.IsTransitioning || !SplashGUIGlobals.Instance.HasInitialized) || Application.loadedLevelName == "Transition";
 			calm = busy ? 0 : calm + 1;
 		}
 		return delivered;
