@@ -30,7 +30,7 @@ public static class BattleScene
 		battle.BattleGUI = BuildGUI (battle);
 
 		// The battlefield, its buildings, zones and victory locations, and the two forces' units.
-		// battle.Heightfield = Units.Build (scene);
+		battle.Heightfield = Units.Build (scene);
 	}
 
 	static BattleGUI BuildGUI (BattleGlobals battle)

@@ -51,6 +51,11 @@ public class Element : MonoBehaviour, ISimulator
 	/// Suppression lost per second of simulation time.
 	/// </summary>
 	public float suppressionRecoveryRate = 0.05f;
+	/// <summary>
+	/// The unit's icon on the battle GUI: a tap selects the unit (or picks it as the point of a
+	/// pending order), a double tap opens its orders.
+	/// </summary>
+	public UIButtonAdapter icon;
 
 	private Group group;
 	private BillboardAnimationManager billboardAnimationManager;
@@ -74,32 +79,57 @@ public class Element : MonoBehaviour, ISimulator
 
 	void Start()
 	{
-		// The unit belongs to the player who commands its force.
-		if (BattleGlobals.Instance != null)
-		{
-			foreach (CmPlayer player in BattleGlobals.Instance.Players)
-			{
-				if (player.Force == Force)
-				{
-					playerId = player.Id;
-				}
-			}
-		}
-		// The setup drag picks the unit by the same collider as selection.
+		// The setup drag picks the unit by its selection collider and its icon.
 		SetupPositioner positioner = GetComponent<SetupPositioner>();
 		SelectableItem selectableItem = GetComponent<SelectableItem>();
 		if (positioner != null && selectableItem != null && selectableItem.selectionCollider != null)
 		{
 			positioner.SelectionCollider = selectableItem.selectionCollider;
 		}
+		if (icon != null)
+		{
+			icon.OwnerElement = this;
+			icon.OnButtonTapped += HandleIconTapped;
+			icon.OnButtonDoubleTapped += HandleIconDoubleTapped;
+			if (positioner != null)
+			{
+				positioner.SelectionIcon = icon.GetComponent<UISprite>();
+			}
+		}
 	}
 
+	/// <summary>
+	/// The icon shows where the icon arranger left it, over the unit as last seen.
+	/// </summary>
 	void Update()
 	{
+		if (icon != null)
+		{
+			Vector3 iconPos = BattleGlobals.Instance.BattleGUI.nguiCamera.ViewportToWorldPoint(IconViewportPos);
+			iconPos.z = 0f;
+			icon.transform.position = iconPos;
+			if (icon.gameObject.activeSelf != IsIconVisible)
+			{
+				icon.gameObject.SetActive(IsIconVisible);
+			}
+		}
 		Camera camera = Camera.main;
 		if (camera != null)
 		{
 			IconViewportPos = camera.WorldToViewportPoint(xform.TransformPoint(aimPoint) + Vector3.up * 3f);
+		}
+	}
+
+	private void HandleIconTapped()
+	{
+		CameraController cameraController = BattleGlobals.Instance.CameraController;
+		if (cameraController.IsPrompting)
+		{
+			cameraController.HandlePromptPointPicked(xform.position);
+		}
+		else if (playerId == BattleGlobals.Instance.LocalPlayer.Id)
+		{
+			BattleGlobals.Instance.SelectionManager.ToggleSelectSingle(GetComponent<SelectableItem>());
 		}
 	}
 
