@@ -150,6 +150,7 @@ public class BattleGlobals : MonoBehaviour
 		Instance = null;
 		AgentBase.currentScriptedPlan = -1;
 		SelectableItem.AreCommandsLocked = false;
+		SelectableItem.ActiveSelectableItems.Clear();
 		Conductor.CanSurrender = true;
 	}
 

@@ -75,7 +75,7 @@ public class CameraController : MonoBehaviour
 	}
 
 	/// <summary>
-	/// The view opens over the local player's units, looking toward the enemy's.
+	/// The view opens over the local player's units on the map, looking toward the enemy's.
 	/// </summary>
 	void Start()
 	{
@@ -83,6 +83,10 @@ public class CameraController : MonoBehaviour
 		int numOwn = 0, numEnemy = 0;
 		foreach (Element element in BattleGlobals.Instance.ActiveElements)
 		{
+			if (element.GetComponent<SelectableItem>() == null)
+			{
+				continue;
+			}
 			if (element.playerId == BattleGlobals.Instance.LocalPlayer.Id)
 			{
 				own += element.xform.position;
