@@ -206,8 +206,15 @@ public class BattleGlobals : MonoBehaviour
 		get { return turnsRemaining * TurnLength - SimulationTimeElapsed; }
 	}
 
+	/// <summary>
+	/// While the other side is awaited, the progress prompt says so.
+	/// </summary>
 	private void SetPhase(Phase phase)
 	{
+		if (phase == Phase.WaitingForNetwork || CurrentPhase == Phase.WaitingForNetwork)
+		{
+			BattleGUI.SetProgressPrompt(phase == Phase.WaitingForNetwork ? LocalizationManager.Instance.GetString("WaitingForPlayers") : string.Empty);
+		}
 		CurrentPhase = phase;
 		if (OnPhaseChanged != null)
 		{
