@@ -257,7 +257,7 @@ public class BattleGlobals : MonoBehaviour
 	private void EnterOrders()
 	{
 		PlaybackTime = TurnLength;
-		HasLocalPlayerOrdered = hasOpponentOrdered = false;
+		HasLocalPlayerOrdered = false;
 		SetPhase(Phase.Orders);
 	}
 
@@ -389,6 +389,7 @@ public class BattleGlobals : MonoBehaviour
 	private void StartSimulation()
 	{
 		isSimulating = true;
+		hasOpponentOrdered = false;
 		simulationFrame = 0;
 		SimulationTimeElapsed = 0;
 		turnStartTime = SimulationTimeTotal;
