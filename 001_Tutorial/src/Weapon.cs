@@ -170,6 +170,8 @@ public class Weapon : MonoBehaviour, ISimulator {
 		}
 		
 		AssignComponents(owningElement.gameObject.GetComponentsInChildren<ElementComponent>());
+		// The first turn's playback starts from the ammunition the weapon begins with.
+		StoreMunitionTurnStartNumRemainings();
 		
 		BattleGlobals.Instance.OnPhaseChanged += delegate(BattleGlobals.Phase a) {
 			// At the start of each Orders phase the ammo counts are stored as the playback
