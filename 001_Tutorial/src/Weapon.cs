@@ -174,9 +174,9 @@ public class Weapon : MonoBehaviour, ISimulator {
 		StoreMunitionTurnStartNumRemainings();
 		
 		BattleGlobals.Instance.OnPhaseChanged += delegate(BattleGlobals.Phase a) {
-			// At the start of setup and of each Orders phase the ammo counts are stored as the
-			// playback baseline, and last turn's launches are dropped.
-			if (BattleGlobals.Instance.CurrentPhase == BattleGlobals.Phase.Orders || BattleGlobals.Instance.CurrentPhase == BattleGlobals.Phase.Setup) {
+			// At the start of each Orders phase the ammo counts are stored as the playback
+			// baseline, and last turn's launches are dropped.
+			if (BattleGlobals.Instance.CurrentPhase == BattleGlobals.Phase.Orders) {
 				StoreMunitionTurnStartNumRemainings();
 				launches.Clear();
 			}
