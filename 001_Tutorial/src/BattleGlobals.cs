@@ -150,6 +150,7 @@ public class BattleGlobals : MonoBehaviour
 		Instance = null;
 		AgentBase.currentScriptedPlan = -1;
 		SelectableItem.AreCommandsLocked = false;
+		SelectableItem.ActiveSelectableItems.Clear();
 		Conductor.CanSurrender = true;
 	}
 
@@ -205,8 +206,15 @@ public class BattleGlobals : MonoBehaviour
 		get { return turnsRemaining * TurnLength - SimulationTimeElapsed; }
 	}
 
+	/// <summary>
+	/// While the other side is awaited, the progress prompt says so.
+	/// </summary>
 	private void SetPhase(Phase phase)
 	{
+		if (phase == Phase.WaitingForNetwork || CurrentPhase == Phase.WaitingForNetwork)
+		{
+			BattleGUI.SetProgressPrompt(phase == Phase.WaitingForNetwork ? LocalizationManager.Instance.GetString("WaitingForPlayers") : string.Empty);
+		}
 		CurrentPhase = phase;
 		if (OnPhaseChanged != null)
 		{
@@ -249,7 +257,7 @@ public class BattleGlobals : MonoBehaviour
 	private void EnterOrders()
 	{
 		PlaybackTime = TurnLength;
-		HasLocalPlayerOrdered = hasOpponentOrdered = false;
+		HasLocalPlayerOrdered = false;
 		SetPhase(Phase.Orders);
 	}
 
@@ -381,6 +389,7 @@ public class BattleGlobals : MonoBehaviour
 	private void StartSimulation()
 	{
 		isSimulating = true;
+		hasOpponentOrdered = false;
 		simulationFrame = 0;
 		SimulationTimeElapsed = 0;
 		turnStartTime = SimulationTimeTotal;
