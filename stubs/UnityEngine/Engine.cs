@@ -1,6 +1,6 @@
 // Control surface of the engine stand-in for the start program and tests (not Unity API):
 //   Frame()                  one frame: pending Starts, Update, coroutines, LateUpdate, end-of-frame Destroys and level load; then Time advances by Time.deltaTime.
-//   Reset(seed)              forgets every object (a kept reference then compares equal to null), coroutine and pending load; Time, Input, Random (seeded), loadedLevelName, Screen.orientation, QuitRequested and the PlayerPrefs cache start afresh (SceneBuilder stays).
+//   Reset(seed)              destroys every object as a level load would (OnDisable, OnDestroy), forgets it (a kept reference then compares equal to null), coroutine and pending load; Time, Input, Random (seeded), loadedLevelName, Screen.orientation, QuitRequested and the PlayerPrefs cache start afresh (SceneBuilder stays).
 //   BeginScene(), EndScene() while a scene is built, AddComponent, SetActive and Instantiate defer Awake and OnEnable (inspector fields can still be set);
 //                            EndScene runs the Awake of every active object, then OnEnable; Starts come at the next Frame, before the first Update.
 //   SceneBuilder             set by the start program. LoadScene(name), and Application.LoadLevel/LoadLevelAsync at the end of the frame, destroy every object
@@ -32,6 +32,7 @@ namespace UnityEngine {
 		public static Exception LastException;
 
 		public static void Reset(int seed = 0) {
+			foreach (GameObject go in objects.ToArray()) if (go.transform.parent == null) DestroyNow(go);
 			foreach (GameObject go in objects) foreach (Object o in go.components.Append<Object>(go)) o.destroyed = true;
 			objects.Clear(); colliders.Clear(); cameras.Clear(); destroyQueue.Clear(); coroutines.Clear();
 			building = 0; pendingLevel = null; pendingLoad = null; QuitRequested = false; LastException = null;
