@@ -108,6 +108,8 @@ public static class Program
 			Engine.Frame ();
 			Engine.SetKey (key, false);
 			return Settle (true);
+		case "keyboard":
+			return Settle (Engine.SubmitKeyboard (rest));
 		case "wait":
 			Wait (words [1]);
 			return true;
@@ -225,6 +227,10 @@ public static class Program
 				return Settle (true);
 			}
 			Engine.Frame ();
+			// Online, the other side plays in real time: each frame waits a moment for it.
+			if (Globals.Instance.ConnectionType != CombatMissionCommon.ConnectionType.None) {
+				System.Threading.Thread.Sleep (1);
+			}
 		}
 		Console.WriteLine ("(never shown: " + text + ")");
 		return false;

@@ -74,6 +74,7 @@ public class BattleGlobals : MonoBehaviour
 	private int blueForceRoundsFired;
 	private int redForceRoundsFired;
 	private List<ExplosionSnapshot> explosions = new List<ExplosionSnapshot>();
+	private Dictionary<Element, byte[]> sentOrders = new Dictionary<Element, byte[]>();
 
 	public static BattleGlobals Instance { get; private set; }
 
@@ -139,6 +140,10 @@ public class BattleGlobals : MonoBehaviour
 				}
 			}
 			ApplySurrender();
+		}
+		else if (CurrentPhase == Phase.Realtime && IsOnline)
+		{
+			SendOrders(true);
 		}
 	}
 
@@ -231,6 +236,7 @@ public class BattleGlobals : MonoBehaviour
 		if (CurrentPhase == Phase.Setup && Globals.Instance.IsRealtime)
 		{
 			Broadcast("HandleOrdersPhaseComplete");
+			SendOrders(false);
 			StartSimulation();
 			SetPhase(Phase.Realtime);
 		}
@@ -244,6 +250,7 @@ public class BattleGlobals : MonoBehaviour
 			else
 			{
 				HasLocalPlayerOrdered = true;
+				SendOrders(false);
 				NetworkManager.Instance.Network.SendMessage(new AllTurnOrdersMessage());
 				SetPhase(Globals.Instance.IsHost && hasOpponentOrdered ? Phase.Calculation : Phase.WaitingForNetwork);
 			}
@@ -451,7 +458,7 @@ public class BattleGlobals : MonoBehaviour
 		results.NumTurnsRemaining = turnsRemaining;
 		foreach (Element element in activeElements)
 		{
-			results.ElementStatuses.Add(new ElementStatusDTO { SimulationObjectId = element.SimulationObjectId, CurrentWaypointIndex = (short)element.CurrentWaypointIndex });
+			results.ElementStatuses.Add(new ElementStatusDTO { SimulationObjectId = element.SimulationObjectId, CurrentWaypointIndex = (short)(element.NumberOfWaypoints == 0 ? -1 : element.CurrentWaypointIndex) });
 			if (element.OccupiedVehicle != null || element.OccupiedBuilding != null)
 			{
 				results.ElementOccupations.Add(new ElementOccupationDTO {
@@ -741,14 +748,25 @@ public class BattleGlobals : MonoBehaviour
 		NetworkBase network = NetworkManager.Instance.Network;
 		network.AddMessageHandler(typeof(AllTurnOrdersMessage), msg => {
 			hasOpponentOrdered = true;
-			if (Globals.Instance.IsHost && HasLocalPlayerOrdered)
+			if (Globals.Instance.IsHost && CurrentPhase == Phase.WaitingForNetwork)
 			{
 				SetPhase(Phase.Calculation);
 			}
 		});
 		network.AddMessageHandler(typeof(OrdersMessage), msg => {
 			OrdersMessage orders = (OrdersMessage)msg;
-			WithElement(orders.SimulationObjectId, e => e.AddWaypoint((Command)orders.OrderType, new Vector3(orders.LocationX, orders.LocationY, orders.LocationZ), orders.Sequence == 0, false));
+			WithElement(orders.SimulationObjectId, e => {
+				if (orders.LocationX > 0f)
+				{
+					e.xform.position = new Vector3(orders.LocationX, orders.LocationY, orders.LocationZ);
+					e.BroadcastMessage("HandleManuallyRepositioned", SendMessageOptions.DontRequireReceiver);
+				}
+				e.IsHiding = orders.OrderType == (byte)Command.Hide;
+			});
+		});
+		network.AddMessageHandler(typeof(OccupationMessage), msg => {
+			OccupationMessage occupation = (OccupationMessage)msg;
+			WithElement(occupation.SimulationObjectId, e => Occupy(e, occupation.IsBuilding ? 0 : occupation.OccupiedObjectId, occupation.IsBuilding ? occupation.OccupiedObjectId : 0));
 		});
 		network.AddMessageHandler(typeof(MultiOrdersMessage), msg => {
 			MultiOrdersMessage orders = (MultiOrdersMessage)msg;
@@ -769,10 +787,11 @@ public class BattleGlobals : MonoBehaviour
 		network.AddMessageHandler(typeof(TargetPositionMessage), msg => WithElement(((TargetPositionMessage)msg).SimulationObjectId, e => e.OrderedTargetPos = ((TargetPositionMessage)msg).targetPos));
 		network.AddMessageHandler(typeof(TurnCalculatedMessage), msg => {
 			PlayTurnRecord((TurnCalculatedMessage)msg);
+			ApplySimResults(((TurnCalculatedMessage)msg).SimResultsMsg);
 			ApplySurrender();
 			BeginPlayback();
 		});
-		network.AddMessageHandler(typeof(SimResultsMessage), msg => turnsRemaining = ((SimResultsMessage)msg).NumTurnsRemaining);
+		network.AddMessageHandler(typeof(SimResultsMessage), msg => ApplySimResults((SimResultsMessage)msg));
 		network.AddMessageHandler(typeof(SurrenderMessage), msg => {
 			GetPlayer(((SurrenderMessage)msg).PlayerId).WantsSurrender = true;
 			ApplySurrender();
@@ -800,6 +819,105 @@ public class BattleGlobals : MonoBehaviour
 			WithWeapon(shot.SimulationObjectId, shot.WeaponId, w => w.Shoot(shot.position, w.GetMunition(shot.MunitionId), shot.velocity, 10f));
 		});
 		network.AddMessageHandler(typeof(VoiceMessage), msg => WithElement(((VoiceMessage)msg).SimulationObjectId, e => e.GetComponent<Soldier>().PlayVoiceClip(((VoiceMessage)msg).VoiceSnapshotType)));
+	}
+
+	/// <summary>
+	/// A client's orders for each of its units go to the host, which calculates: its stance (and in
+	/// setup where it was placed), its waypoints from the current one on, its target, and the
+	/// vehicle or building it occupies. At the end of a turn all go, so that the host's waypoint
+	/// index counts from the client's; in real time a unit's orders go when they change.
+	/// </summary>
+	private void SendOrders(bool onlyChanged)
+	{
+		if (!IsOnline || Globals.Instance.IsHost)
+		{
+			return;
+		}
+		foreach (Element e in activeElements.Where(e => e != null && e.playerId == LocalPlayer.Id))
+		{
+			ushort id = (ushort)e.SimulationObjectId;
+			Vector3 placed = CurrentPhase == Phase.Setup ? e.xform.position : new Vector3(-1f, -1f, -1f);
+			MultiOrdersMessage waypoints = new MultiOrdersMessage { SimulationObjectId = id };
+			foreach (Waypoint waypoint in e.Waypoints.Skip(e.CurrentWaypointIndex))
+			{
+				waypoints.LocationX.Add(waypoint.xform.position.x);
+				waypoints.LocationY.Add(waypoint.xform.position.y);
+				waypoints.LocationZ.Add(waypoint.xform.position.z);
+				waypoints.OrderType.Add((byte)waypoint.command);
+				waypoints.DestinationBuildingId.Add((ushort)(waypoint.destinationBuilding == null ? 0 : waypoint.destinationBuilding.id));
+				waypoints.DestinationVehicleId.Add((ushort)(waypoint.destinationVehicle == null ? 0 : waypoint.destinationVehicle.Element.SimulationObjectId));
+				waypoints.PauseTime.Add(0f);
+			}
+			Building targetBuilding = e.OrderedTarget == null ? null : e.OrderedTarget.GetComponent<Building>();
+			NetworkMessage[] orders = {
+				new OrdersMessage { SimulationObjectId = id, PlayerId = (byte)LocalPlayer.Id, OrderType = (byte)(e.IsHiding ? Command.Hide : Command.DoNothing), LocationX = placed.x, LocationY = placed.y, LocationZ = placed.z },
+				waypoints,
+				new TargetObjectMessage { SimulationObjectId = id, TargetObjectId = (ushort)(e.OrderedTargetElement == null ? 0 : e.OrderedTargetElement.SimulationObjectId), TargetBuildingId = (ushort)(targetBuilding == null ? 0 : targetBuilding.id) },
+				new TargetPositionMessage { SimulationObjectId = id, targetPos = e.OrderedTargetPos },
+				new OccupationMessage { SimulationObjectId = id, OccupiedObjectId = e.OccupiedVehicle != null ? e.OccupiedVehicle.Element.SimulationObjectId : e.OccupiedBuilding != null ? e.OccupiedBuilding.id : 0, IsBuilding = e.OccupiedBuilding != null }
+			};
+			byte[] bytes = orders.SelectMany(m => m.Serialize()).ToArray();
+			byte[] sent;
+			if (!onlyChanged || !sentOrders.TryGetValue(e, out sent) || !sent.SequenceEqual(bytes))
+			{
+				sentOrders[e] = bytes;
+				foreach (NetworkMessage order in orders)
+				{
+					NetworkManager.Instance.Network.SendMessage(order);
+				}
+			}
+		}
+	}
+
+	/// <summary>
+	/// The host's end of a turn on the client: how far each unit got along the waypoints sent to
+	/// the host (-1: past the last), the vehicle or building it occupies, and the turns left.
+	/// </summary>
+	private void ApplySimResults(SimResultsMessage results)
+	{
+		turnsRemaining = results.NumTurnsRemaining;
+		foreach (ElementStatusDTO status in results.ElementStatuses)
+		{
+			WithElement(status.SimulationObjectId, e => {
+				for (int i = 0; (i < status.CurrentWaypointIndex || status.CurrentWaypointIndex < 0) && e.NumberOfWaypoints > 0; i++)
+				{
+					e.AdvanceWaypoint();
+				}
+			});
+		}
+		foreach (Element element in activeElements.Where(e => e != null))
+		{
+			ElementOccupationDTO occupation = results.ElementOccupations.FirstOrDefault(o => o.SimulationObjectId == element.SimulationObjectId);
+			Occupy(element, occupation == null ? 0 : occupation.OccupiedVehicleId, occupation == null ? 0 : occupation.OccupiedBuildingId);
+		}
+	}
+
+	/// <summary>
+	/// Puts the unit in the vehicle or the building (by id, 0 for none) the other side has it in.
+	/// </summary>
+	private void Occupy(Element element, int vehicleId, int buildingId)
+	{
+		Element carrier = FindElement(vehicleId);
+		Vehicle vehicle = carrier == null ? null : carrier.GetComponent<Vehicle>();
+		if (element.OccupiedVehicle != vehicle)
+		{
+			if (element.OccupiedVehicle != null)
+			{
+				element.OccupiedVehicle.Disembark(element);
+			}
+			if (vehicle != null)
+			{
+				vehicle.Embark(element);
+			}
+		}
+		Building building = buildings.FirstOrDefault(b => buildingId != 0 && b.id == buildingId);
+		if (element.OccupiedBuilding != building)
+		{
+			if (building == null)
+				element.UnoccupyBuilding();
+			else
+				element.OccupyBuilding(building);
+		}
 	}
 
 	private void WithElement(int simulationObjectId, Action<Element> action)

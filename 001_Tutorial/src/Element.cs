@@ -354,6 +354,11 @@ public class Element : MonoBehaviour, ISimulator
 		get { return waypoints.Count > 0 ? waypoints[waypoints.Count - 1] : null; }
 	}
 
+	public IEnumerable<Waypoint> Waypoints
+	{
+		get { return waypoints; }
+	}
+
 	public int NumberOfWaypoints
 	{
 		get { return waypoints.Count; }

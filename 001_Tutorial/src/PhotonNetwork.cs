@@ -181,7 +181,11 @@ public class PhotonNetwork : NetworkBase
 	Hashtable BuildRoomProps(int scenarioId, PlayerSkillLevel skillLevel, PlayerStyle style, int forceIndex)
 	{
 		Hashtable props = new Hashtable();
-		props.Add("ScenarioId", scenarioId);
+		// Any scenario looks for a room on every scenario.
+		if (scenarioId != (int)ScenarioManager.ScenarioId.Any)
+		{
+			props.Add("ScenarioId", scenarioId);
+		}
 		props.Add("PlayerSkillLevel", skillLevel);
 		props.Add("PlayerStyle", style);
 		return props;
@@ -220,6 +224,11 @@ public class PhotonNetwork : NetworkBase
 	void CreateRoom(int scenarioId, PlayerSkillLevel skillLevel, PlayerStyle style, int forceIndex, Action<bool, string> handler)
 	{	
 		UnityEngine.Debug.Log("Creating room");
+		// A room is made on one scenario: for Any, the host picks one it may play.
+		while (scenarioId == (int)ScenarioManager.ScenarioId.Any || !ScenarioManager.IsLicensed((ScenarioManager.ScenarioId)scenarioId))
+		{
+			scenarioId = (int)SplashGUIGlobals.Instance.ScenarioManager.RandomScenarioId;
+		}
 		// An empty name leaves naming to the server. The room is visible and open so others can
 		// join, and it holds at most two players.
 		if (!client.OpCreateRoom(string.Empty, true, true, 2 ,BuildRoomProps(scenarioId, skillLevel, style, forceIndex), lobbyVisibleProps))
@@ -239,9 +248,10 @@ public class PhotonNetwork : NetworkBase
 		bool connected = false;
 		
 		// Players are rebuilt from the room only when both are present. The local player is found
-		// by comparing player ids.
+		// by comparing player ids. Both play the room's scenario.
 		if (client.CurrentRoom != null && client.CurrentRoom.PlayerCount == 2)
 		{
+			Globals.Instance.SelectedScenarioId = (ScenarioManager.ScenarioId)(int)client.CurrentRoom.CustomProperties["ScenarioId"];
 			Globals.Instance.ClearPlayers();
 			foreach (KeyValuePair<int, ExitGames.Client.Photon.LoadBalancing.Player> photonPlayer in client.CurrentRoom.Players)
 			{

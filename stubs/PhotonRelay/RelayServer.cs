@@ -13,7 +13,7 @@ namespace PhotonRelay
 {
 	/// <summary>
 	/// Keeps rooms of at most two players with their properties. Join-random enters an open, visible room
-	/// with a free place whose properties equal the expected ones; create makes a new room. Members hear
+	/// with a free place that has the expected properties; create makes a new room. Members hear
 	/// of each other's joins and leaves, and each event's payload goes unread to the other members.
 	/// </summary>
 	public class RelayServer
@@ -160,9 +160,9 @@ namespace PhotonRelay
 			}
 		}
 
-		static bool SameProperties(Table a, Table b)
+		static bool SameProperties(Table room, Table expected)
 		{
-			return a.Count == b.Count && a.All(entry => b.TryGetValue(entry.Key, out object value) && Equals(entry.Value, value));
+			return expected.All(entry => room.TryGetValue(entry.Key, out object value) && Equals(entry.Value, value));
 		}
 
 		void Leave(Peer peer)
