@@ -162,6 +162,8 @@ public static class Units
 		}
 		Selectable (go, 1.5f, 1f);
 		go.AddComponent<SetupPositioner> ();
+		go.AddComponent<DeadReckoner> ();
+		go.AddComponent<DeadReckonBroadcaster> ();
 		return go;
 	}
 
@@ -202,6 +204,8 @@ public static class Units
 		}
 		Selectable (go, 4f, 1.5f);
 		go.AddComponent<SetupPositioner> ();
+		go.AddComponent<DeadReckoner> ();
+		go.AddComponent<DeadReckonBroadcaster> ();
 		ArmorAgent agent = go.AddComponent<ArmorAgent> ();
 		agent.behaviorTree = behaviorTree;
 		agent.scriptedWaypoints = new List<ScriptedWaypoint> ();

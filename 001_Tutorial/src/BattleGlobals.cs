@@ -75,6 +75,7 @@ public class BattleGlobals : MonoBehaviour
 	private int redForceRoundsFired;
 	private List<ExplosionSnapshot> explosions = new List<ExplosionSnapshot>();
 	private Dictionary<Element, byte[]> sentOrders = new Dictionary<Element, byte[]>();
+	private Dictionary<Element, int> sentWaypointIndex = new Dictionary<Element, int>();
 
 	public static BattleGlobals Instance { get; private set; }
 
@@ -134,6 +135,10 @@ public class BattleGlobals : MonoBehaviour
 			if (simulationFrame == FramesPerTurn)
 			{
 				EndSimulation();
+				if (IsOnline)
+				{
+					NetworkManager.Instance.Network.SendMessage(CurrentTurnRecord.SimResultsMsg);
+				}
 				if (turnsRemaining > 0)
 				{
 					StartSimulation();
@@ -141,8 +146,14 @@ public class BattleGlobals : MonoBehaviour
 			}
 			ApplySurrender();
 		}
-		else if (CurrentPhase == Phase.Realtime && IsOnline)
+		else if (CurrentPhase == Phase.Realtime && IsOnline && !Globals.Instance.IsHost)
 		{
+			// The client's clock runs on to the host's next minute; its units move by the host's
+			// messages.
+			if (!IsRealTimePaused && turnsRemaining > 0)
+			{
+				SimulationTimeElapsed = Math.Min(SimulationTimeElapsed + Time.deltaTime, TurnLength);
+			}
 			SendOrders(true);
 		}
 	}
@@ -861,6 +872,7 @@ public class BattleGlobals : MonoBehaviour
 			if (!onlyChanged || !sentOrders.TryGetValue(e, out sent) || !sent.SequenceEqual(bytes))
 			{
 				sentOrders[e] = bytes;
+				sentWaypointIndex[e] = e.CurrentWaypointIndex;
 				foreach (NetworkMessage order in orders)
 				{
 					NetworkManager.Instance.Network.SendMessage(order);
@@ -870,16 +882,20 @@ public class BattleGlobals : MonoBehaviour
 	}
 
 	/// <summary>
-	/// The host's end of a turn on the client: how far each unit got along the waypoints sent to
-	/// the host (-1: past the last), the vehicle or building it occupies, and the turns left.
+	/// The host's end of a turn (in real time, of a minute) on the client: how far each unit got
+	/// along the waypoints last sent to the host (-1: past the last), the vehicle or building it
+	/// occupies, and the turns left.
 	/// </summary>
 	private void ApplySimResults(SimResultsMessage results)
 	{
 		turnsRemaining = results.NumTurnsRemaining;
+		SimulationTimeElapsed = 0;
 		foreach (ElementStatusDTO status in results.ElementStatuses)
 		{
 			WithElement(status.SimulationObjectId, e => {
-				for (int i = 0; (i < status.CurrentWaypointIndex || status.CurrentWaypointIndex < 0) && e.NumberOfWaypoints > 0; i++)
+				int sentIndex;
+				sentWaypointIndex.TryGetValue(e, out sentIndex);
+				while (e.NumberOfWaypoints > 0 && (status.CurrentWaypointIndex < 0 || e.CurrentWaypointIndex < sentIndex + status.CurrentWaypointIndex))
 				{
 					e.AdvanceWaypoint();
 				}
