@@ -230,7 +230,8 @@ public static class Program
 		return false;
 	}
 
-	// What the screen would show: the scene, the menu page or the battle phase, and the visible labels (a toggle's with its tick).
+	// What the screen would show: the scene, the menu page or the battle phase, the visible labels (a toggle's with its tick)
+	// and where the visible sliders stand.
 	public static List<string> ScreenLines ()
 	{
 		List<string> lines = new List<string> ();
@@ -245,6 +246,11 @@ public static class Program
 			if (label.enabled && label.gameObject.activeInHierarchy && label.alpha > 0 && !string.IsNullOrEmpty (label.text) && OnScreen (label.gameObject)) {
 				UIToggle toggle = label.GetComponent<UIToggle> ();
 				lines.Add (label.name + ": " + label.text.Replace ("\n", " ") + (toggle == null ? "" : toggle.value ? " [x]" : " [ ]"));
+			}
+		}
+		foreach (UISlider slider in UnityEngine.Object.FindObjectsOfType (typeof(UISlider)).OfType<UISlider> ()) {
+			if (slider.gameObject.activeInHierarchy && OnScreen (slider.gameObject)) {
+				lines.Add (slider.name + ": " + slider.value.ToString ("0.00", CultureInfo.InvariantCulture));
 			}
 		}
 		return lines;

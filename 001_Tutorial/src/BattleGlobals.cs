@@ -187,7 +187,7 @@ public class BattleGlobals : MonoBehaviour
 
 	public bool IsRealTimePaused { get; set; }
 
-	public int TurnNumber { get; private set; }
+	public int TurnNumber { get; set; }
 
 	public bool HasLocalPlayerOrdered { get; private set; }
 
@@ -248,7 +248,7 @@ public class BattleGlobals : MonoBehaviour
 				SetPhase(Globals.Instance.IsHost && hasOpponentOrdered ? Phase.Calculation : Phase.WaitingForNetwork);
 			}
 		}
-		else if (CurrentPhase == Phase.Playback && Globals.Instance.ReplayFilename == null)
+		else if (CurrentPhase == Phase.Playback && (Globals.Instance.ReplayFilename == null || Globals.Instance.IsResumingGame))
 		{
 			EnterOrders();
 		}
@@ -380,7 +380,7 @@ public class BattleGlobals : MonoBehaviour
 				CameraController.HandleExplosion(explosion.Position, explosion.ForceFactor);
 			}
 		}
-		if (PlaybackTime >= TurnLength && Globals.Instance.ReplayFilename == null)
+		if (PlaybackTime >= TurnLength && (Globals.Instance.ReplayFilename == null || Globals.Instance.IsResumingGame))
 		{
 			EnterOrders();
 		}

@@ -78,6 +78,8 @@ namespace UnityEngine {
 		public static AsyncOperation LoadLevelAsync(string levelName) { return Engine.RequestLevel(levelName); }
 		public static void Quit() { Engine.QuitRequested = true; }
 		public static string streamingAssetsPath { get { return Path.Combine(AppContext.BaseDirectory, "StreamingAssets"); } }
+		// The application's own data folder, the one that also keeps PlayerPrefs.
+		public static string persistentDataPath { get { return PlayerPrefs.Folder; } }
 		public static SystemLanguage systemLanguage { get { return SystemLanguage.English; } }
 		public static int targetFrameRate { get; set; }
 	}
@@ -85,7 +87,7 @@ namespace UnityEngine {
 	// Kept in <GAME_PREFS_DIR or ~/.game-prefs>/prefs.json, written at every change.
 	public static class PlayerPrefs {
 		static Dictionary<string, string> prefs;
-		static string Folder {
+		internal static string Folder {
 			get {
 				string dir = Environment.GetEnvironmentVariable("GAME_PREFS_DIR");
 				return string.IsNullOrEmpty(dir) ? Path.Combine(Environment.GetFolderPath(Environment.SpecialFolder.UserProfile), ".game-prefs") : dir;
