@@ -11,7 +11,7 @@ public static class BattleScene
 	public static void Build (string scene)
 	{
 		GameObject hub = new GameObject ("BattleGlobals");
-		// Before the hub, so that a watched or resumed game sets the sides before the players are made.
+		// Added before BattleGlobals, so that a watched or resumed game sets the sides before the players are made.
 		PlaybackManager playback = hub.AddComponent<PlaybackManager> ();
 		BattleGlobals battle = hub.AddComponent<BattleGlobals> ();
 		battle.PlaybackManager = playback;

@@ -59,7 +59,7 @@ public class PlaybackManager : MonoBehaviour
 
 	private bool isInBattle;
 	private bool isRecording;
-	private bool hasPlayedFile;
+	private bool isPlayingFile;
 	private TurnCalculatedMessage lastTurn;
 	private TurnCalculatedMessage pendingTurn;
 
@@ -93,12 +93,14 @@ public class PlaybackManager : MonoBehaviour
 	}
 
 	/// <summary>
-	/// The battle's manager is made before BattleGlobals, so a watched or resumed game gives the
-	/// local player its side and the computer its plan before the players and agents are made.
+	/// The battle's manager is made before BattleGlobals, so a local game being watched or resumed
+	/// gives the local player its side and the computer its plan before the players and agents are
+	/// made.
 	/// </summary>
 	void Awake()
 	{
-		if (GetComponent<BattleGlobals>() != null && Globals.Instance.ReplayFilename != null && Read(Globals.Instance.ReplayFilename, false, false) != null)
+		isPlayingFile = GetComponent<BattleGlobals>() != null && Globals.Instance.ConnectionType == ConnectionType.None && Globals.Instance.ReplayFilename != null && Read(Globals.Instance.ReplayFilename, false, false) != null;
+		if (isPlayingFile)
 		{
 			foreach (Force force in ForceManager.Instance.Forces)
 			{
@@ -114,7 +116,7 @@ public class PlaybackManager : MonoBehaviour
 	void Start()
 	{
 		isInBattle = BattleGlobals.Instance != null && BattleGlobals.Instance.PlaybackManager == this;
-		isRecording = isInBattle && Globals.Instance.ConnectionType == ConnectionType.None && (Globals.Instance.ReplayFilename == null || Globals.Instance.IsResumingGame && game != null);
+		isRecording = isInBattle && Globals.Instance.ConnectionType == ConnectionType.None && (Globals.Instance.ReplayFilename == null || Globals.Instance.IsResumingGame && isPlayingFile);
 		if (isRecording && Globals.Instance.ReplayFilename == null)
 		{
 			game = new Replay { when = DateTime.Now, filename = Path.Combine(Folder, DateTime.Now.ToString("yyyyMMdd-HHmmss-fff") + ".replay") };
@@ -133,9 +135,9 @@ public class PlaybackManager : MonoBehaviour
 			return;
 		}
 		BattleGlobals battle = BattleGlobals.Instance;
-		if (Globals.Instance.ReplayFilename != null && !hasPlayedFile && battle.CurrentPhase == BattleGlobals.Phase.Setup)
+		if (isPlayingFile && battle.CurrentPhase == BattleGlobals.Phase.Setup)
 		{
-			hasPlayedFile = true;
+			isPlayingFile = false;
 			PlayFile();
 		}
 		if (isRecording)

@@ -1,3 +1,4 @@
+using System;
 using System.Globalization;
 using System.IO;
 using System.Linq;
@@ -7,8 +8,15 @@ using Phase = BattleGlobals.Phase;
 
 namespace Game.Tests.Replay
 {
-	public class ReplayTests
+	public class ReplayTests : IDisposable
 	{
+		// The menu keeps the last game watched or resumed across scenes; the next test starts without it.
+		public void Dispose()
+		{
+			Globals.Instance.ReplayFilename = null;
+			Globals.Instance.IsResumingGame = false;
+		}
+
 		static BattleGlobals Battle
 		{
 			get { return BattleGlobals.Instance; }
@@ -77,7 +85,7 @@ namespace Game.Tests.Replay
 			// The slider spans both turns: three quarters in is the second turn's 30th second.
 			Play.Run("tap PlaybackButton", "slide TimeSlider 0.75", "wait 1");
 			Assert.True(FlatDistance(halfway, Able) < 0.01f);
-			Assert.True(Battle.ActiveElements.All(e => e.Tracker == null || e.Tracker.IsKnown()));
+			Assert.All(Battle.ActiveElements.Select(e => e.GetComponent<VisibilityManager>()).Where(v => v != null), v => Assert.True(v.IsVisible));
 
 			// It plays on past a turn's 60 seconds to the end of the game.
 			Play.Run("tap PlaybackButton", "wait 40s");
