@@ -10,8 +10,8 @@ using CombatMissionCommon;
 /// Saves a game as it is played, lists the saved games and replays, and reads one back to be
 /// watched or resumed. In the menu it sits beside ReplayGUI; in a battle, beside BattleGlobals.
 /// A game is a file in the Replays folder of the application's data: a header (see Save), then
-/// each calculated turn's record with its length in front, then the computer's progress along
-/// its scripted waypoints, agent by agent.
+/// each calculated turn's record with its length in front, the computer's progress along its
+/// scripted waypoints agent by agent, and the waypoints each unit has still to reach.
 /// </summary>
 public class PlaybackManager : MonoBehaviour
 {
@@ -56,6 +56,7 @@ public class PlaybackManager : MonoBehaviour
 	private TurnCalculatedMessage turns;
 	private MemoryStream turnBytes = new MemoryStream();
 	private Dictionary<int, List<ScriptedWaypointState>> waypointStates = new Dictionary<int, List<ScriptedWaypointState>>();
+	private List<MultiOrdersMessage> orders = new List<MultiOrdersMessage>();
 
 	private bool isInBattle;
 	private bool isRecording;
@@ -156,7 +157,8 @@ public class PlaybackManager : MonoBehaviour
 
 	/// <summary>
 	/// Feeds every recorded turn to the units at once. A replay is then watched from its start to
-	/// its end; a resumed game plays its last turn, then goes on with the next orders.
+	/// its end; a resumed game plays its last turn, then goes on with the next orders, each unit
+	/// on its way and the computer along its script as they were.
 	/// </summary>
 	private void PlayFile()
 	{
@@ -175,7 +177,7 @@ public class PlaybackManager : MonoBehaviour
 			battle.TurnNumber = turnCount;
 			foreach (KeyValuePair<int, List<ScriptedWaypointState>> saved in waypointStates)
 			{
-				Element element = battle.ActiveElements.FirstOrDefault(e => e != null && e.SimulationObjectId == saved.Key);
+				Element element = FindElement(saved.Key);
 				AgentBase agent = element == null ? null : element.GetComponent<AgentBase>();
 				if (agent != null)
 				{
@@ -190,8 +192,25 @@ public class PlaybackManager : MonoBehaviour
 					}
 				}
 			}
+			foreach (MultiOrdersMessage saved in orders)
+			{
+				Element element = FindElement(saved.SimulationObjectId);
+				if (element != null)
+				{
+					element.ClearWaypoints();
+					for (int i = 0; i < saved.OrderType.Count; i++)
+					{
+						element.AddWaypoint((Command)saved.OrderType[i], new Vector3(saved.LocationX[i], saved.LocationY[i], saved.LocationZ[i]), false, false);
+					}
+				}
+			}
 		}
 		battle.BeginPlayback();
+	}
+
+	private Element FindElement(int simulationObjectId)
+	{
+		return BattleGlobals.Instance.ActiveElements.FirstOrDefault(e => e != null && e.SimulationObjectId == simulationObjectId);
 	}
 
 	/// <summary>
@@ -230,6 +249,24 @@ public class PlaybackManager : MonoBehaviour
 			{
 				writer.Write(agent.Element.SimulationObjectId);
 				agent.Save(writer);
+			}
+			List<Element> moving = battle.ActiveElements.Where(e => e != null && e.NumberOfWaypoints > 0).ToList();
+			writer.Write(moving.Count);
+			foreach (Element element in moving)
+			{
+				// AddWaypoint finds a waypoint's building or vehicle again from its position.
+				MultiOrdersMessage waypoints = new MultiOrdersMessage { SimulationObjectId = (ushort)element.SimulationObjectId };
+				foreach (Waypoint waypoint in element.Waypoints.Skip(element.CurrentWaypointIndex))
+				{
+					waypoints.LocationX.Add(waypoint.xform.position.x);
+					waypoints.LocationY.Add(waypoint.xform.position.y);
+					waypoints.LocationZ.Add(waypoint.xform.position.z);
+					waypoints.OrderType.Add((byte)waypoint.command);
+					waypoints.DestinationBuildingId.Add(0);
+					waypoints.DestinationVehicleId.Add(0);
+					waypoints.PauseTime.Add(0f);
+				}
+				waypoints.Write(writer);
 			}
 		}
 	}
@@ -324,6 +361,13 @@ public class PlaybackManager : MonoBehaviour
 						states.Add(new ScriptedWaypointState { endTime = reader.ReadSingle(), hasBeenReached = reader.ReadBoolean() });
 					}
 					waypointStates[id] = states;
+				}
+				orders.Clear();
+				for (int count = reader.ReadInt32(); orders.Count < count; )
+				{
+					MultiOrdersMessage saved = new MultiOrdersMessage();
+					saved.Read(reader);
+					orders.Add(saved);
 				}
 				if (reader.BaseStream.Position != reader.BaseStream.Length)
 				{

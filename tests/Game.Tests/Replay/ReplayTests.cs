@@ -1,5 +1,4 @@
 using System;
-using System.Globalization;
 using System.IO;
 using System.Linq;
 using UnityEngine;
@@ -104,9 +103,9 @@ namespace Game.Tests.Replay
 			Play.Run("until phase Orders");
 			Assert.True(FlatDistance(end, Able) < 0.01f);
 
-			// The last turn is played and added to the same file, which is then finished: no longer
-			// offered under Load, still under Replays.
-			Play.Run(string.Format(CultureInfo.InvariantCulture, "dragground {0} {1} 250 200", end.x, end.z), "tap EndTurnButton", "until phase Playback", "until OkButton: OK", "tap OkButton");
+			// Able goes on to the crossroads in the last turn, which is added to the same file; the game
+			// is then finished: no longer offered under Load, still under Replays.
+			Play.Run("tap EndTurnButton", "until phase Playback", "until OkButton: OK", "tap OkButton");
 			Assert.True(FlatDistance(end, Able) > 5f);
 			Leave();
 			Play.Run("tap LoadButton");
