@@ -59,10 +59,7 @@ public class PlaybackManager : MonoBehaviour
 	private List<MultiOrdersMessage> orders = new List<MultiOrdersMessage>();
 
 	private bool isInBattle;
-	private bool isRecording;
 	private bool isPlayingFile;
-	private TurnCalculatedMessage lastTurn;
-	private TurnCalculatedMessage pendingTurn;
 
 	public static string Folder
 	{
@@ -112,46 +109,38 @@ public class PlaybackManager : MonoBehaviour
 	}
 
 	/// <summary>
-	/// A local game is recorded, a resumed one into the file it came from.
+	/// A local game is saved each time a calculated turn starts its playback (as BattleGUI tells
+	/// the player), a resumed one into the file it came from; the turns read from it are not
+	/// saved again.
 	/// </summary>
 	void Start()
 	{
-		isInBattle = BattleGlobals.Instance != null && BattleGlobals.Instance.PlaybackManager == this;
-		isRecording = isInBattle && Globals.Instance.ConnectionType == ConnectionType.None && (Globals.Instance.ReplayFilename == null || Globals.Instance.IsResumingGame && isPlayingFile);
-		if (isRecording && Globals.Instance.ReplayFilename == null)
+		BattleGlobals battle = BattleGlobals.Instance;
+		isInBattle = battle != null && battle.PlaybackManager == this;
+		if (isInBattle && Globals.Instance.ConnectionType == ConnectionType.None && (Globals.Instance.ReplayFilename == null || Globals.Instance.IsResumingGame && isPlayingFile))
 		{
-			game = new Replay { when = DateTime.Now, filename = Path.Combine(Folder, DateTime.Now.ToString("yyyyMMdd-HHmmss-fff") + ".replay") };
+			if (Globals.Instance.ReplayFilename == null)
+			{
+				game = new Replay { when = DateTime.Now, filename = Path.Combine(Folder, DateTime.Now.ToString("yyyyMMdd-HHmmss-fff") + ".replay") };
+			}
+			battle.OnPhaseChanged += phase => {
+				if (phase == BattleGlobals.Phase.Playback && battle.CurrentTurnRecord != turns)
+				{
+					Save(battle.CurrentTurnRecord);
+				}
+			};
 		}
 	}
 
 	/// <summary>
-	/// Once the units are set up, a file being watched or resumed is played. A turn (or realtime
-	/// minute) is saved once its record is complete: the end of the simulation gives it every
-	/// element's status.
+	/// Once the units are set up, a file being watched or resumed is played.
 	/// </summary>
 	void Update()
 	{
-		if (!isInBattle)
-		{
-			return;
-		}
-		BattleGlobals battle = BattleGlobals.Instance;
-		if (isPlayingFile && battle.CurrentPhase == BattleGlobals.Phase.Setup)
+		if (isInBattle && isPlayingFile && BattleGlobals.Instance.CurrentPhase == BattleGlobals.Phase.Setup)
 		{
 			isPlayingFile = false;
 			PlayFile();
-		}
-		if (isRecording)
-		{
-			if (pendingTurn != null && pendingTurn.SimResultsMsg.ElementStatuses.Count > 0)
-			{
-				Save(pendingTurn);
-				pendingTurn = null;
-			}
-			if (battle.CurrentTurnRecord != lastTurn)
-			{
-				pendingTurn = lastTurn = battle.CurrentTurnRecord;
-			}
 		}
 	}
 
@@ -171,7 +160,6 @@ public class PlaybackManager : MonoBehaviour
 			return;
 		}
 		battle.PlayTurnRecord(turns);
-		lastTurn = turns;
 		if (isResuming)
 		{
 			battle.TurnNumber = turnCount;
