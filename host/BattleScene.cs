@@ -31,6 +31,7 @@ public static class BattleScene
 
 		// The battlefield, its buildings, zones and victory locations, and the two forces' units.
 		battle.Heightfield = Units.Build (scene);
+		if (scene == "BootcampLowQuality") BootcampScene.Build (battle);
 	}
 
 	static BattleGUI BuildGUI (BattleGlobals battle)

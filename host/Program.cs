@@ -102,6 +102,12 @@ public static class Program
 		case "pinch":
 			Pinch (Number (words [1]));
 			return true;
+		case "twist":
+			Twist (Number (words [1]));
+			return true;
+		case "doubleground":
+			Click (Ground (Number (words [1]), Number (words [2])), 2);
+			return true;
 		case "key":
 			KeyCode key = (KeyCode)Enum.Parse (typeof(KeyCode), words [1]);
 			Engine.SetKey (key, true);
@@ -194,6 +200,21 @@ public static class Program
 		for (int i = 0; i <= steps; i++) {
 			float half = 100 * (1 + (factor - 1) * i / steps);
 			Engine.SetTouches (centre - new Vector2 (half, 0), centre + new Vector2 (half, 0));
+			Engine.Frame ();
+		}
+		Engine.SetTouches ();
+		Engine.Frame ();
+	}
+
+	// Two fingers that turn about the screen's centre by the given degrees (anticlockwise on the screen).
+	static void Twist (float degrees)
+	{
+		const int steps = 10;
+		Vector2 centre = new Vector2 (Screen.width / 2, Screen.height / 2);
+		for (int i = 0; i <= steps; i++) {
+			double a = degrees * Math.PI / 180 * i / steps;
+			Vector2 arm = new Vector2 ((float)(100 * Math.Cos (a)), (float)(100 * Math.Sin (a)));
+			Engine.SetTouches (centre - arm, centre + arm);
 			Engine.Frame ();
 		}
 		Engine.SetTouches ();

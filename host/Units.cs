@@ -1,4 +1,5 @@
-// The battlefield of a battle scene, made in code from Resources/Battlefield.txt as the scripts look it up:
+// The battlefield of a battle scene, made in code from Resources/Battlefield.txt (or the scenario's own file, as
+// Resources/Bootcamp.txt) as the scripts look it up:
 // the ground, buildings, victory locations, deployment zones and both forces' units, each assembled from its
 // components with the inspector fields the scripts read, and blank placeholder art.
 using System;
@@ -24,7 +25,8 @@ public static class Units
 	static int buildingId;
 	static GameObject hitEmitterPrefab;
 
-	// Builds the battlefield, the same for every scenario, and returns its ground for BattleGlobals.Heightfield.
+	// Builds the battlefield, the same for every scenario without a file of its own, and returns its ground for
+	// BattleGlobals.Heightfield.
 	public static Heightfield Build (string scenario)
 	{
 		behaviorTree = (TextAsset)Resources.Load ("ArmorBehavior");
@@ -32,7 +34,7 @@ public static class Units
 		buildingId = 0;
 		hitEmitterPrefab = Engine.CreatePrefab ("HitEmitter");
 		hitEmitterPrefab.AddComponent<ParticleEmitter> ();
-		string[] lines = ((TextAsset)Resources.Load ("Battlefield")).text.Split ('\n').Select (l => l.Trim ()).Where (l => l.Length > 0 && !l.StartsWith ("#")).ToArray ();
+		string[] lines = ((TextAsset)(Resources.Load (scenario.Replace ("LowQuality", "")) ?? Resources.Load ("Battlefield"))).text.Split ('\n').Select (l => l.Trim ()).Where (l => l.Length > 0 && !l.StartsWith ("#")).ToArray ();
 		for (int i = 0; i < lines.Length; i++) {
 			string[] w = lines [i].Split ((char[])null, StringSplitOptions.RemoveEmptyEntries);
 			switch (w [0]) {
@@ -67,6 +69,8 @@ public static class Units
 				break;
 			case "vehicle":
 				Vehicle (w);
+				break;
+			case "tutorial":
 				break;
 			default:
 				Debug.LogError ("Battlefield: unknown record " + w [0]);
@@ -170,7 +174,8 @@ public static class Units
 	{
 		GameObject team = Team (w.Take (8).Concat (w.Skip (9)).ToArray ());
 		GameObject go = Place (new GameObject (w [2] + " Battery"), -2000, -2000, 0);
-		Unit (go, (int)F (w [1]), go.name, Element.Classification.Gun, Weapon.TargetType.Soft, Vector3.forward, 0);
+		// A soft vehicle rather than a gun: the scripts take every gun for one with a crew in its Vehicle.
+		Unit (go, (int)F (w [1]), go.name, Element.Classification.SoftVehicle, Weapon.TargetType.Soft, Vector3.forward, 0);
 		SupportBattery battery = go.AddComponent<SupportBattery> ();
 		Arm (go, w [8], Vector3.zero);
 		team.transform.GetChild (0).gameObject.AddComponent<ForwardObserver> ().batteries = new[] { battery };
@@ -310,7 +315,7 @@ public static class Units
 		return new Vector3 ((float)Math.Sin (a), 0, (float)Math.Cos (a));
 	}
 
-	// Sets each name=value of the record on every one of the components with a public field of that name.
+	// Sets each name=value of the record on every one of the components with a public field (or property) of that name.
 	static void Apply (GameObject go, string[] record, params Component[] components)
 	{
 		foreach (string word in record.Where (x => x.Contains ("="))) {
@@ -318,9 +323,15 @@ public static class Units
 			bool found = false;
 			foreach (Component component in components) {
 				FieldInfo field = component.GetType ().GetField (name, BindingFlags.Public | BindingFlags.Instance);
-				if (field != null) {
-					Type type = field.FieldType;
-					field.SetValue (component, type.IsEnum ? Enum.Parse (type, value) : Convert.ChangeType (value, type, CultureInfo.InvariantCulture));
+				PropertyInfo property = component.GetType ().GetProperty (name, BindingFlags.Public | BindingFlags.Instance);
+				Type type = field != null ? field.FieldType : property != null && property.CanWrite ? property.PropertyType : null;
+				if (type != null) {
+					object v = type.IsEnum ? Enum.Parse (type, value) : Convert.ChangeType (value, type, CultureInfo.InvariantCulture);
+					if (field != null) {
+						field.SetValue (component, v);
+					} else {
+						property.SetValue (component, v);
+					}
 					found = true;
 				}
 			}

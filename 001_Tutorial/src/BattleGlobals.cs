@@ -513,6 +513,11 @@ public class BattleGlobals : MonoBehaviour
 			{
 				agents.Add((AgentBase)part);
 				Conductor.Register((AgentBase)part);
+				// An agent that arrives after the start (a reinforcement) initializes at once.
+				if (hasDeployed)
+				{
+					((AgentBase)part).Initialize();
+				}
 			}
 		}
 		element.SendMessage("InitializeRegisteredSimulationObject", SendMessageOptions.DontRequireReceiver);

@@ -434,7 +434,7 @@ public class BootcampTutorial : MonoBehaviour
                 step.AnimationStartWorldPos = sherman.transform.position;
             },
         });
-        tutorial.AddStep(new Tutorial.TutorialStep()
+        tutorial.AddStep(new MoveTutorialStep(sherman)
         {
             CameraAnimation = Tutorial.TutorialStep.CameraAnimationType.Hold,
             StartSound = firstMoveShermanClip,
@@ -459,7 +459,7 @@ public class BootcampTutorial : MonoBehaviour
             },
         });
 
-        tutorial.AddStep(new Tutorial.TutorialStep()
+        tutorial.AddStep(new MoveBuildingTutorialStep(charlieLeader, charlieBuilding)
         {
             StartSound = wantRifleInBuildingClip,
             CameraAnimation = Tutorial.TutorialStep.CameraAnimationType.Hold,
@@ -543,10 +543,9 @@ public class BootcampTutorial : MonoBehaviour
                 {
                     BattleGlobals.Instance.SelectionManager.SelectSingle(charlieLeader.GetComponent<SelectableItem>());
                 }
-                // Always false, so this step stays until something outside this lambda moves the
-                // tutorial on, most likely the end of its clip; in the meantime it keeps the
-                // rifles selected.
-                return false;
+                // Polled only once the clip has ended, so the step lasts as long as its clip and
+                // leaves the rifles selected.
+                return true;
             },
         });
         tutorial.AddStep(new Tutorial.TutorialStep()
@@ -666,8 +665,8 @@ public class BootcampTutorial : MonoBehaviour
                     // buttons stay visible during the explanation.
                     sherman.HandleIconDoubleTapped();
                 }
-                // Never completes by its own test.
-                return false;
+                // Polled only once the clip has ended, so the step lasts as long as its clip.
+                return true;
             },
         });
 
@@ -693,7 +692,7 @@ public class BootcampTutorial : MonoBehaviour
                 return BattleGlobals.Instance.CameraController.IsPrompting && sherman.PendingCommand == Command.MoveFast;
             },
         });
-        tutorial.AddStep(new Tutorial.TutorialStep()
+        tutorial.AddStep(new MoveTutorialStep(sherman, Command.MoveFast)
         {
             StartSound = moveShermanFastDestinationClip,
             CameraAnimation = Tutorial.TutorialStep.CameraAnimationType.Hold,
@@ -906,7 +905,7 @@ public class BootcampTutorial : MonoBehaviour
                 return BattleGlobals.Instance.CameraController.IsPrompting && sherman.PendingCommand == Command.Reverse;
             },
         });
-        tutorial.AddStep(new Tutorial.TutorialStep()
+        tutorial.AddStep(new MoveTutorialStep(sherman, Command.Reverse)
         {
             StartSound = tapIndicatedAreaClip,
             CameraAnimation = Tutorial.TutorialStep.CameraAnimationType.Hold,
@@ -975,7 +974,7 @@ public class BootcampTutorial : MonoBehaviour
                 return complete;
             },
         });
-        tutorial.AddStep(new Tutorial.TutorialStep()
+        tutorial.AddStep(new MoveTutorialStep(sherman)
         {
             StartSound = moveShermanToAmbushClip,
             CameraAnimation = Tutorial.TutorialStep.CameraAnimationType.Hold,
@@ -1285,7 +1284,7 @@ public class BootcampTutorial : MonoBehaviour
         });
 
         //Target
-        tutorial.AddStep(new Tutorial.TutorialStep()
+        tutorial.AddStep(new MoveBuildingTutorialStep(fo, church)
         {
             StartSound = foIntoClip,
             CameraAnimation = Tutorial.TutorialStep.CameraAnimationType.Hold,
@@ -1393,8 +1392,8 @@ public class BootcampTutorial : MonoBehaviour
                     fo.BehaviorState == BehaviorStateSnapshot.BehaviorState.ProneIdle ||
                     fo.BehaviorState == BehaviorStateSnapshot.BehaviorState.Spotting)
                 {
-                    // A zero vector is taken to mean that no target has been placed yet.
-                    if (fo.OrderedTargetPos != Vector3.zero)
+                    // As for the observer itself, a target is placed once its x is above zero.
+                    if (fo.OrderedTargetPos.x > 0)
                     {
                         Vector3 dist = fo.OrderedTargetPos - jerryPosition;
                         dist.y = 0;

@@ -106,11 +106,12 @@ public class Heightfield : MonoBehaviour
 			}
 			hasHeightRange = true;
 		}
-		// Only the part of the ray over the grid and between its lowest and highest ground can
-		// hit, which also bounds a ray of unlimited length.
+		// Only the part of the ray over the grid and between its lowest and highest ground (less and
+		// more a metre, so ground at either height is still hit past rounding) can hit, which also
+		// bounds a ray of unlimited length.
 		Vector3 o = ray.origin, d = ray.direction;
 		float start = 0f, end = maxDistance;
-		if (!Clip(o.x, d.x, 0f, Width, ref start, ref end) || !Clip(o.y, d.y, minHeight, maxHeight, ref start, ref end)
+		if (!Clip(o.x, d.x, 0f, Width, ref start, ref end) || !Clip(o.y, d.y, minHeight - 1f, maxHeight + 1f, ref start, ref end)
 			|| !Clip(o.z, d.z, 0f, Length, ref start, ref end))
 		{
 			return -1f;

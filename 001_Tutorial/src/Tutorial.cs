@@ -83,6 +83,10 @@ public class Tutorial : MonoBehaviour
 			WrongOrder
 		}
 
+		/// <summary>
+		/// Either way the step's camera eases to CameraTargetPos, CameraZoom and CameraFacing as the
+		/// step starts and holds there until the player moves it.
+		/// </summary>
 		public enum CameraAnimationType
 		{
 			Regular,
@@ -162,8 +166,9 @@ public class Tutorial : MonoBehaviour
 			get
 			{
 				bool isComplete = (IsComplete != null) && IsComplete(this);
-				// A FixedDuration of 0 means no time limit.
-				bool isFixedDurationComplete = (FixedDuration != 0) && ((UnityEngine.Time.time - startTime) >= FixedDuration);
+				// A FixedDuration of 0 means no time limit, unless there is no completion test: such a
+				// step, with no clip or a silent one, ends on the first check.
+				bool isFixedDurationComplete = (FixedDuration != 0 || IsComplete == null) && ((UnityEngine.Time.time - startTime) >= FixedDuration);
 				bool isExpired = (isComplete || isFixedDurationComplete);
 				
 				if((isComplete || isFixedDurationComplete) && SuccessFeedbackOnComplete)
