@@ -114,6 +114,8 @@ public static class Program
 			Engine.Frame ();
 			Engine.SetKey (key, false);
 			return Settle (true);
+		case "keyboard":
+			return Settle (Engine.SubmitKeyboard (rest));
 		case "wait":
 			Wait (words [1]);
 			return true;
@@ -246,12 +248,17 @@ public static class Program
 				return Settle (true);
 			}
 			Engine.Frame ();
+			// Online, the other side plays in real time: each frame waits a moment for it.
+			if (Globals.Instance.ConnectionType != CombatMissionCommon.ConnectionType.None) {
+				System.Threading.Thread.Sleep (1);
+			}
 		}
 		Console.WriteLine ("(never shown: " + text + ")");
 		return false;
 	}
 
-	// What the screen would show: the scene, the menu page or the battle phase, and the visible labels (a toggle's with its tick).
+	// What the screen would show: the scene, the menu page or the battle phase, the visible labels (a toggle's with its tick)
+	// and where the visible sliders stand.
 	public static List<string> ScreenLines ()
 	{
 		List<string> lines = new List<string> ();
@@ -266,6 +273,11 @@ public static class Program
 			if (label.enabled && label.gameObject.activeInHierarchy && label.alpha > 0 && !string.IsNullOrEmpty (label.text) && OnScreen (label.gameObject)) {
 				UIToggle toggle = label.GetComponent<UIToggle> ();
 				lines.Add (label.name + ": " + label.text.Replace ("\n", " ") + (toggle == null ? "" : toggle.value ? " [x]" : " [ ]"));
+			}
+		}
+		foreach (UISlider slider in UnityEngine.Object.FindObjectsOfType (typeof(UISlider)).OfType<UISlider> ()) {
+			if (slider.gameObject.activeInHierarchy && OnScreen (slider.gameObject)) {
+				lines.Add (slider.name + ": " + slider.value.ToString ("0.00", CultureInfo.InvariantCulture));
 			}
 		}
 		return lines;
