@@ -11,7 +11,10 @@ public static class BattleScene
 	public static void Build (string scene)
 	{
 		GameObject hub = new GameObject ("BattleGlobals");
+		// Added before BattleGlobals, so that a watched or resumed game sets the sides before the players are made.
+		PlaybackManager playback = hub.AddComponent<PlaybackManager> ();
 		BattleGlobals battle = hub.AddComponent<BattleGlobals> ();
+		battle.PlaybackManager = playback;
 		battle.turnsRemaining = Turns;
 		battle.deploymentBorderBlueMaterial = new Material ();
 		battle.deploymentBorderRedMaterial = new Material ();
@@ -31,6 +34,7 @@ public static class BattleScene
 
 		// The battlefield, its buildings, zones and victory locations, and the two forces' units.
 		battle.Heightfield = Units.Build (scene);
+		if (scene == "BootcampLowQuality") BootcampScene.Build (battle);
 	}
 
 	static BattleGUI BuildGUI (BattleGlobals battle)

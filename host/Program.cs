@@ -102,6 +102,12 @@ public static class Program
 		case "pinch":
 			Pinch (Number (words [1]));
 			return true;
+		case "twist":
+			Twist (Number (words [1]));
+			return true;
+		case "doubleground":
+			Click (Ground (Number (words [1]), Number (words [2])), 2);
+			return true;
 		case "key":
 			KeyCode key = (KeyCode)Enum.Parse (typeof(KeyCode), words [1]);
 			Engine.SetKey (key, true);
@@ -202,6 +208,21 @@ public static class Program
 		Engine.Frame ();
 	}
 
+	// Two fingers that turn about the screen's centre by the given degrees (anticlockwise on the screen).
+	static void Twist (float degrees)
+	{
+		const int steps = 10;
+		Vector2 centre = new Vector2 (Screen.width / 2, Screen.height / 2);
+		for (int i = 0; i <= steps; i++) {
+			double a = degrees * Math.PI / 180 * i / steps;
+			Vector2 arm = new Vector2 ((float)(100 * Math.Cos (a)), (float)(100 * Math.Sin (a)));
+			Engine.SetTouches (centre - arm, centre + arm);
+			Engine.Frame ();
+		}
+		Engine.SetTouches ();
+		Engine.Frame ();
+	}
+
 	// The screen point where the ground at (x, z) is seen.
 	static Vector3 Ground (float x, float z)
 	{
@@ -236,7 +257,8 @@ public static class Program
 		return false;
 	}
 
-	// What the screen would show: the scene, the menu page or the battle phase, and the visible labels (a toggle's with its tick).
+	// What the screen would show: the scene, the menu page or the battle phase, the visible labels (a toggle's with its tick)
+	// and where the visible sliders stand.
 	public static List<string> ScreenLines ()
 	{
 		List<string> lines = new List<string> ();
@@ -251,6 +273,11 @@ public static class Program
 			if (label.enabled && label.gameObject.activeInHierarchy && label.alpha > 0 && !string.IsNullOrEmpty (label.text) && OnScreen (label.gameObject)) {
 				UIToggle toggle = label.GetComponent<UIToggle> ();
 				lines.Add (label.name + ": " + label.text.Replace ("\n", " ") + (toggle == null ? "" : toggle.value ? " [x]" : " [ ]"));
+			}
+		}
+		foreach (UISlider slider in UnityEngine.Object.FindObjectsOfType (typeof(UISlider)).OfType<UISlider> ()) {
+			if (slider.gameObject.activeInHierarchy && OnScreen (slider.gameObject)) {
+				lines.Add (slider.name + ": " + slider.value.ToString ("0.00", CultureInfo.InvariantCulture));
 			}
 		}
 		return lines;

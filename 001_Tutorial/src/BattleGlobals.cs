@@ -203,7 +203,7 @@ public class BattleGlobals : MonoBehaviour
 
 	public bool IsRealTimePaused { get; set; }
 
-	public int TurnNumber { get; private set; }
+	public int TurnNumber { get; set; }
 
 	public bool HasLocalPlayerOrdered { get; private set; }
 
@@ -266,7 +266,7 @@ public class BattleGlobals : MonoBehaviour
 				SetPhase(Globals.Instance.IsHost && hasOpponentOrdered ? Phase.Calculation : Phase.WaitingForNetwork);
 			}
 		}
-		else if (CurrentPhase == Phase.Playback && Globals.Instance.ReplayFilename == null)
+		else if (CurrentPhase == Phase.Playback && (Globals.Instance.ReplayFilename == null || Globals.Instance.IsResumingGame))
 		{
 			EnterOrders();
 		}
@@ -398,7 +398,7 @@ public class BattleGlobals : MonoBehaviour
 				CameraController.HandleExplosion(explosion.Position, explosion.ForceFactor);
 			}
 		}
-		if (PlaybackTime >= TurnLength && Globals.Instance.ReplayFilename == null)
+		if (PlaybackTime >= TurnLength && (Globals.Instance.ReplayFilename == null || Globals.Instance.IsResumingGame))
 		{
 			EnterOrders();
 		}
@@ -531,6 +531,11 @@ public class BattleGlobals : MonoBehaviour
 			{
 				agents.Add((AgentBase)part);
 				Conductor.Register((AgentBase)part);
+				// An agent that arrives after the start (a reinforcement) initializes at once.
+				if (hasDeployed)
+				{
+					((AgentBase)part).Initialize();
+				}
 			}
 		}
 		element.SendMessage("InitializeRegisteredSimulationObject", SendMessageOptions.DontRequireReceiver);
