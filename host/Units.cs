@@ -71,6 +71,7 @@ public static class Units
 				Vehicle (w);
 				break;
 			case "tutorial":
+				// read by BootcampScene
 				break;
 			default:
 				Debug.LogError ("Battlefield: unknown record " + w [0]);
