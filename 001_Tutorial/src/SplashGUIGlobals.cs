@@ -504,6 +504,7 @@ public class SplashGUIGlobals : MonoBehaviour
     {
         Globals.Instance.ClearPlayers();
         Globals.Instance.GameOnlineId = 0;
+        Globals.Instance.ConnectionType = ConnectionType.None;
     }
 
     /// <summary>

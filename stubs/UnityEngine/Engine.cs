@@ -1,5 +1,5 @@
 // Control surface of the engine stand-in for the start program and tests (not Unity API):
-//   Frame()                  one frame: pending Starts, Update, coroutines, LateUpdate, end-of-frame Destroys and level load; then Time advances by Time.deltaTime.
+//   Frame()                  one frame: pending Starts (none for a behaviour already being destroyed), Update, coroutines, LateUpdate, end-of-frame Destroys and level load; then Time advances by Time.deltaTime.
 //   Reset(seed)              destroys every object as a level load would (OnDisable, OnDestroy), forgets it (a kept reference then compares equal to null), coroutine and pending load; Time, Input, Random (seeded), loadedLevelName, Screen.orientation, QuitRequested and the PlayerPrefs cache start afresh (SceneBuilder stays).
 //   BeginScene(), EndScene() while a scene is built, AddComponent, SetActive and Instantiate defer Awake and OnEnable (inspector fields can still be set);
 //                            EndScene runs the Awake of every active object, then OnEnable; Starts come at the next Frame, before the first Update.
@@ -48,7 +48,7 @@ namespace UnityEngine {
 			for (bool again = true; again; ) {
 				again = false;
 				foreach (MonoBehaviour mb in Behaviours())
-					if (!mb.started && mb.awoken && mb.on && !mb.destroyed && mb.gameObject.activeInHierarchy) {
+					if (!mb.started && mb.awoken && mb.on && !mb.destroyed && !destroyQueue.Contains(mb) && mb.gameObject.activeInHierarchy) {
 						mb.started = again = true;
 						IEnumerator routine = Call(mb, "Start") as IEnumerator;
 						if (routine != null) mb.StartCoroutine(routine);
