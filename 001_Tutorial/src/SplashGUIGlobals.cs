@@ -504,6 +504,7 @@ public class SplashGUIGlobals : MonoBehaviour
     {
         Globals.Instance.ClearPlayers();
         Globals.Instance.GameOnlineId = 0;
+        Globals.Instance.ReplayFilename = null;
     }
 
     /// <summary>
@@ -513,6 +514,7 @@ public class SplashGUIGlobals : MonoBehaviour
     public void PlayTutorialScenario()
     {
         Globals.Instance.IsTutorial = true;
+        Globals.Instance.ReplayFilename = null;
         ForceManager.Instance.GetForce(0).IsPreferredByLocalPlayer = true;
         ForceManager.Instance.GetForce(1).IsPreferredByLocalPlayer = false;
         Globals.Instance.PrefersRealtime = true;

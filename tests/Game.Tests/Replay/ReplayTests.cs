@@ -90,6 +90,11 @@ namespace Game.Tests.Replay
 			Play.Run("tap PlaybackButton", "wait 40s");
 			Assert.Equal(Phase.Playback, Battle.CurrentPhase);
 			Assert.True(Battle.PlaybackTime > 120f);
+
+			// The tutorial started next is a game of its own, not the replay.
+			Leave();
+			Play.Run("tap TutorialButton", "tap YesButton", "until phase Setup", "until EndTurnButton");
+			Assert.Null(Globals.Instance.ReplayFilename);
 		}
 
 		[Fact]
