@@ -513,6 +513,10 @@ public class SplashGUIGlobals : MonoBehaviour
     public void PlayTutorialScenario()
     {
         Globals.Instance.IsTutorial = true;
+        // A local game, as the solo button makes, whatever was played before.
+        ResetMultiplayer();
+        Globals.Instance.ConnectionType = ConnectionType.None;
+        Globals.Instance.ReplayFilename = null;
         ForceManager.Instance.GetForce(0).IsPreferredByLocalPlayer = true;
         ForceManager.Instance.GetForce(1).IsPreferredByLocalPlayer = false;
         Globals.Instance.PrefersRealtime = true;
