@@ -504,6 +504,8 @@ public class SplashGUIGlobals : MonoBehaviour
     {
         Globals.Instance.ClearPlayers();
         Globals.Instance.GameOnlineId = 0;
+        Globals.Instance.ConnectionType = ConnectionType.None;
+        Globals.Instance.ReplayFilename = null;
     }
 
     /// <summary>
@@ -513,9 +515,6 @@ public class SplashGUIGlobals : MonoBehaviour
     public void PlayTutorialScenario()
     {
         Globals.Instance.IsTutorial = true;
-        // A local game, as the solo button makes, whatever was played before.
-        ResetMultiplayer();
-        Globals.Instance.ConnectionType = ConnectionType.None;
         Globals.Instance.ReplayFilename = null;
         ForceManager.Instance.GetForce(0).IsPreferredByLocalPlayer = true;
         ForceManager.Instance.GetForce(1).IsPreferredByLocalPlayer = false;
