@@ -109,9 +109,4 @@ public static class UICamera {
 		go.SendMessage("OnDoubleClick", SendMessageOptions.DontRequireReceiver);
 		return true;
 	}
-	public static bool Drag(GameObject go, Vector2 delta) {
-		if (!Touchable(go)) return false;
-		go.SendMessage("OnDrag", delta, SendMessageOptions.DontRequireReceiver);
-		return true;
-	}
 }

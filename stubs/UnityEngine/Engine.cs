@@ -6,7 +6,7 @@
 //   SceneBuilder             set by the start program. LoadScene(name), and Application.LoadLevel/LoadLevelAsync at the end of the frame, destroy every object
 //                            not kept by DontDestroyOnLoad, set loadedLevelName and call SceneBuilder(name) between BeginScene and EndScene.
 //   CreatePrefab(name)       a root object outside the scene (not found, no messages). Parent children to it before adding their components. Instantiate copies it in.
-//   SetMousePosition, SetMouseButton, SetTouches, SetKey, SetDeviceOrientation, SubmitKeyboard: the device. Button and key Down/Up last for the next frame only.
+//   SetMousePosition, SetMouseButton, SetTouches, SetKey, SubmitKeyboard: the device. Button and key Down/Up last for the next frame only.
 //   QuitRequested            set by Application.Quit.   LastException: the last exception a script threw (it is logged and the frame goes on).
 using System;
 using System.Collections;
@@ -101,7 +101,6 @@ namespace UnityEngine {
 		public static void SetMouseButton(int button, bool pressed) { Input.SetButton(button, pressed); }
 		public static void SetTouches(params Vector2[] positions) { Input.touchList = positions.Select(p => new Touch { position = p }).ToArray(); }
 		public static void SetKey(KeyCode key, bool pressed) { Input.SetKey(key, pressed); }
-		public static void SetDeviceOrientation(DeviceOrientation orientation) { Input.deviceOrientation = orientation; }
 		public static bool SubmitKeyboard(string text) {
 			TouchScreenKeyboard keyboard = TouchScreenKeyboard.current;
 			if (keyboard == null) return false;

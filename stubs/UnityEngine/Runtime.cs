@@ -37,7 +37,7 @@ namespace UnityEngine {
 		public static int touchCount { get { return touchList.Length; } }
 		public static Touch[] touches { get { return (Touch[])touchList.Clone(); } }
 		public static bool GetKeyUp(KeyCode key) { return keysUp.Contains(key); }
-		public static DeviceOrientation deviceOrientation { get; internal set; } = DeviceOrientation.LandscapeLeft;
+		public static DeviceOrientation deviceOrientation { get { return DeviceOrientation.LandscapeLeft; } }
 
 		internal static void SetButton(int button, bool pressed) {
 			if (pressed && !held[button]) down[button] = true;
@@ -59,7 +59,6 @@ namespace UnityEngine {
 			keysHeld.Clear();
 			mouse = Vector3.zero;
 			touchList = new Touch[0];
-			deviceOrientation = DeviceOrientation.LandscapeLeft;
 			TouchScreenKeyboard.current = null;
 		}
 	}
