@@ -66,15 +66,6 @@ public static class Program
 			input.value = words.Length > 2 ? rest.Substring (words [1].Length).Trim () : "";
 			return Settle (true);
 		}
-		case "toggle": {
-			GameObject go = Find (words [1]);
-			UIToggle toggle = go == null ? null : go.GetComponent<UIToggle> ();
-			if (toggle == null) {
-				return false;
-			}
-			toggle.value = words.Length < 3 || words [2] != "off";
-			return Settle (true);
-		}
 		case "slide": {
 			GameObject go = Find (words [1]);
 			UISlider slider = go == null ? null : go.GetComponent<UISlider> ();
