@@ -73,7 +73,6 @@ public class BattleGlobals : MonoBehaviour
 	private bool hasOpponentOrdered;
 	private int blueForceRoundsFired;
 	private int redForceRoundsFired;
-	private List<ExplosionSnapshot> explosions = new List<ExplosionSnapshot>();
 	private Dictionary<Element, byte[]> sentOrders = new Dictionary<Element, byte[]>();
 	private Dictionary<Element, int> sentWaypointIndex = new Dictionary<Element, int>();
 
