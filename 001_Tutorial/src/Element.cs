@@ -207,7 +207,10 @@ public class Element : MonoBehaviour, ISimulator
 		}
 	}
 
-	private bool IsDown
+	/// <summary>
+	/// Dead or burning.
+	/// </summary>
+	public bool IsDown
 	{
 		get { return behaviorState == BehaviorStateSnapshot.BehaviorState.Dead || behaviorState == BehaviorStateSnapshot.BehaviorState.Burning; }
 	}

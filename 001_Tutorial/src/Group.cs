@@ -93,9 +93,9 @@ public class Group : MonoBehaviour
 	/// </summary>
 	public void SimulationUpdate()
 	{
-		if (IsDown(leader.element))
+		if (leader.element.IsDown)
 		{
-			Member successor = members.Find(member => !IsDown(member.element));
+			Member successor = members.Find(member => !member.element.IsDown);
 			if (successor != null)
 			{
 				Element previous = leader.element;
@@ -129,11 +129,5 @@ public class Group : MonoBehaviour
 		{
 			member.selectableItem.IsSelected = isSelected;
 		}
-	}
-
-	private static bool IsDown(Element element)
-	{
-		return element.BehaviorState == BehaviorStateSnapshot.BehaviorState.Dead ||
-			element.BehaviorState == BehaviorStateSnapshot.BehaviorState.Burning;
 	}
 }

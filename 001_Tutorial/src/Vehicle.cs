@@ -127,8 +127,7 @@ public class Vehicle : MonoBehaviour, ISimulationObject, INavigableObject, ISimu
 	{
 		get
 		{
-			return occupants.FindAll(occupant => occupant.BehaviorState != BehaviorStateSnapshot.BehaviorState.Dead &&
-				occupant.BehaviorState != BehaviorStateSnapshot.BehaviorState.Burning).Count;
+			return occupants.FindAll(occupant => !occupant.IsDown).Count;
 		}
 	}
 
@@ -166,7 +165,7 @@ public class Vehicle : MonoBehaviour, ISimulationObject, INavigableObject, ISimu
 	public bool CanEmbark(Element occupant)
 	{
 		return occupant != element && occupant.classification == Element.Classification.Infantry && occupant.Force == element.Force &&
-			occupant.OccupiedVehicle == null && !IsDown && HasVacancy;
+			occupant.OccupiedVehicle == null && !element.IsDown && HasVacancy;
 	}
 
 	/// <summary>
@@ -294,15 +293,6 @@ public class Vehicle : MonoBehaviour, ISimulationObject, INavigableObject, ISimu
 		TurretAngle = turretAngle;
 	}
 
-	private bool IsDown
-	{
-		get
-		{
-			return element.BehaviorState == BehaviorStateSnapshot.BehaviorState.Dead ||
-				element.BehaviorState == BehaviorStateSnapshot.BehaviorState.Burning;
-		}
-	}
-
 	#endregion
 
 	#region ISimulationObject and INavigableObject
@@ -331,7 +321,7 @@ public class Vehicle : MonoBehaviour, ISimulationObject, INavigableObject, ISimu
 		get
 		{
 			ElementComponent engine = Engine, propulsion = Propulsion;
-			bool canMove = !IsDown && engine != null && engine.endurance > 0f && propulsion != null && propulsion.endurance > 0f &&
+			bool canMove = !element.IsDown && engine != null && engine.endurance > 0f && propulsion != null && propulsion.endurance > 0f &&
 				(!requiresOccupants || NumLivingOccupants > 0);
 			return canMove ? maxSpeed : 0f;
 		}
@@ -429,7 +419,7 @@ public class Vehicle : MonoBehaviour, ISimulationObject, INavigableObject, ISimu
 	/// </summary>
 	public void SimulationUpdate()
 	{
-		if (IsDown)
+		if (element.IsDown)
 		{
 			currentSpeed = 0f;
 			return;

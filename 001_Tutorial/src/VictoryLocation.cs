@@ -98,9 +98,7 @@ public class VictoryLocation : MonoBehaviour
 		{
 			Vector3 offset = element.xform.position - xform.position;
 			offset.y = 0f;
-			if (offset.magnitude <= radius && element.OccupiedVehicle == null && !element.IsPendingReinforcement &&
-				element.BehaviorState != BehaviorStateSnapshot.BehaviorState.Dead &&
-				element.BehaviorState != BehaviorStateSnapshot.BehaviorState.Burning)
+			if (offset.magnitude <= radius && element.OccupiedVehicle == null && !element.IsPendingReinforcement && !element.IsDown)
 			{
 				if (element.Force == blueForce)
 				{
