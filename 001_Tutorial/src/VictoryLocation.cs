@@ -96,9 +96,7 @@ public class VictoryLocation : MonoBehaviour
 		BlueScore = RedScore = 0f;
 		foreach (Element element in BattleGlobals.Instance.ActiveElements)
 		{
-			Vector3 offset = element.xform.position - xform.position;
-			offset.y = 0f;
-			if (offset.magnitude <= radius && element.OccupiedVehicle == null && !element.IsPendingReinforcement && !element.IsDown)
+			if (Utility.IsWithin2D(xform.position, element.xform.position, radius) && element.OccupiedVehicle == null && !element.IsPendingReinforcement && !element.IsDown)
 			{
 				if (element.Force == blueForce)
 				{
