@@ -559,7 +559,7 @@ public class BattleGlobals : MonoBehaviour
 		buildings.Remove(building);
 	}
 
-	private Element FindElement(int simulationObjectId)
+	public Element FindElement(int simulationObjectId)
 	{
 		return activeElements.FirstOrDefault(e => e != null && e.SimulationObjectId == simulationObjectId);
 	}
@@ -783,16 +783,7 @@ public class BattleGlobals : MonoBehaviour
 			OccupationMessage occupation = (OccupationMessage)msg;
 			WithElement(occupation.SimulationObjectId, e => Occupy(e, occupation.IsBuilding ? 0 : occupation.OccupiedObjectId, occupation.IsBuilding ? occupation.OccupiedObjectId : 0));
 		});
-		network.AddMessageHandler(typeof(MultiOrdersMessage), msg => {
-			MultiOrdersMessage orders = (MultiOrdersMessage)msg;
-			WithElement(orders.SimulationObjectId, e => {
-				e.ClearWaypoints();
-				for (int i = 0; i < orders.OrderType.Count; i++)
-				{
-					e.AddWaypoint((Command)orders.OrderType[i], new Vector3(orders.LocationX[i], orders.LocationY[i], orders.LocationZ[i]), false, false);
-				}
-			});
-		});
+		network.AddMessageHandler(typeof(MultiOrdersMessage), msg => ApplyWaypoints((MultiOrdersMessage)msg));
 		network.AddMessageHandler(typeof(TargetObjectMessage), msg => {
 			TargetObjectMessage target = (TargetObjectMessage)msg;
 			Element targetElement = FindElement(target.TargetObjectId);
@@ -852,21 +843,10 @@ public class BattleGlobals : MonoBehaviour
 		{
 			ushort id = (ushort)e.SimulationObjectId;
 			Vector3 placed = CurrentPhase == Phase.Setup ? e.xform.position : new Vector3(-1f, -1f, -1f);
-			MultiOrdersMessage waypoints = new MultiOrdersMessage { SimulationObjectId = id };
-			foreach (Waypoint waypoint in e.Waypoints.Skip(e.CurrentWaypointIndex))
-			{
-				waypoints.LocationX.Add(waypoint.xform.position.x);
-				waypoints.LocationY.Add(waypoint.xform.position.y);
-				waypoints.LocationZ.Add(waypoint.xform.position.z);
-				waypoints.OrderType.Add((byte)waypoint.command);
-				waypoints.DestinationBuildingId.Add((ushort)(waypoint.destinationBuilding == null ? 0 : waypoint.destinationBuilding.id));
-				waypoints.DestinationVehicleId.Add((ushort)(waypoint.destinationVehicle == null ? 0 : waypoint.destinationVehicle.Element.SimulationObjectId));
-				waypoints.PauseTime.Add(0f);
-			}
 			Building targetBuilding = e.OrderedTarget == null ? null : e.OrderedTarget.GetComponent<Building>();
 			NetworkMessage[] orders = {
 				new OrdersMessage { SimulationObjectId = id, PlayerId = (byte)LocalPlayer.Id, OrderType = (byte)(e.IsHiding ? Command.Hide : Command.DoNothing), LocationX = placed.x, LocationY = placed.y, LocationZ = placed.z },
-				waypoints,
+				WaypointsMessage(e),
 				new TargetObjectMessage { SimulationObjectId = id, TargetObjectId = (ushort)(e.OrderedTargetElement == null ? 0 : e.OrderedTargetElement.SimulationObjectId), TargetBuildingId = (ushort)(targetBuilding == null ? 0 : targetBuilding.id) },
 				new TargetPositionMessage { SimulationObjectId = id, targetPos = e.OrderedTargetPos },
 				new OccupationMessage { SimulationObjectId = id, OccupiedObjectId = e.OccupiedVehicle != null ? e.OccupiedVehicle.Element.SimulationObjectId : e.OccupiedBuilding != null ? e.OccupiedBuilding.id : 0, IsBuilding = e.OccupiedBuilding != null }
@@ -883,6 +863,40 @@ public class BattleGlobals : MonoBehaviour
 				}
 			}
 		}
+	}
+
+	/// <summary>
+	/// The unit's waypoints from the current one on.
+	/// </summary>
+	public MultiOrdersMessage WaypointsMessage(Element e)
+	{
+		MultiOrdersMessage waypoints = new MultiOrdersMessage { SimulationObjectId = (ushort)e.SimulationObjectId };
+		foreach (Waypoint waypoint in e.Waypoints.Skip(e.CurrentWaypointIndex))
+		{
+			waypoints.LocationX.Add(waypoint.xform.position.x);
+			waypoints.LocationY.Add(waypoint.xform.position.y);
+			waypoints.LocationZ.Add(waypoint.xform.position.z);
+			waypoints.OrderType.Add((byte)waypoint.command);
+			waypoints.DestinationBuildingId.Add((ushort)(waypoint.destinationBuilding == null ? 0 : waypoint.destinationBuilding.id));
+			waypoints.DestinationVehicleId.Add((ushort)(waypoint.destinationVehicle == null ? 0 : waypoint.destinationVehicle.Element.SimulationObjectId));
+			waypoints.PauseTime.Add(0f);
+		}
+		return waypoints;
+	}
+
+	/// <summary>
+	/// Gives the unit these waypoints in place of its own; AddWaypoint finds a waypoint's building
+	/// or vehicle again from its position.
+	/// </summary>
+	public void ApplyWaypoints(MultiOrdersMessage orders)
+	{
+		WithElement(orders.SimulationObjectId, e => {
+			e.ClearWaypoints();
+			for (int i = 0; i < orders.OrderType.Count; i++)
+			{
+				e.AddWaypoint((Command)orders.OrderType[i], new Vector3(orders.LocationX[i], orders.LocationY[i], orders.LocationZ[i]), false, false);
+			}
+		});
 	}
 
 	/// <summary>

@@ -165,7 +165,7 @@ public class PlaybackManager : MonoBehaviour
 			battle.TurnNumber = turnCount;
 			foreach (KeyValuePair<int, List<ScriptedWaypointState>> saved in waypointStates)
 			{
-				Element element = FindElement(saved.Key);
+				Element element = battle.FindElement(saved.Key);
 				AgentBase agent = element == null ? null : element.GetComponent<AgentBase>();
 				if (agent != null)
 				{
@@ -182,23 +182,10 @@ public class PlaybackManager : MonoBehaviour
 			}
 			foreach (MultiOrdersMessage saved in orders)
 			{
-				Element element = FindElement(saved.SimulationObjectId);
-				if (element != null)
-				{
-					element.ClearWaypoints();
-					for (int i = 0; i < saved.OrderType.Count; i++)
-					{
-						element.AddWaypoint((Command)saved.OrderType[i], new Vector3(saved.LocationX[i], saved.LocationY[i], saved.LocationZ[i]), false, false);
-					}
-				}
+				battle.ApplyWaypoints(saved);
 			}
 		}
 		battle.BeginPlayback();
-	}
-
-	private Element FindElement(int simulationObjectId)
-	{
-		return BattleGlobals.Instance.ActiveElements.FirstOrDefault(e => e != null && e.SimulationObjectId == simulationObjectId);
 	}
 
 	/// <summary>
@@ -242,19 +229,7 @@ public class PlaybackManager : MonoBehaviour
 			writer.Write(moving.Count);
 			foreach (Element element in moving)
 			{
-				// AddWaypoint finds a waypoint's building or vehicle again from its position.
-				MultiOrdersMessage waypoints = new MultiOrdersMessage { SimulationObjectId = (ushort)element.SimulationObjectId };
-				foreach (Waypoint waypoint in element.Waypoints.Skip(element.CurrentWaypointIndex))
-				{
-					waypoints.LocationX.Add(waypoint.xform.position.x);
-					waypoints.LocationY.Add(waypoint.xform.position.y);
-					waypoints.LocationZ.Add(waypoint.xform.position.z);
-					waypoints.OrderType.Add((byte)waypoint.command);
-					waypoints.DestinationBuildingId.Add(0);
-					waypoints.DestinationVehicleId.Add(0);
-					waypoints.PauseTime.Add(0f);
-				}
-				waypoints.Write(writer);
+				battle.WaypointsMessage(element).Write(writer);
 			}
 		}
 	}
