@@ -2,6 +2,7 @@
 // the main camera, the NGUI tree of the battle GUI with blank placeholder art, then the battlefield and units.
 using System.Linq;
 using UnityEngine;
+using static MenuScene;
 
 public static class BattleScene
 {
@@ -184,25 +185,11 @@ public static class BattleScene
 		return info;
 	}
 
-	static GameObject Child (GameObject parent, string name)
-	{
-		GameObject go = new GameObject (name);
-		go.transform.parent = parent.transform;
-		return go;
-	}
-
 	static GameObject Anchor (GameObject parent, string name)
 	{
 		GameObject go = Child (parent, name);
 		go.AddComponent<UIAnchor> ();
 		return go;
-	}
-
-	static UILabel Label (GameObject parent, string name, string text)
-	{
-		UILabel label = Child (parent, name).AddComponent<UILabel> ();
-		label.text = text;
-		return label;
 	}
 
 	// A button: its sprite, its caption (so the screen lists it under the name a user taps) and the adapter

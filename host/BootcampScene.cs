@@ -6,6 +6,7 @@ using System.Collections.Generic;
 using System.Linq;
 using System.Reflection;
 using UnityEngine;
+using static MenuScene;
 
 public static class BootcampScene
 {
@@ -53,12 +54,5 @@ public static class BootcampScene
 		foreach (GameObject hiddenObject in hiddenObjects) {
 			hiddenObject.SetActive (false);
 		}
-	}
-
-	static GameObject Child (GameObject parent, string name)
-	{
-		GameObject go = new GameObject (name);
-		go.transform.parent = parent.transform;
-		return go;
 	}
 }

@@ -172,14 +172,15 @@ public static class MenuScene
 		return LocalizationManager.Instance.GetString (key);
 	}
 
-	static GameObject Child (GameObject parent, string name)
+	// Also the battle scenes' way to make a named child and a label.
+	internal static GameObject Child (GameObject parent, string name)
 	{
 		GameObject go = new GameObject (name);
 		go.transform.parent = parent.transform;
 		return go;
 	}
 
-	static UILabel Label (GameObject parent, string name, string text)
+	internal static UILabel Label (GameObject parent, string name, string text)
 	{
 		UILabel label = Child (parent, name).AddComponent<UILabel> ();
 		label.text = text;
