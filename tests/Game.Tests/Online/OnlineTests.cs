@@ -45,10 +45,11 @@ namespace Game.Tests.Online
 			host.StandardInput.Close ();
 		}
 
+		// A line of the host's output that ends with the text.
 		bool HostSaid (string text)
 		{
 			lock (hostOutput) {
-				return hostOutput.Any (line => line != null && line.Contains (text));
+				return hostOutput.Any (line => line != null && line.EndsWith (text));
 			}
 		}
 
@@ -83,8 +84,8 @@ namespace Game.Tests.Online
 			Environment.SetEnvironmentVariable ("PHOTON_RELAY_ADDRESS", address);
 			Play.Start ();
 			Play.Run ("tap PlayButton", "tap PlayOnlineButton", "until Title: Create Game", "tap CreateTurnBasedToggle");
-			WaitForHost ("Creating room");
-			Thread.Sleep (500);
+			// The host's room is there once the relay has answered its request to make it ("Joined").
+			WaitForHost ("Joined");
 			Play.Run ("tap CreateButton", "until phase Setup");
 
 			// Both play the scenario the host picked; the host is the room's first player.
@@ -120,7 +121,7 @@ namespace Game.Tests.Online
 			Assert.Equal (1, battle.turnsRemaining);
 
 			Assert.True (host.WaitForExit (60000));
-			Assert.True (HostSaid ("ChatRow1: Ready"));
+			Assert.True (HostSaid ("| ChatRow1: Ready"));
 		}
 	}
 }
