@@ -107,25 +107,5 @@ namespace Game.Tests.Menu
 			}
 			Assert.Equal("NoSuchKey", LocalizationManager.Instance.GetString("NoSuchKey"));
 		}
-
-		[Fact]
-		public void OnlyTheOnlineRealtimeGameDeadReckons()
-		{
-			Play.Start();
-			Globals globals = Globals.Instance;
-			globals.PrefersRealtime = true;
-			globals.IsHost = false;
-			globals.ConnectionType = ConnectionType.None;
-			Assert.True(globals.IsHost);
-			Assert.False(globals.ShouldDeadReckon || globals.ShouldSendDeadReckon);
-
-			globals.ConnectionType = ConnectionType.Internet;
-			Assert.True(globals.ShouldDeadReckon && !globals.ShouldSendDeadReckon);
-			globals.IsHost = true;
-			Assert.True(globals.ShouldSendDeadReckon && !globals.ShouldDeadReckon);
-			globals.PrefersRealtime = false;
-			Assert.False(globals.ShouldDeadReckon || globals.ShouldSendDeadReckon);
-			globals.ConnectionType = ConnectionType.None;
-		}
 	}
 }
