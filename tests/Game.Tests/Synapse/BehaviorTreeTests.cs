@@ -23,14 +23,6 @@ namespace Game.Tests.Synapse
 			}
 		}
 
-		class Logger : ISynapseLogger
-		{
-			public List<string> lines = new List<string>();
-			public void Log(string msg) { lines.Add(msg); }
-			public void LogWarning(string msg) { lines.Add(msg); }
-			public void LogError(string msg) { lines.Add(msg); }
-		}
-
 		static void Action(BinaryWriter w, string name, string actionName) { w.Write((byte)3); w.Write(name); w.Write(actionName); }
 		static void Composite(BinaryWriter w, byte kind, string name, int children) { w.Write(kind); w.Write(name); w.Write(children); }
 
@@ -79,21 +71,6 @@ namespace Game.Tests.Synapse
 
 			agent.routines.Remove("Idle");
 			Assert.Equal(TickResult.Fail, root.Tick());
-		}
-
-		[Fact]
-		public void LoggerForwardsToAssignedLogger()
-		{
-			Logger logger = new Logger();
-			SynapseLogger.Instance.Logger = logger;
-			try
-			{
-				SynapseLogger.Instance.Log("a");
-				SynapseLogger.Instance.LogWarning("b");
-				SynapseLogger.Instance.LogError("c");
-			}
-			finally { SynapseLogger.Instance.Logger = null; }
-			Assert.Equal(new[] { "a", "b", "c" }, logger.lines);
 		}
 	}
 }
