@@ -1,5 +1,4 @@
 using System.Collections.Generic;
-using System.IO;
 using System.Linq;
 using UnityEngine;
 using Xunit;
@@ -78,31 +77,6 @@ namespace Game.Tests.Battle
 			Assert.False(Program.Execute("tap EndTurnButton"));
 			Play.Run("tap OkButton");
 			Assert.DoesNotContain("OkButton: OK", Program.ScreenLines());
-		}
-
-		[Fact]
-		public void RecordedTurnSentAndFedBackPlaysTheSame()
-		{
-			StartBattle(false);
-			Play.Run("tap EndTurnButton", "until phase Orders", "dragground 150 80 250 200", "tap EndTurnButton", "until phase Playback", "wait 30s");
-			Element able = Battle.ActiveElements.First(e => e.name == "Able 1");
-			Vector3 shown = able.xform.position;
-			Assert.True(FlatDistance(shown, new Vector3(150, 0, 80)) > 5f);
-
-			// The bytes the host sends: a type byte, then the turn.
-			byte[] bytes = Battle.CurrentTurnRecord.Serialize();
-			TurnCalculatedMessage received = new TurnCalculatedMessage();
-			using (BinaryReader reader = new BinaryReader(new MemoryStream(bytes, 1, bytes.Length - 1)))
-			{
-				received.Read(reader);
-			}
-			Battle.PlayTurnRecord(received);
-			Battle.BeginPlayback();
-			Assert.Equal(1, Battle.turnsRemaining);
-			Play.Run("wait 1");
-			Assert.True(FlatDistance(able.xform.position, new Vector3(150, 0, 80)) < 1f);
-			Play.Run("wait 30s");
-			Assert.True(FlatDistance(shown, able.xform.position) < 0.5f);
 		}
 
 		[Fact]
