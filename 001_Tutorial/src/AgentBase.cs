@@ -369,7 +369,7 @@ public class AgentBase : MonoBehaviour, IAgent {
 	protected virtual bool OnPreBehavior() { return true; }
 
 	/// <summary>
-	/// Runs only in the PREP phase for AI units. It places the unit at the first setup position
+	/// Runs only in the Setup phase for AI units. It places the unit at the first setup position
 	/// that belongs to the current plan, then clears scriptedSetupPositions so setup never repeats.
 	/// </summary>
 	public void Setup() {
