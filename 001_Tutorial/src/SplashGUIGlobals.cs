@@ -515,7 +515,6 @@ public class SplashGUIGlobals : MonoBehaviour
     public void PlayTutorialScenario()
     {
         Globals.Instance.IsTutorial = true;
-        Globals.Instance.ReplayFilename = null;
         ForceManager.Instance.GetForce(0).IsPreferredByLocalPlayer = true;
         ForceManager.Instance.GetForce(1).IsPreferredByLocalPlayer = false;
         Globals.Instance.PrefersRealtime = true;
