@@ -1,4 +1,4 @@
-// Control surface of the engine stand-in for the start program and tests (not Unity API):
+// Stand-in for the Unity player loop and scene loading: the control surface the start program and the tests drive (not Unity API):
 //   Frame()                  one frame: pending Starts (none for a behaviour already being destroyed), Update, coroutines, LateUpdate, end-of-frame Destroys and level load; then Time advances by Time.deltaTime.
 //   Reset(seed)              destroys every object as a level load would (OnDisable, OnDestroy), forgets it (a kept reference then compares equal to null), coroutine and pending load; Time, Input, Random (seeded), loadedLevelName, Screen.orientation, QuitRequested and the PlayerPrefs cache start afresh (SceneBuilder stays).
 //   BeginScene(), EndScene() while a scene is built, AddComponent, SetActive and Instantiate defer Awake and OnEnable (inspector fields can still be set);
