@@ -45,17 +45,17 @@ public class AARMessage : NetworkMessage
     {
         writer.Write(BlueScore);
         writer.Write(RedScore);
-        writer.Write(SummaryText ?? string.Empty);
-        writer.Write(BlueObjectiveDetailText ?? string.Empty);
-        writer.Write(RedObjectiveDetailText ?? string.Empty);
-        writer.Write(BlueCasualtiesText ?? string.Empty);
-        writer.Write(RedCasualtiesText ?? string.Empty);
-        writer.Write(BlueTanksLostText ?? string.Empty);
-        writer.Write(RedTanksLostText ?? string.Empty);
-        writer.Write(BlueVehiclesLostText ?? string.Empty);
-        writer.Write(RedVehiclesLostText ?? string.Empty);
-        writer.Write(BlueRoundsFiredText ?? string.Empty);
-        writer.Write(RedRoundsFiredText ?? string.Empty);
+        writer.Write(SummaryText);
+        writer.Write(BlueObjectiveDetailText);
+        writer.Write(RedObjectiveDetailText);
+        writer.Write(BlueCasualtiesText);
+        writer.Write(RedCasualtiesText);
+        writer.Write(BlueTanksLostText);
+        writer.Write(RedTanksLostText);
+        writer.Write(BlueVehiclesLostText);
+        writer.Write(RedVehiclesLostText);
+        writer.Write(BlueRoundsFiredText);
+        writer.Write(RedRoundsFiredText);
     }
 
     public override void Read(BinaryReader reader)

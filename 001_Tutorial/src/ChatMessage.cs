@@ -22,7 +22,7 @@ public class ChatMessage : NetworkMessage
     public override void Write(BinaryWriter writer)
     {
         writer.Write(PlayerId);
-        writer.Write(Text ?? string.Empty);
+        writer.Write(Text);
     }
 
     public override void Read(BinaryReader reader)
