@@ -736,22 +736,19 @@ public class BattleGlobals : MonoBehaviour
 	{
 		foreach (T section in sections)
 		{
-			Element element = FindElement(id(section));
-			if (element != null)
-			{
-				consumer(element, section);
-			}
+			WithElement(id(section), e => consumer(e, section));
 		}
 	}
 
 	private void WithWeapon(int simulationObjectId, int weaponId, Action<Weapon> action)
 	{
-		Element element = FindElement(simulationObjectId);
-		Weapon weapon = element == null ? null : element.GetComponentsInChildren<Weapon>().FirstOrDefault(w => w.WeaponId == weaponId);
-		if (weapon != null)
-		{
-			action(weapon);
-		}
+		WithElement(simulationObjectId, e => {
+			Weapon weapon = e.GetComponentsInChildren<Weapon>().FirstOrDefault(w => w.WeaponId == weaponId);
+			if (weapon != null)
+			{
+				action(weapon);
+			}
+		});
 	}
 
 	#endregion
