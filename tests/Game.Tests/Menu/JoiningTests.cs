@@ -1,6 +1,4 @@
 using System;
-using System.Diagnostics;
-using System.Threading;
 using UnityEngine;
 using Xunit;
 
@@ -23,17 +21,6 @@ namespace Game.Tests.Menu
 			Environment.SetEnvironmentVariable("PHOTON_RELAY_ADDRESS", null);
 		}
 
-		static void FramesUntil(Func<bool> condition)
-		{
-			Stopwatch watch = Stopwatch.StartNew();
-			while (!condition())
-			{
-				Assert.True(watch.ElapsedMilliseconds < 5000, "timed out");
-				Engine.Frame();
-				Thread.Sleep(5);
-			}
-		}
-
 		[Fact]
 		public void MatchedGameLoadsTheChosenScenario()
 		{
@@ -41,12 +28,12 @@ namespace Game.Tests.Menu
 			Play.Run("tap PlayButton", "tap PlayOnlineButton", "until Title: Create Game", "tap SelectScenariosButton",
 				"tap RavensteinBridgeRow", "tap PlayScenarioButton", "tap CreateButton");
 			Assert.Contains("page Joining", Program.ScreenLines());
-			FramesUntil(() => Globals.Instance.IsHost);
+			Play.FramesUntil(() => Play.RoomPlayers(NetworkManager.Instance.Network) == 1);
 
 			PhotonNetwork opponent = new GameObject("Opponent").AddComponent<PhotonNetwork>();
 			opponent.Login("Opponent", "none", null);
 			opponent.CreateMatch((int)ScenarioManager.ScenarioId.RavensteinBridge, PlayerSkillLevel.Anyone, PlayerStyle.Realtime, -1, (ok, text) => { });
-			FramesUntil(() => Application.loadedLevelName == "RavensteinBridgeLowQuality");
+			Play.FramesUntil(() => Application.loadedLevelName == "RavensteinBridgeLowQuality");
 			Assert.Equal(CombatMissionCommon.ConnectionType.Internet, Globals.Instance.ConnectionType);
 		}
 	}

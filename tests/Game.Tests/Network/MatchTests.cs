@@ -1,6 +1,5 @@
 using System;
 using System.Collections.Generic;
-using System.Diagnostics;
 using System.Linq;
 using System.Threading;
 using UnityEngine;
@@ -33,21 +32,6 @@ namespace Game.Tests.Network
 			return network;
 		}
 
-		// Runs frames until the condition holds, then a few more so that late repeats show.
-		static void FramesUntil (Func<bool> condition)
-		{
-			Stopwatch watch = Stopwatch.StartNew ();
-			while (!condition ()) {
-				Assert.True (watch.ElapsedMilliseconds < 5000, "timed out");
-				Engine.Frame ();
-				Thread.Sleep (5);
-			}
-			for (int i = 0; i < 10; i++) {
-				Engine.Frame ();
-				Thread.Sleep (5);
-			}
-		}
-
 		// Each match result, with the players (shared by both clients here) as they were when it came.
 		class Result
 		{
@@ -67,9 +51,9 @@ namespace Game.Tests.Network
 			NetworkBase host = Client ("Host"), joiner = Client ("Joiner");
 			Result hosted = new Result (), joined = new Result ();
 			host.CreateMatch (3, PlayerSkillLevel.Anyone, PlayerStyle.TurnBased, 0, hosted.Handler);
-			FramesUntil (() => Globals.Instance.IsHost);
+			Play.FramesUntil (() => Play.RoomPlayers (host) == 1);
 			joiner.CreateMatch (3, PlayerSkillLevel.Anyone, PlayerStyle.TurnBased, 1, joined.Handler);
-			FramesUntil (() => hosted.calls.Count > 0 && joined.calls.Count > 0);
+			Play.FramesUntil (() => hosted.calls.Count > 0 && joined.calls.Count > 0);
 			Assert.Equal (new[] { "True local=1 players=2" }, hosted.calls);
 			Assert.Equal (new[] { "True local=2 players=2" }, joined.calls);
 
@@ -77,7 +61,7 @@ namespace Game.Tests.Network
 			host.AddMessageHandler (typeof (ChatMessage), msg => heard.Add ("host heard " + ((ChatMessage)msg).Text));
 			joiner.AddMessageHandler (typeof (ChatMessage), msg => heard.Add ("joiner heard " + ((ChatMessage)msg).PlayerId + " " + ((ChatMessage)msg).Text));
 			joiner.SendMessage (new ChatMessage { PlayerId = 2, Text = "Ready" });
-			FramesUntil (() => heard.Count > 0);
+			Play.FramesUntil (() => heard.Count > 0);
 			// While the battle scene loads, what arrives waits until the scene is up.
 			joiner.HandleSceneLoading (true);
 			host.SendMessage (new ChatMessage { PlayerId = 1, Text = "Hold the bridge" });
@@ -85,7 +69,7 @@ namespace Game.Tests.Network
 			Engine.Frame ();
 			Assert.Equal (new[] { "host heard Ready" }, heard);
 			joiner.HandleSceneLoading (false);
-			FramesUntil (() => heard.Count > 1);
+			Play.FramesUntil (() => heard.Count > 1);
 			Assert.Equal (new[] { "host heard Ready", "joiner heard 1 Hold the bridge" }, heard);
 		}
 
@@ -95,11 +79,11 @@ namespace Game.Tests.Network
 			NetworkBase first = Client ("First"), second = Client ("Second");
 			Result cancelled = new Result (), hosted = new Result ();
 			first.CreateMatch (3, PlayerSkillLevel.Anyone, PlayerStyle.Realtime, 0, cancelled.Handler);
-			FramesUntil (() => Globals.Instance.IsHost);
+			Play.FramesUntil (() => Play.RoomPlayers (first) == 1);
 			first.CancelMatch ();
-			FramesUntil (() => true);
+			Play.FramesUntil (() => Play.RoomPlayers (first) == -1);
 			second.CreateMatch (3, PlayerSkillLevel.Anyone, PlayerStyle.Realtime, 0, hosted.Handler);
-			FramesUntil (() => Globals.Instance.IsHost);
+			Play.FramesUntil (() => Play.RoomPlayers (second) == 1);
 			Assert.Empty (cancelled.calls);
 			Assert.Empty (hosted.calls);
 		}
@@ -112,7 +96,7 @@ namespace Game.Tests.Network
 			PhotonNetwork network = new GameObject ("Offline").AddComponent<PhotonNetwork> ();
 			network.OnNetworkError += (title, text) => errors.Add (title + ": " + text);
 			network.Login ("Player", "none", null);
-			FramesUntil (() => errors.Count > 0);
+			Play.FramesUntil (() => errors.Count > 0);
 			Assert.Equal (new[] { "Network Error: Please try again later. The error was: Network error: ExceptionOnConnect" }, errors);
 		}
 	}
