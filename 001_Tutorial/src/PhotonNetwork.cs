@@ -225,9 +225,12 @@ public class PhotonNetwork : NetworkBase
 	{	
 		UnityEngine.Debug.Log("Creating room");
 		// A room is made on one scenario: for Any, the host picks one it may play.
-		while (scenarioId == (int)ScenarioManager.ScenarioId.Any || !ScenarioManager.IsLicensed((ScenarioManager.ScenarioId)scenarioId))
+		if (scenarioId == (int)ScenarioManager.ScenarioId.Any)
 		{
-			scenarioId = (int)SplashGUIGlobals.Instance.ScenarioManager.RandomScenarioId;
+			do
+			{
+				scenarioId = (int)SplashGUIGlobals.Instance.ScenarioManager.RandomScenarioId;
+			} while (!ScenarioManager.IsLicensed((ScenarioManager.ScenarioId)scenarioId));
 		}
 		// An empty name leaves naming to the server. The room is visible and open so others can
 		// join, and it holds at most two players.
