@@ -798,6 +798,10 @@ public class BattleGlobals : MonoBehaviour
 		network.AddMessageHandler(typeof(SurrenderMessage), msg => {
 			GetPlayer(((SurrenderMessage)msg).PlayerId).WantsSurrender = true;
 			ApplySurrender();
+			if (Globals.Instance.IsHost && CurrentPhase == Phase.WaitingForNetwork)
+			{
+				EnterOrders();
+			}
 		});
 		network.AddMessageHandler(typeof(PauseMessage), msg => {
 			ToggleRealtimePause();

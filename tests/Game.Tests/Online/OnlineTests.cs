@@ -123,5 +123,25 @@ namespace Game.Tests.Online
 			Assert.True (host.WaitForExit (60000));
 			Assert.True (HostSaid ("| ChatRow1: Ready"));
 		}
+
+		[Fact]
+		public void SurrenderWhileTheHostWaitsEndsTheGameOnBothSides ()
+		{
+			string address = "127.0.0.1:" + relay.Start (0);
+			StartHost (address, "tap PlayButton", "tap PlayOnlineButton", "until Title: Create Game", "tap CreateTurnBasedToggle", "tap CreateButton",
+				"until phase Setup", "wait 5s", "tap EndTurnButton", "until phase Orders", "tap EndTurnButton", "show", "until OkButton: OK", "show", "quit");
+			Environment.SetEnvironmentVariable ("PHOTON_RELAY_ADDRESS", address);
+			Play.Start ();
+			Play.Run ("tap PlayButton", "tap PlayOnlineButton", "until Title: Create Game", "tap CreateTurnBasedToggle");
+			WaitForHost ("Joined");
+			Play.Run ("tap CreateButton", "until phase Setup", "wait 5s", "tap EndTurnButton", "until phase Orders");
+
+			// The host has ended its turn and waits for this side's orders; this side surrenders, and
+			// both see the host's report.
+			WaitForHost ("| phase WaitingForNetwork");
+			Play.Run ("tap QuitButton", "tap SurrenderButton", "until OkButton: OK");
+			Assert.True (host.WaitForExit (60000));
+			Assert.True (HostSaid ("| OkButton: OK"));
+		}
 	}
 }
