@@ -39,7 +39,8 @@ namespace Synapse
             SynapseLogger.Instance.Log("Tick Agent [" + Agent.Name + "] Behavior [" + Name + "]");
             
             // Get an enumerator for this node if it doesn't already have one.
-            if (enumerator == null) { enumerator = Agent.GetAction(ActionNameForAgent); }
+            bool isNew = enumerator == null;
+            if (isNew) { enumerator = Agent.GetAction(ActionNameForAgent); }
             // GetAction may return null when the agent has no routine by that name; the node then
             // fails this tick and asks again next tick.
             if (enumerator != null)
@@ -52,12 +53,11 @@ namespace Synapse
                     TickResult result = enumerator.Current;
                     // The action completed, clear the enumerator for next time.
                     if (result != TickResult.Underway) { enumerator = null; }
-                    // An exhausted routine is restarted by recursion; an agent that keeps
-                    // returning routines which yield nothing will recurse without end.
                     return result;
                 }
-                // Start the action again if nothing was returned.
-                else { enumerator = null; return Tick(); }
+                // Start the action again if nothing was returned; a fresh routine that yields
+                // nothing fails.
+                else { enumerator = null; return isNew ? TickResult.Fail : Tick(); }
             }
             // Fail if no enumerator was found.
             return TickResult.Fail;

@@ -71,6 +71,12 @@ namespace Game.Tests.Synapse
 
 			agent.routines.Remove("Idle");
 			Assert.Equal(TickResult.Fail, root.Tick());
+
+			// A routine that ends without a result fails as a missing one does, and is not started
+			// again without end.
+			agent.routines["Check"] = new TickResult[0];
+			agent.routines["Idle"] = new[] { TickResult.Success };
+			Assert.Equal(TickResult.Success, root.Tick());
 		}
 	}
 }
