@@ -97,8 +97,8 @@ public class AgentBase : MonoBehaviour, IAgent {
 	protected Vector3 newDesiredStationaryFacing;
 
 	private void OnEnable() {
-		// Initialize sets this flag when the plan is already chosen, so enabling the object later
-		// runs Initialize again.
+		// Initialize sets this flag when it is called on an inactive object, so enabling the object
+		// later runs Initialize again.
 		if (isInitializePending) {
 			Initialize();
 		}
@@ -228,16 +228,15 @@ public class AgentBase : MonoBehaviour, IAgent {
 					}
 				}
 			}
-			else {
-				isInitializePending = true;
-			}
 		}
-		// This runs even when the plan step was skipped. A null entry is only logged, and the next
-		// line then throws on it.
+		else {
+			isInitializePending = true;
+		}
+		// This runs even when the plan step was skipped. A null entry is logged and skipped.
 		foreach (ScriptedSetupPosition sp in scriptedSetupPositions) {
 			if (sp == null)
 				Debug.LogWarning(gameObject.name + " has null scripted setup positions");
-			if (sp.AutomaticWaypoint != null) {
+			else if (sp.AutomaticWaypoint != null) {
 				bool preAdd = false;
 				foreach (int planNumber in sp.planNumbers) {
 					if (planNumber == currentScriptedPlan) {
@@ -256,7 +255,7 @@ public class AgentBase : MonoBehaviour, IAgent {
 		foreach (ScriptedWaypoint wp in scriptedWaypoints) {
 			if (wp == null)
 				Debug.LogWarning(gameObject.name + " has null scripted waypoints");
-			if (wp.planNumber != currentScriptedPlan)
+			if (wp == null || wp.planNumber != currentScriptedPlan)
 				removeMe.Add(wp);
 		}
 		foreach (ScriptedWaypoint wp in removeMe)
@@ -267,7 +266,7 @@ public class AgentBase : MonoBehaviour, IAgent {
 		foreach (ScriptedTarget item in scriptedTargets) {
 			if (item == null)
 				Debug.LogWarning(gameObject.name + " has null scripted waypoints");
-			if (item.planNumber != currentScriptedPlan)
+			if (item == null || item.planNumber != currentScriptedPlan)
 				removeMeTarget.Add(item);
 		}
 		foreach (ScriptedTarget entry in removeMeTarget)
@@ -951,9 +950,9 @@ public class AgentBase : MonoBehaviour, IAgent {
 			if (threatWeight > 0f) {
 				if (distSqr > 1000f * 1000f)
 					distSqr = 1000f * 1000f;
-				// Example: at 500 m distSqr is 250000, so (1 - 0.25) * 0.01 = 0.0075 multiplies
-				// the weight. At 1000 m or more the weight becomes 0.
-				float inv = (1 - (distSqr / (1000f * 1000f))) * 0.01f;
+				// Example: at 500 m distSqr is 250000, so 1 - 0.25 = 0.75 multiplies the weight.
+				// At 1000 m or more the weight becomes 0.
+				float inv = 1 - (distSqr / (1000f * 1000f));
 				threatWeight *= inv;
 			}
 
@@ -1085,9 +1084,8 @@ public class AgentBase : MonoBehaviour, IAgent {
 				if (!IsWithinEngagementRange(spottedElement) || !spotter.HasLOS(spottedElement.gameObject, spottedElement, true, out distanceToSpottedElement, out spottedQuadrant)) {
 					threatWeight = 0.0f;
 				}
-				// Weights at or below 0.05 are ignored. Since AssessThreat scales every weight
-				// down to at most 0.01, this filter rejects every candidate as the code stands.
-				// Only threats roughly toward the objective (a positive flat dot product) count.
+				// Weights at or below 0.05 are ignored. Only threats roughly toward the objective
+				// (a positive flat dot product) count.
 				// targetLocation must be set.
 				if (threatWeight > 0.05f && threatWeight > maxWeight) {
 					Vector3 threatDiff = spottedElement.xform.position - xform.position;

@@ -115,11 +115,10 @@ public class ArmorAgent : AgentBase, ISimulator
             float currentYaw = Mathf.Atan2(simObject.FaceDirection.z, simObject.FaceDirection.x) * Mathf.Rad2Deg;
             float yaw = Mathf.Atan2(newDesiredStationaryFacing.z, newDesiredStationaryFacing.x) * Mathf.Rad2Deg;
 
-            // Re-face after 30 seconds since the last change, or when the requested yaw exceeds
-            // the current one by more than 10; DeltaAngle is signed, so only one turning direction
-            // passes the angle test.
+            // Re-face after 30 seconds since the last change, or when the requested yaw differs
+            // from the current one by more than 10 degrees either way.
             if(Time.time - previousStationaryFacingTime > 30f ||
-               Mathf.DeltaAngle(currentYaw, yaw) > 10f)
+               Mathf.Abs(Mathf.DeltaAngle(currentYaw, yaw)) > 10f)
             {
                 simObject.FaceDirection = newDesiredStationaryFacing;
                 previousStationaryFacingTime = Time.time;

@@ -33,14 +33,14 @@ public class BasicElementAI : MonoBehaviour, ISimulator
 				enabled = false;
 			} else if (element.Group == null || element.IsLeader) {
 				if(victoryLocation == null){
-					// Takes the first active location and keeps it; if there is none,
-					// victoryLocation stays null.
+					// Takes the first active location and keeps it; while there is none, the
+					// element is given no move.
 					foreach(var location in VictoryLocation.ActiveLocations){
 						victoryLocation = location;
 						break;
 					}
 				}
-				if (!element.IsAtPosition (victoryLocation.xform.position)) {
+				if (victoryLocation != null && !element.IsAtPosition (victoryLocation.xform.position)) {
 					// Re-issues the move each update until the element reaches the location.
 					element.AddWaypoint (Command.Move, victoryLocation.xform.position, true, false);
                 }

@@ -83,7 +83,7 @@ public class Billboard : MonoBehaviour
                 meshFilter = GetComponent<MeshFilter>();
             }
 
-            PlaneBuilder.FitPlaneToScreen (meshFilter, centeredDistanceFromCamera, -Camera.main.transform.forward);
+            PlaneBuilder.FitPlaneToScreen (meshFilter, centeredDistanceFromCamera, -cameraToFace.transform.forward);
         }
         else
         {

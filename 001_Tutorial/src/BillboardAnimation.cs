@@ -64,8 +64,8 @@ public class BillboardAnimation : MonoBehaviour
     /// <param name="animationTime">When the animation should be started at</param>
     public void Reset(float animationTime)
     {
-        // Wraps to 0-7. For example, animationTime 10 at 4 fps gives 2.
-        currentFrame = ((int) (animationTime / framesPerSecond)) % 8;
+        // Wraps to 0-7. For example, animationTime 2.5 at 4 fps gives frame 10, which wraps to 2.
+        currentFrame = ((int) (animationTime * framesPerSecond)) % 8;
         // For clamped animations, this holds the last frame once a full eight-frame cycle has
         // passed, which is 2 seconds at 4 fps.
         if ((clampToEnd) && (animationTime >= frameTime * 8)) { currentFrame = 7; }

@@ -290,17 +290,14 @@ public class BootcampTutorial : MonoBehaviour
                     // Locking right away stops the player from dragging the tank off the mark
                     // after this step has moved on.
                     sherman.GetComponentInChildren<SetupPositioner>().IsLocked = true;
+                    // The rifles are unlocked only once the tank is placed, so the player places
+                    // the tank first.
+                    foreach (SetupPositioner positioner in charlieSquad.GetComponentsInChildren<SetupPositioner>())
+                    {
+                        positioner.IsLocked = false;
+                    }
                 }
                 return complete;
-            },
-            OnStart = step =>
-            {
-                // The rifles are unlocked only after the tank step has begun, so the player places
-                // the tank first.
-                foreach (SetupPositioner positioner in charlieSquad.GetComponentsInChildren<SetupPositioner>())
-                {
-                    positioner.IsLocked = false;
-                }
             },
         });
         tutorial.AddStep(new Tutorial.TutorialStep()
@@ -348,7 +345,7 @@ public class BootcampTutorial : MonoBehaviour
         });
         tutorial.AddStep(new Tutorial.TutorialStep()
         {
-            StartSound = victoryClip,
+            StartSound = setupEndClip,
             IsComplete = step => BattleGlobals.Instance.CurrentPhase != BattleGlobals.Phase.Setup,
         });
 
@@ -1115,11 +1112,8 @@ public class BootcampTutorial : MonoBehaviour
                         if (dist.magnitude < 100)
                         {
                             complete = true;
+                            break;
                         }
-                        // Only the first known enemy is tested; if that one is more than 100 units
-                        // from the building, this poll returns false even when another enemy is
-                        // closer.
-                        break;
                     }
                 }
                 if (complete)
@@ -1205,10 +1199,10 @@ public class BootcampTutorial : MonoBehaviour
                 {
                     charlieLeader.Suppression = .2f; //So people know to be upset
                 }
-                // After 90 seconds with no enemy fire, the remaining vehicle is destroyed so the
-                // step cannot stall; 1000 damage per component is meant to be well above what any
-                // component absorbs.
-                if (!complete && step.TimeElapsed > 90 && panzer1.BehaviorState != BehaviorStateSnapshot.BehaviorState.Dead &&
+                // After 90 seconds with a live enemy still known, the remaining vehicle is destroyed
+                // so the step cannot stall; 1000 damage per component is meant to be well above what
+                // any component absorbs.
+                if (complete && step.TimeElapsed > 90 && panzer1.BehaviorState != BehaviorStateSnapshot.BehaviorState.Dead &&
                     panzer1.BehaviorState != BehaviorStateSnapshot.BehaviorState.Burning)
                 {
                     //Jerry still hasn't shot at anyone, kill him off
@@ -1217,7 +1211,7 @@ public class BootcampTutorial : MonoBehaviour
                         child.AbsorbDamage(1000);
                     }
                 }
-                if (!complete && step.TimeElapsed > 90 && germanHalftrack.BehaviorState != BehaviorStateSnapshot.BehaviorState.Dead &&
+                if (complete && step.TimeElapsed > 90 && germanHalftrack.BehaviorState != BehaviorStateSnapshot.BehaviorState.Dead &&
                     germanHalftrack.BehaviorState != BehaviorStateSnapshot.BehaviorState.Burning)
                 {
                     //Jerry still hasn't shot at anyone, kill him off

@@ -26,6 +26,15 @@ public class Building : MonoBehaviour {
 			BattleGlobals.Instance.UnregisterBuilding(this);
 		}
 	}
+
+	/// <summary>
+	/// Registers again when enabled after OnDisable; the first registration is done in Start.
+	/// </summary>
+	void OnEnable() {
+		if (BattleGlobals.Instance != null) {
+			BattleGlobals.Instance.RegisterBuilding(this);
+		}
+	}
 	
 	void Awake()
 	{

@@ -17,7 +17,7 @@ public class CameraGroup : MonoBehaviour
         xform = transform;
     }
 
-    void Disable() {
+    void OnDisable() {
         instance = null;
     }
 

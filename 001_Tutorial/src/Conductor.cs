@@ -134,9 +134,9 @@ public class Conductor : MonoBehaviour
 
     void ConsiderSurrender()
     {
-        // Surrender is considered only when blue outscores red at every active location, which
-        // also holds when there are no locations.
-        bool allAreCalculatedLosers = true;
+        // Surrender is considered only when blue outscores red at every active location, and
+        // never when there are no locations.
+        bool allAreCalculatedLosers = VictoryLocation.AreAnyActive;
         foreach (VictoryLocation location in VictoryLocation.ActiveLocations)
         {
             location.CalculateScores(false);

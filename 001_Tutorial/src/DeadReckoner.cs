@@ -38,8 +38,8 @@ public class DeadReckoner : MonoBehaviour
         if (simObject == null)
         {
             Debug.LogError("DeadReckoner is on an object that has no Simulation Object!");
-            // Execution goes on to read the orientable item after destroy, and the later Update
-            // and process calls need simObject set.
+            // Destroy takes effect at the end of the frame, so Update is stopped now.
+            enabled = false;
             Destroy(this);
         }
         orientableItem = GetComponentInChildren<OrientableItem>();
@@ -65,8 +65,9 @@ public class DeadReckoner : MonoBehaviour
             orientableItem.Facing = new Vector3(stateMsg.facing.x, 0.0f, stateMsg.facing.y);
         }
         float netAngle = stateMsg.GroundAngleRadians * Mathf.Rad2Deg;
-        // A zero stored time means no earlier message, so velocity waits for a second message.
-        if (previousReceivedTime > 0.0f)
+        // A zero stored time means no earlier message, so velocity waits for a second message; a
+        // second message in the same frame keeps the velocity it has.
+        if (previousReceivedTime > 0.0f && Time.time > previousReceivedTime)
         {
             float timeDelta = Time.time - previousReceivedTime;
             // For example, 1 unit moved in 0.33 seconds gives a velocity of about 3 units per
@@ -86,7 +87,7 @@ public class DeadReckoner : MonoBehaviour
     public void ProcessTurretAngleMessage(TurretAngleMessage turretAngleMsg)
     {
         vehicle.TurretAngle = turretAngleMsg.CurrentAngle;
-        if (previousReceivedTurretAngleTime > 0.0f)
+        if (previousReceivedTurretAngleTime > 0.0f && Time.time > previousReceivedTurretAngleTime)
         {
             float timeDelta = Time.time - previousReceivedTurretAngleTime;
             turretAngularVelocityDegrees = Mathf.DeltaAngle(previousReceivedTurretAngleDegrees, turretAngleMsg.CurrentAngle) / timeDelta;

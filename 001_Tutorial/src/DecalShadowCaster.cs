@@ -28,6 +28,14 @@ public class DecalShadowCaster : MonoBehaviour
     {
     }
 
+    void OnDestroy()
+    {
+        if (shadowTerrainDecal != null)
+        {
+            Destroy(shadowTerrainDecal.gameObject);
+        }
+    }
+
     void Update()
     {
         // Leaving Simple quality turns this off for good, and switching back does not turn it on
@@ -38,7 +46,7 @@ public class DecalShadowCaster : MonoBehaviour
         }
         else
         {
-            if (castingRenderer.isVisible)
+            if (castingRenderer.isVisible && shadowTerrainDecal != null)
             {
                 shadowTerrainDecal.gameObject.SetActive(true);
 

@@ -205,12 +205,12 @@ public class ElementComponent : MonoBehaviour
 	/// <summary>
 	/// Returns amount minus endurance, which is negative when the hit is fully absorbed: endurance
 	/// 10 and amount 4 returns -6 and leaves 6. When nothing is absorbed (invincible, amount 0 or
-	/// less, or endurance already 0), it returns the current endurance.
+	/// less, or endurance already 0), it returns the whole amount.
 	/// </summary>
 	public float AbsorbDamage (float amount, bool isCausedByEntireElementBurning)
 	{
 		/* Any damage not absorbed by this component can pass on to other components or the entire element */
-		float leftover = endurance; 
+		float leftover = amount; 
 
 		/* Ignore invincible elements, and components with no endurance left */
 		if (!Element.IsInvincible && amount > 0f && endurance > 0f) {

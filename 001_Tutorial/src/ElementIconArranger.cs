@@ -31,7 +31,7 @@ public class ElementIconArranger : MonoBehaviour {
 			}
 
 			Vector3 delta = previousCameraPos - Camera.main.transform.position;
-			if (Utility.AreEqual2D (previousCameraPos, delta, 0.1f)) {
+			if (Utility.AreEqual2D (Vector3.zero, delta, 0.1f)) {
 				return;
 			}
 			previousCameraPos = Camera.main.transform.position;

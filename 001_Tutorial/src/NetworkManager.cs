@@ -23,9 +23,12 @@ public class NetworkManager : MonoBehaviour {
 				if(instance == null) {
 					Debug.Log("Creating new NetworkManager");
 					// AddComponent runs Awake at once, which assigns instance and calls Init; the
-					// Init call below then runs a second time on the same object.
+					// Init call below only runs if Awake has not.
 					instance = new GameObject("NetworkManager", typeof(NetworkManager)).GetComponent<NetworkManager>();							
-					instance.Init();
+					if(instance.network == null)
+					{
+						instance.Init();
+					}
 				}
 				
 			}

@@ -160,6 +160,10 @@ public class RayIntersection
 		if (l2 < 0)
 			return -1;
 
+		// A ray that starts inside the box hits where it leaves it.
+		if (l1 < 0)
+			l1 = l2;
+
 		//Only change hitPoint if in clipping range
 		if(l1<=rayLength){
 			

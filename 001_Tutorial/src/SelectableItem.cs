@@ -435,13 +435,12 @@ public class SelectableItem : MonoBehaviour, ISimulator {
 		if (isSelected) {
 			
 			// A selected unit shows exactly one marker: the alert one while ShowProblem is set,
-			// the normal one otherwise.
-			if (ShowProblem) {
-				selectionIndicator.SetActive(false);
-				selectionAlertIndicator.SetActive(true);
-			} else {
-				selectionIndicator.SetActive(true);
-				selectionAlertIndicator.SetActive(false);
+			// the normal one otherwise. A marker the unit lacks is skipped.
+			if (selectionIndicator != null) {
+				selectionIndicator.SetActive(!ShowProblem);
+			}
+			if (selectionAlertIndicator != null) {
+				selectionAlertIndicator.SetActive(ShowProblem);
 			}
 		} else {
 			if (selectionIndicator != null) {

@@ -32,7 +32,7 @@ public class SelectionManager : MonoBehaviour {
 		foreach (SelectableItem member in selectedItems) {
 			// Closes the orders popup on the currently selected units before the selection
 			// changes.
-			member.AdvancedOrdersPopupActive = item.advancedTargetPopupActive = item.advancedWaypointPopupActive = false;
+			member.AdvancedOrdersPopupActive = member.advancedTargetPopupActive = member.advancedWaypointPopupActive = false;
 		}
 		
 		if (BattleGlobals.Instance.CurrentPhase == BattleGlobals.Phase.Setup 
@@ -150,10 +150,10 @@ public class SelectionManager : MonoBehaviour {
 		if (SelectableItem.ActiveSelectableItems.Count > 0) {
 			int startIndex = FindSelectedItemIndex();
 			
-			// With nothing selected, -1 becomes the last index so the backward scan starts at the
-			// item before it. The last item itself is only reached on the wrap-around.
+			// With nothing selected, -1 becomes one past the last index so the backward scan starts
+			// at the last item.
 			if (startIndex < 0) { 
-				startIndex = SelectableItem.ActiveSelectableItems.Count - 1;
+				startIndex = SelectableItem.ActiveSelectableItems.Count;
 			}
 			
 			SelectableItem selected = FindSelectableItem(startIndex, -1);
@@ -177,9 +177,9 @@ public class SelectionManager : MonoBehaviour {
 					selectedItems.Add(item);
 					item.IsSelected = true;
 				}
+				isSelecting = false;
 			}
 		}
-		isSelecting = false;
 	}
 	
 	public void Unselect(IEnumerable<SelectableItem> items) {

@@ -328,7 +328,8 @@ public class SimulationTracker {
 
 		// Player ids and the number of players are written as single bytes, so only values from 0
 		// to 255 round-trip.
-		writer.Write((byte)visibilitySnapshots.Count);
+		writer.Write((byte)(visibilitySnapshots == null ? 0 : visibilitySnapshots.Count));
+		if (visibilitySnapshots != null)
 		foreach (KeyValuePair<int, List<VisibilitySnapshot>> entry in visibilitySnapshots) {
 			writer.Write((byte)entry.Key);
 			

@@ -369,17 +369,16 @@ public class SplashGUIGlobals : MonoBehaviour
                 go.transform.position = pos;
             }
 
-            bool allDone = false;
+            bool allDone = true;
             foreach (GameObject go in objectsArriving)
             {
                 Vector3 pos = go.transform.position;
                 pos.x = Mathf.SmoothDamp(pos.x, 0, ref currentArrivalSpeed, transitionTime);
                 go.transform.position = pos;
-                // The transition ends as soon as any arriving object is within 0.01 of x = 0, not
-                // when all are; an empty arriving list never ends it.
-                if (Mathf.Abs(pos.x - 0) < 0.01f)
+                // The transition ends once every arriving object is within 0.01 of x = 0.
+                if (Mathf.Abs(pos.x - 0) >= 0.01f)
                 {
-                    allDone = true;
+                    allDone = false;
                 }
             }
 
@@ -437,9 +436,8 @@ public class SplashGUIGlobals : MonoBehaviour
 
     /// <summary>
     /// Leaves the menu via the "Transition" scene, which loads sceneToLoad. isTransitioning stays
-    /// true so no menu input is handled meanwhile. Clears the tutorial flag, so
-    /// PlayTutorialScenario sets it only after its own call would reset it... it is set before;
-    /// callers of LoadScene directly always get a non-tutorial game.
+    /// true so no menu input is handled meanwhile. Clears the tutorial flag, so PlayTutorialScenario
+    /// sets it after its call; other callers get a non-tutorial game.
     /// </summary>
     public void LoadScene(string name)
     {
@@ -514,12 +512,12 @@ public class SplashGUIGlobals : MonoBehaviour
     /// </summary>
     public void PlayTutorialScenario()
     {
-        Globals.Instance.IsTutorial = true;
         ForceManager.Instance.GetForce(0).IsPreferredByLocalPlayer = true;
         ForceManager.Instance.GetForce(1).IsPreferredByLocalPlayer = false;
         Globals.Instance.PrefersRealtime = true;
 
         LoadScenario(ScenarioManager.ScenarioId.Bootcamp);
+        Globals.Instance.IsTutorial = true;
     }
 
     public void TransitionToPage(Page page)

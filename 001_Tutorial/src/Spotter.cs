@@ -793,14 +793,14 @@ public class Spotter : MonoBehaviour, ISimulator
 								}
 							}
 							
-							if (candidate.Distance < minDist)
-							{
-								// prioritize tanks within minimum range
-								candidate.Score *= 0.1f;
-							}
 							// Each weapon in range overwrites the score rather than adding to it,
 							// so the last weapon in range decides it.
 							candidate.Score =  distanceScore + priorityScore;
+							if (candidate.Distance < minDist)
+							{
+								// targets within minimum range score a tenth
+								candidate.Score *= 0.1f;
+							}
 							
 							prioritizeNewTarget = true;
 						}

@@ -218,11 +218,11 @@ public class SupportBattery : MonoBehaviour, ISimulationObject, ISimulator {
           this.activityTimeRemaining = 5;
 
           // Fire for effect uses a half-second reload with some spread, so rounds fall around the
-          // target.
+          // target. The safety stays on through the gap.
           this.weapon.reloadTime = 0.5f;
           this.weapon.aimTime = 0.01f;
           this.weapon.minSpread = 0.11f;
-          this.weapon.IsSafetyOn = false;
+          this.weapon.IsSafetyOn = true;
         } else if (this.currentActivity == SupportActivity.SpottingFinished) {
           this.currentActivity = SupportActivity.Firing;
           this.activityTimeRemaining = this.fireForEffectTime;

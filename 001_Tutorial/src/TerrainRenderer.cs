@@ -32,9 +32,9 @@ public class TerrainRenderer : MonoBehaviour {
       normals[i] = terrain.terrainData.GetInterpolatedNormal(v.x, v.z);
 
       v.x += terrain.terrainData.heightmapScale.x;
-      // Wraps to the next row after passing the last column, so vertex i is column i mod width and
-      // row i / width.
-      if (v.x > maxX) {
+      // Wraps to the next row after the last column, so vertex i is column i mod width and row
+      // i / width.
+      if ((i + 1) % terrain.terrainData.heightmapWidth == 0) {
         v.x = 0;
         v.z += terrain.terrainData.heightmapScale.z;
       }

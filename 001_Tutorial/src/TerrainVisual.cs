@@ -12,11 +12,12 @@ public class TerrainVisual : MonoBehaviour {
 	void Start () {
     
     // Splits a unit square into numQuadsPerRow by numQuadsPerRow tiles, one material each, going
-    // row by row from z 0.5 down.
+    // row by row from z 0.5 down. The bounds stop half a tile short, so rounding in the sums
+    // adds no extra row or column.
     float size = 1f / (float)numQuadsPerRow;
     int matNum = 0;
-    for(float z = 0.5f; z > -0.5f; z -= size) {
-      for (float x = -0.5f; x < 0.5f; x += size) {
+    for(float z = 0.5f; z > -0.5f + size / 2f; z -= size) {
+      for (float x = -0.5f; x < 0.5f - size / 2f; x += size) {
         // terrainMaterials needs one entry per tile, numQuadsPerRow squared in all.
         AttachPlaneMesh(size, x, z, matNum++);
       }

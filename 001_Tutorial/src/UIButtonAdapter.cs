@@ -76,6 +76,8 @@ public class UIButtonAdapter : MonoBehaviour {
 		if(isPressed)
 		{
 			pressTime = 0;
+			// A hold released off the button gets no click to clear the flag, so a new press does.
+			tappedAndHeld = false;
 		}
 				
 		if(isDown && OnPressed != null)

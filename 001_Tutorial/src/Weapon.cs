@@ -265,10 +265,13 @@ public class Weapon : MonoBehaviour, ISimulator {
 		else {
 			localPosition = normalLocalPosition;
 		}
-		// Requires both shootEmitter and projectileEmitter, because their transforms are cached in
-		// Awake only when assigned.
-		shootEmitterTransform.localPosition = localPosition;
-		projectileEmitterTransform.localPosition = localPosition;
+		// The emitters' transforms are cached in Awake only when assigned; a missing one is skipped.
+		if (shootEmitterTransform != null) {
+			shootEmitterTransform.localPosition = localPosition;
+		}
+		if (projectileEmitterTransform != null) {
+			projectileEmitterTransform.localPosition = localPosition;
+		}
 	}
 	public void SetAccuracy(float accuracy) {
 		currentGunnerAccuracy = accuracy;
@@ -791,7 +794,10 @@ public class Weapon : MonoBehaviour, ISimulator {
 				Vector3 shotDest = new Vector3();
 				Vector3 direction = new Vector3();
 				Vector3 offset = new Vector3();
-				GetShotPath(ref shotSource, ref shotDest, ref offset, ref direction);
+				// With nothing to aim at, no shot is fired and the weapon stays loaded.
+				if (!GetShotPath(ref shotSource, ref shotDest, ref offset, ref direction)) {
+					return;
+				}
 				
 				// Base spread shrinks with gunner and weapon accuracy. Accuracy 1 and
 				// weaponAccuracy 0.5 give 0.02 + 0.3 × 0.5 = 0.17.

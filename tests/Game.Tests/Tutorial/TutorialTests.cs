@@ -85,6 +85,10 @@ namespace Game.Tests.Tutorial
 			Play.Run("doubleground " + Ground(BattleGlobals.Instance.CameraController.OrbitTargetPosition + new Vector3(20, 0, 20)));
 			// The next step shows the Sherman, which is to be placed.
 			Play.Run("until PopupMessage: Place your Sherman");
+
+			// With both units placed, the end of the setup is announced, not a victory.
+			Play.Run("wait 2s", "dragground 40 30 4 9", "until PopupMessage: Now place your infantry", "wait 2s", "dragground 30 60 9 1", "wait 2s");
+			Assert.Same(Bootcamp.setupEndClip, Heard);
 		}
 
 		[Fact]
