@@ -32,7 +32,7 @@ public class AfterActionReport : MonoBehaviour {
 	
 	// Use this for initialization
 	void Start () {
-		if (Globals.Instance.ConnectionType != ConnectionType.Solo) {
+		if (Globals.Instance.ConnectionType != ConnectionType.None) {
 			GA.API.Design.NewEvent("Network:FinishedGame");
 		}
 		GA.API.Design.NewEvent("FinishedGame");
@@ -43,7 +43,7 @@ public class AfterActionReport : MonoBehaviour {
         BuildDisplay();
         // Only the solo player or the host uploads from here. A guest uploads from Populate once
         // the host's numbers arrive.
-        if(Globals.Instance.ConnectionType == ConnectionType.Solo || Globals.Instance.IsHost)
+        if(Globals.Instance.ConnectionType == ConnectionType.None || Globals.Instance.IsHost)
         	UploadPoints((int)(blueScore-redScore));
         
         // HasShown turns true only after the display is built and points are uploaded, so
@@ -67,7 +67,7 @@ public class AfterActionReport : MonoBehaviour {
 		if(!Application.isEditor && !hasUploadedPoints && Globals.Instance.ReplayFilename == null)
 		{
 			hasUploadedPoints = true;
-			if(Globals.Instance.ConnectionType == ConnectionType.Solo)
+			if(Globals.Instance.ConnectionType == ConnectionType.None)
 			{
 				// The uploaded amount is the blue score minus the red score, truncated toward
 				// zero. For example, 42.7 - 10.2 gives 32.
@@ -136,7 +136,7 @@ public class AfterActionReport : MonoBehaviour {
 		SplashGUIGlobals.destinationPage = SplashGUIGlobals.Page.Replays;
 		ReplayGUI.IsLoadingGame = false;
 		// An online game is disconnected before leaving the scene.
-		if(Globals.Instance.ConnectionType != ConnectionType.Solo) {
+		if(Globals.Instance.ConnectionType != ConnectionType.None) {
 			NetworkManager.Instance.Network.Disconnect(null);
 		}
 		Application.LoadLevel("SplashGUI");
@@ -148,7 +148,7 @@ public class AfterActionReport : MonoBehaviour {
 		isVisible = false;
 		
 		// The leaderboard is opened only for solo play.
-		if(Globals.Instance.ConnectionType == ConnectionType.Solo)
+		if(Globals.Instance.ConnectionType == ConnectionType.None)
 		{
 			SocialManager.Instance.ShowLeaderboardGUI(SocialManager.Leaderboard.Solo);
 		}
@@ -161,7 +161,7 @@ public class AfterActionReport : MonoBehaviour {
 
 	void BuildDisplay()
 	{
-		if(Globals.Instance.ConnectionType != ConnectionType.Solo)
+		if(Globals.Instance.ConnectionType != ConnectionType.None)
 		{
 			AnalyticsManager.Instance.TrackEvent("Network:AAR");
 		}
@@ -173,7 +173,7 @@ public class AfterActionReport : MonoBehaviour {
 		
 		// An online guest builds nothing here. Its labels and scores stay empty until the host's
 		// AARMessage arrives through Populate.
-		if(Globals.Instance.ConnectionType != ConnectionType.Solo && !Globals.Instance.IsHost)
+		if(Globals.Instance.ConnectionType != ConnectionType.None && !Globals.Instance.IsHost)
 		{
 			Debug.Log("Not building AAR - will use message instead");
 		}
@@ -278,7 +278,7 @@ public class AfterActionReport : MonoBehaviour {
 			blueRoundsFiredText.text = string.Format("{0:n0}", BattleGlobals.Instance.BlueForceRoundsFired);
 			redRoundsFiredText.text = string.Format("{0:n0}", BattleGlobals.Instance.RedForceRoundsFired);
 			
-			if(Globals.Instance.ConnectionType != ConnectionType.Solo && Globals.Instance.IsHost)
+			if(Globals.Instance.ConnectionType != ConnectionType.None && Globals.Instance.IsHost)
 			{
 				// The message is written from the receiver's side: its local player is this host's
 				// opponent, so every blue field carries the host's red value and vice versa.

@@ -581,7 +581,7 @@ public class AgentBase : MonoBehaviour, IAgent {
 		if (BattleGlobals.Instance.debugBehaviors) {
 			Debug.Log(gameObject.name + " decided there is no good path to flank threat");
 		}
-		yield return TickResult.FAILURE;
+		yield return TickResult.Fail;
 	}
 
 	/// <summary>
@@ -599,35 +599,35 @@ public class AgentBase : MonoBehaviour, IAgent {
 			selectedWeaponsTarget = interferingThreat.gameObject;
 			spotter.ControlTarget = false;
 		}
-		yield return TickResult.SUCCESS;
+		yield return TickResult.Success;
 	}
 
 	private IEnumerable<TickResult> FollowPathToFiringPosition() {
 		if (BattleGlobals.Instance.debugBehaviors) {
 			Debug.Log(gameObject.name + " decided it is now in a good firing position for threat");
 		}
-		yield return TickResult.SUCCESS;
+		yield return TickResult.Success;
 	}
 
 	private IEnumerable<TickResult> FindPathToFiringPosition() {
 		if (BattleGlobals.Instance.debugBehaviors) {
 			Debug.Log(gameObject.name + " decided there is a path to firing position for threat");
 		}
-		yield return TickResult.SUCCESS;
+		yield return TickResult.Success;
 	}
 
 	private IEnumerable<TickResult> ChooseCloseFiringPosition() {
 		if (BattleGlobals.Instance.debugBehaviors) {
 			Debug.Log(gameObject.name + " decided there is a good firing position for threat");
 		}
-		yield return TickResult.SUCCESS;
+		yield return TickResult.Success;
 	}
 
 	private IEnumerable<TickResult> FindSafePathAroundThreat() {
 		if (BattleGlobals.Instance.debugBehaviors) {
 			Debug.Log(gameObject.name + " decided there is no safe path around threat");
 		}
-		yield return TickResult.FAILURE;
+		yield return TickResult.Fail;
 	}
 
 	public void SetThreat(Element element) {
@@ -749,7 +749,7 @@ public class AgentBase : MonoBehaviour, IAgent {
 	}
 
 	/// <summary>
-	/// Returns FAILURE while still following the script and SUCCESS once the script is over. The
+	/// Returns Fail while still following the script and Success once the script is over. The
 	/// tree can then fall through to free behavior when this action fails. Once isFollowingScript
 	/// turns false, it never turns back on here.
 	/// </summary>
@@ -831,10 +831,10 @@ public class AgentBase : MonoBehaviour, IAgent {
 		}
 
 		if (isFollowingScript) {
-			yield return TickResult.FAILURE;
+			yield return TickResult.Fail;
 		}
 		else {
-			yield return TickResult.SUCCESS;
+			yield return TickResult.Success;
 		}
 	}
 
@@ -848,15 +848,15 @@ public class AgentBase : MonoBehaviour, IAgent {
 			}
 		}
 		if (targetLocation == null) {
-			yield return TickResult.FAILURE;
+			yield return TickResult.Fail;
 		}
 		else {
-			yield return TickResult.SUCCESS;
+			yield return TickResult.Success;
 		}
 	}
 
 	private IEnumerable<TickResult> Idle() {
-		yield return TickResult.SUCCESS;
+		yield return TickResult.Success;
 	}
 
 	private IEnumerable<TickResult> CheckOccupation() {
@@ -864,10 +864,10 @@ public class AgentBase : MonoBehaviour, IAgent {
 		offset.y = 0.0f;
 		// 90% of the radius, so a unit at the very edge does not count as occupying it.
 		if (offset.magnitude < targetLocation.radius * 0.9f) {
-			yield return TickResult.SUCCESS;
+			yield return TickResult.Success;
 		}
 		else {
-			yield return TickResult.FAILURE;
+			yield return TickResult.Fail;
 		}
 	}
 
@@ -877,20 +877,20 @@ public class AgentBase : MonoBehaviour, IAgent {
 	/// </summary>
 	protected virtual IEnumerable<TickResult> StayWithinLocation() {
 		if (!CanMove) {
-			yield return TickResult.SUCCESS;
+			yield return TickResult.Success;
 		}
 		else {
 			if (targetLocation == null) {
-				yield return TickResult.FAILURE;
+				yield return TickResult.Fail;
 			}
 			else {
 				Vector3 offset = targetLocation.xform.position - xform.position;
 				offset.y = 0.0f;
 				if (offset.magnitude > targetLocation.radius * 0.5f) {
-					yield return TickResult.FAILURE;
+					yield return TickResult.Fail;
 				}
 				else {
-					yield return TickResult.SUCCESS;
+					yield return TickResult.Success;
 				}
 			}
 		}
@@ -1010,7 +1010,7 @@ public class AgentBase : MonoBehaviour, IAgent {
 		// cancel out.
 		threatDirection = threatDirection.normalized;
 		hasUpdatedIncomingThreatVector = true;
-		yield return TickResult.SUCCESS;
+		yield return TickResult.Success;
 	}
 
 	private IEnumerable<TickResult> OrientAgainstIncomingThreatVector() {
@@ -1019,7 +1019,7 @@ public class AgentBase : MonoBehaviour, IAgent {
 		if (!hasUpdatedIncomingThreatVector) {
 			// Runs the coroutine synchronously; it yields once.
 			foreach (TickResult tr in ChooseIncomingThreatVector()) {
-				if (tr != TickResult.SUCCESS) {
+				if (tr != TickResult.Success) {
 					break;
 				}
 			}
@@ -1035,7 +1035,7 @@ public class AgentBase : MonoBehaviour, IAgent {
 		else {
 			newDesiredStationaryFacing = threatDirection;
 		}
-		yield return TickResult.SUCCESS;
+		yield return TickResult.Success;
 	}
 
 	private bool IsWithinEngagementRange(Element target) {
@@ -1072,7 +1072,7 @@ public class AgentBase : MonoBehaviour, IAgent {
 		interferingThreat = null;
 		// Units on overwatch never pick an interfering threat.
 		if (isOnOverwatch) {
-			yield return TickResult.FAILURE;
+			yield return TickResult.Fail;
 		}
 		else {
 			foreach (Element spottedElement in spotter.SpottedElements) {
@@ -1106,23 +1106,23 @@ public class AgentBase : MonoBehaviour, IAgent {
 					Debug.Log(gameObject.name + " chose threat [" + interferingThreat.gameObject.name + "]");
 				}
 				OnThreatIdentified(interferingThreat);
-				yield return TickResult.SUCCESS;
+				yield return TickResult.Success;
 			}
 			else {
 				if (BattleGlobals.Instance.debugBehaviors) {
 					Debug.Log(gameObject.name + " found no interfering threat");
 				}
-				yield return TickResult.FAILURE;
+				yield return TickResult.Fail;
 			}
 		}
 	}
 
 	private IEnumerable<TickResult> FindSafePathToVictoryLocation() {
 		if (element.CanMove) {
-			yield return TickResult.SUCCESS;
+			yield return TickResult.Success;
 		}
 		else {
-			yield return TickResult.FAILURE;
+			yield return TickResult.Fail;
 		}
 	}
 
@@ -1146,7 +1146,7 @@ public class AgentBase : MonoBehaviour, IAgent {
 			element.AddWaypoint(DefaultMovementCommand, targetLocation.xform.position, true, false);
 		}
 
-		yield return TickResult.SUCCESS;
+		yield return TickResult.Success;
 	}
 
 	private IEnumerable<TickResult> IdentifySirenThreat() {
@@ -1177,13 +1177,13 @@ public class AgentBase : MonoBehaviour, IAgent {
 			if (BattleGlobals.Instance.debugBehaviors) {
 				Debug.Log("No siren threat found by " + gameObject.name);
 			}
-			yield return TickResult.FAILURE;
+			yield return TickResult.Fail;
 		}
 		else {
 			if (BattleGlobals.Instance.debugBehaviors) {
 				Debug.Log("Siren threat for " + gameObject.name + " is " + sirenThreat.gameObject.name);
 			}
-			yield return TickResult.SUCCESS;
+			yield return TickResult.Success;
 		}
 	}
 
@@ -1266,12 +1266,12 @@ public class AgentBase : MonoBehaviour, IAgent {
 	}
 
 	private IEnumerable<TickResult> FindSafePathToSirenThreat() {
-		yield return TickResult.SUCCESS;
+		yield return TickResult.Success;
 	}
 
 	protected virtual IEnumerable<TickResult> FollowSafePathToSirenThreat() {
 		if (!CanMove) {
-			yield return TickResult.SUCCESS;
+			yield return TickResult.Success;
 		}
 		else {
 			if (BattleGlobals.Instance.debugBehaviors) {
@@ -1285,7 +1285,7 @@ public class AgentBase : MonoBehaviour, IAgent {
 			else {
 				element.AddWaypoint(DefaultMovementCommand, firingPosition, true, false);
 			}
-			yield return TickResult.SUCCESS;
+			yield return TickResult.Success;
 		}
 	}
 
@@ -1322,15 +1322,15 @@ public class AgentBase : MonoBehaviour, IAgent {
 				selectedWeaponsTarget = sirenThreat.gameObject;
 				spotter.ControlTarget = false;
 			}
-			yield return TickResult.SUCCESS;
+			yield return TickResult.Success;
 		}
 		else {
-			yield return TickResult.FAILURE;
+			yield return TickResult.Fail;
 		}
 	}
 
 	private IEnumerable<TickResult> FindFiringPositionForTarget(Element targetToPositionAgainst, Vector3 fromPos, float radius) {
-		TickResult result = TickResult.FAILURE;
+		TickResult result = TickResult.Fail;
 		if (CanMove) {
 			// Keeps the current spot if it already has line of fire and no enemy is close.
 			if (IsFiringPosition(xform.position, targetToPositionAgainst) && !IsDangerous(xform.position)) {
@@ -1339,7 +1339,7 @@ public class AgentBase : MonoBehaviour, IAgent {
 				}
 				firingPosition = xform.position;
 				isUsingFiringPosition = true;
-				result = TickResult.SUCCESS;
+				result = TickResult.Success;
 
             } else {
 				if (BattleGlobals.Instance.debugBehaviors) {
@@ -1361,13 +1361,13 @@ public class AgentBase : MonoBehaviour, IAgent {
 						if (!BattleGlobals.Instance.Conductor.IsFiringPositionInUse(candidatePos) && IsBetterFiringPosition(candidatePos, fromPos, targetToPositionAgainst, ref minLocationDist)) {
 							firingPosition = candidatePos;
 							isUsingFiringPosition = true;
-							result = TickResult.SUCCESS;
+							result = TickResult.Success;
 						}
 					}
 					isEvenColumn = !isEvenColumn;
 				}
 			}
-			if (BattleGlobals.Instance.debugBehaviors && result != TickResult.SUCCESS) {
+			if (BattleGlobals.Instance.debugBehaviors && result != TickResult.Success) {
 				Debug.Log(gameObject.name + " failed to find a firing position");
 			}
 		}

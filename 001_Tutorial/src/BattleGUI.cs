@@ -149,7 +149,7 @@ public class BattleGUI : MonoBehaviour
 		
 		// Calculation progress and after-action reports arrive over the network only in online
 		// games, so local multiplayer registers no handlers.
-		if (Globals.Instance.ConnectionType != CombatMissionCommon.ConnectionType.LocalMultiplayer)
+		if (Globals.Instance.ConnectionType != CombatMissionCommon.ConnectionType.None)
 		{
 			NetworkManager.Instance.Network.AddMessageHandler(typeof(CalculationMessage), HandleCalculationMessage);
 			NetworkManager.Instance.Network.AddMessageHandler(typeof(AARMessage), HandleAfterActionReportMessage);
@@ -167,7 +167,7 @@ public class BattleGUI : MonoBehaviour
 		setupTextParent.SetActive (false);
 		
 		GameObject opponentText = GameObject.Find ("NGUI/Camera/FixedMainUIPanel/CenterAnchor/OpponentText");
-		if (Globals.Instance.ConnectionType == CombatMissionCommon.ConnectionType.LocalMultiplayer)
+		if (Globals.Instance.ConnectionType == CombatMissionCommon.ConnectionType.None)
 		{
 			opponentText.gameObject.SetActive (false);
 		}
@@ -253,7 +253,7 @@ public class BattleGUI : MonoBehaviour
 			
 			// If we're switching to the playback phase in a local game, then we've saved the game, so show the message about that
 			
-			if (BattleGlobals.Instance.CurrentPhase == BattleGlobals.Phase.Playback && Globals.Instance.ConnectionType == CombatMissionCommon.ConnectionType.LocalMultiplayer && Globals.Instance.ReplayFilename == null)
+			if (BattleGlobals.Instance.CurrentPhase == BattleGlobals.Phase.Playback && Globals.Instance.ConnectionType == CombatMissionCommon.ConnectionType.None && Globals.Instance.ReplayFilename == null)
 			{
 				savedGameTextObject.SetActive (true);
 			}
@@ -268,7 +268,7 @@ public class BattleGUI : MonoBehaviour
 
 			// In online games the timer label is shown in setup and playback; it is hidden during
 			// calculation and network wait and otherwise left as it is.
-			if(Globals.Instance.ConnectionType != CombatMissionCommon.ConnectionType.LocalMultiplayer &&
+			if(Globals.Instance.ConnectionType != CombatMissionCommon.ConnectionType.None &&
 				(BattleGlobals.Instance.CurrentPhase == BattleGlobals.Phase.Setup || BattleGlobals.Instance.CurrentPhase == BattleGlobals.Phase.Playback))
 			{
 				timerText.gameObject.SetActive(true);
@@ -560,7 +560,7 @@ public class BattleGUI : MonoBehaviour
 		{
 			bool result = false;
 			
-			if(Globals.Instance.IsRealtime || (Globals.Instance.ConnectionType != CombatMissionCommon.ConnectionType.LocalMultiplayer && !BattleGlobals.Instance.IsGameOver))
+			if(Globals.Instance.IsRealtime || (Globals.Instance.ConnectionType != CombatMissionCommon.ConnectionType.None && !BattleGlobals.Instance.IsGameOver))
 			{
 				if(Globals.Instance.IsRealtime)
 				{
@@ -770,7 +770,7 @@ public class BattleGUI : MonoBehaviour
 				{
 					// When the game ends the host or a local game opens the report itself; an
 					// online client waits for the AAR message.
-					if (Globals.Instance.ConnectionType == CombatMissionCommon.ConnectionType.LocalMultiplayer || Globals.Instance.IsHost)
+					if (Globals.Instance.ConnectionType == CombatMissionCommon.ConnectionType.None || Globals.Instance.IsHost)
 					{
 						afterActionReport.Show();
 						hasShownAAR = true;
@@ -798,7 +798,7 @@ public class BattleGUI : MonoBehaviour
 				BattleGlobals.Instance.CurrentPhase == BattleGlobals.Phase.Playback ||
 				BattleGlobals.Instance.CurrentPhase == BattleGlobals.Phase.Realtime ||
 				BattleGlobals.Instance.CurrentPhase == BattleGlobals.Phase.WaitingForNetwork ||
-				(Globals.Instance.ConnectionType != CombatMissionCommon.ConnectionType.LocalMultiplayer && !Globals.Instance.IsHost && BattleGlobals.Instance.IsGameOver);
+				(Globals.Instance.ConnectionType != CombatMissionCommon.ConnectionType.None && !Globals.Instance.IsHost && BattleGlobals.Instance.IsGameOver);
 		
 		bool compassEnabled = guiElementsEnabled && 
 			BattleGlobals.Instance.CameraController.HasFinishedIntro && 
@@ -841,7 +841,7 @@ public class BattleGUI : MonoBehaviour
 			infoButton.gameObject.SetActive(infoEnabled);
 		}
 		
-		if(Globals.Instance.ConnectionType != CombatMissionCommon.ConnectionType.LocalMultiplayer && BattleGlobals.Instance.CurrentPhase == BattleGlobals.Phase.WaitingForNetwork && networkCalculationProgress >= 0)
+		if(Globals.Instance.ConnectionType != CombatMissionCommon.ConnectionType.None && BattleGlobals.Instance.CurrentPhase == BattleGlobals.Phase.WaitingForNetwork && networkCalculationProgress >= 0)
 		{
 			if(!Globals.Instance.IsHost)
 			{
@@ -876,7 +876,7 @@ public class BattleGUI : MonoBehaviour
 				}
 			}
 		}
-		else if(Globals.Instance.ConnectionType != CombatMissionCommon.ConnectionType.LocalMultiplayer && BattleGlobals.Instance.CurrentPhase != BattleGlobals.Phase.WaitingForNetwork)
+		else if(Globals.Instance.ConnectionType != CombatMissionCommon.ConnectionType.None && BattleGlobals.Instance.CurrentPhase != BattleGlobals.Phase.WaitingForNetwork)
 		{
 			// Hide when not in calculation
 			foreach (GameObject progressLevel in progressLevels)
@@ -889,7 +889,7 @@ public class BattleGUI : MonoBehaviour
 		
 		if (BattleGlobals.Instance.CurrentPhase == BattleGlobals.Phase.Calculation)
 		{
-			if (Globals.Instance.ConnectionType == CombatMissionCommon.ConnectionType.LocalMultiplayer || Globals.Instance.IsHost)
+			if (Globals.Instance.ConnectionType == CombatMissionCommon.ConnectionType.None || Globals.Instance.IsHost)
 			{
 				if (BattleGlobals.Instance.CameraController.hasBakedCalculationTexture && IsReadyForCalculation)
 				{
@@ -929,7 +929,7 @@ public class BattleGUI : MonoBehaviour
 		}
 		else if (previousHandledPhase != BattleGlobals.Instance.CurrentPhase)
 		{
-			if (Globals.Instance.ConnectionType == CombatMissionCommon.ConnectionType.LocalMultiplayer || Globals.Instance.IsHost)
+			if (Globals.Instance.ConnectionType == CombatMissionCommon.ConnectionType.None || Globals.Instance.IsHost)
 			{
 				foreach (GameObject progressLevel in progressLevels)
 				{
@@ -1027,7 +1027,7 @@ public class BattleGUI : MonoBehaviour
 	/// </summary>
 	private void HandleQuitConfirmTapped ()
 	{
-		if (Globals.Instance.ConnectionType != CombatMissionCommon.ConnectionType.LocalMultiplayer)
+		if (Globals.Instance.ConnectionType != CombatMissionCommon.ConnectionType.None)
 		{
 			NetworkManager.Instance.Network.Disconnect(null);
 		}
@@ -1062,7 +1062,7 @@ public class BattleGUI : MonoBehaviour
 	/// </summary>
 	public void HandleSimulationStarting()
 	{
-		if (Globals.Instance.ConnectionType == CombatMissionCommon.ConnectionType.LocalMultiplayer || Globals.Instance.IsHost)
+		if (Globals.Instance.ConnectionType == CombatMissionCommon.ConnectionType.None || Globals.Instance.IsHost)
 		{
 			for (int i = 1; i < progressLevels.Length; ++i)
 			{

@@ -12,13 +12,12 @@ using CombatMissionCommon;
 public class BattleGlobals : MonoBehaviour
 {
 	/// <summary>
-	/// Unknown (also named None) is the first member, so a phase nobody set reads as not yet
+	/// Unknown is the first member, so a phase nobody set reads as not yet
 	/// known. Setup comes before every phase of play (ScriptedSetupPosition compares with it).
 	/// </summary>
 	public enum Phase
 	{
 		Unknown,
-		None = Unknown,
 		Setup,
 		Orders,
 		Calculation,

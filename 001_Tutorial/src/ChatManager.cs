@@ -64,8 +64,8 @@ public class ChatManager : MonoBehaviour
     void Update() {
         // The chat button is hidden offline, and while the network is waiting it shows only until
         // calculation progress rises above zero.
-        bool shouldShowChatButton = Globals.Instance.ConnectionType != CombatMissionCommon.ConnectionType.Offline && (
-            (BattleGlobals.Instance.CurrentPhase == BattleGlobals.Phase.None) ||
+        bool shouldShowChatButton = Globals.Instance.ConnectionType != CombatMissionCommon.ConnectionType.None && (
+            (BattleGlobals.Instance.CurrentPhase == BattleGlobals.Phase.Unknown) ||
             (BattleGlobals.Instance.CurrentPhase == BattleGlobals.Phase.Orders) ||
             (BattleGlobals.Instance.CurrentPhase == BattleGlobals.Phase.Playback) ||
             (BattleGlobals.Instance.CurrentPhase == BattleGlobals.Phase.Realtime) ||
@@ -86,7 +86,7 @@ public class ChatManager : MonoBehaviour
             keyboard = null;
         }
 
-        if (Globals.Instance.ConnectionType == CombatMissionCommon.ConnectionType.Offline)
+        if (Globals.Instance.ConnectionType == CombatMissionCommon.ConnectionType.None)
         {
             // Row 0 stands for the whole stack, since every row is shown and hidden together.
             if (chatRows[0].gameObject.activeInHierarchy)
@@ -167,7 +167,7 @@ public class ChatManager : MonoBehaviour
 
     public void HandleChatInputSubmitted(string txt)
     {
-        if (Globals.Instance.ConnectionType != CombatMissionCommon.ConnectionType.Offline)
+        if (Globals.Instance.ConnectionType != CombatMissionCommon.ConnectionType.None)
         {
             NetworkManager.Instance.Network.SendMessage(new ChatMessage
             {

@@ -32,7 +32,7 @@ public class DeadReckonBroadcaster : MonoBehaviour
     void Awake()
     {
         // Only the host of an online game broadcasts, and everyone else drops the component.
-        if (Globals.Instance.ConnectionType == CombatMissionCommon.ConnectionType.Offline || !Globals.Instance.IsHost)
+        if (Globals.Instance.ConnectionType == CombatMissionCommon.ConnectionType.None || !Globals.Instance.IsHost)
         {
             Destroy(this);
         }

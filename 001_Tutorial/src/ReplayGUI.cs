@@ -82,7 +82,7 @@ public class ReplayGUI : MonoBehaviour
     }
 
     private void ViewReplay(string scenario, string filename) {
-        Globals.Instance.ConnectionType = CombatMissionCommon.ConnectionType.LocalGame;
+        Globals.Instance.ConnectionType = CombatMissionCommon.ConnectionType.None;
         Globals.Instance.SelectedScenarioId = ScenarioManager.GetScenarioId(scenario);
         Globals.Instance.ReplayFilename = filename;
         SplashGUIGlobals.Instance.LoadScenario(Globals.Instance.SelectedScenarioId);

@@ -162,7 +162,7 @@ public class ScenarioDesc : MonoBehaviour
 			
 			// Reset network settings
 			Globals.Instance.GameOnlineId = 0;
-			Globals.Instance.ConnectionType = ConnectionType.LOCAL;
+			Globals.Instance.ConnectionType = ConnectionType.None;
 		}
 	}
 

@@ -86,7 +86,7 @@ public class Soldier : MonoBehaviour, INavigableObject, ISimulationObject, ISimu
 
 		// Networked realtime games add a dead reckoning broadcaster on the host and a dead
 		// reckoner on clients.
-		if(Globals.Instance.ConnectionType != CombatMissionCommon.ConnectionType.Local && Globals.Instance.IsRealtime)
+		if(Globals.Instance.ConnectionType != CombatMissionCommon.ConnectionType.None && Globals.Instance.IsRealtime)
 		{
 			if (Globals.Instance.IsHost)
 				gameObject.AddComponent(typeof(DeadReckonBroadcaster));
@@ -520,7 +520,7 @@ public class Soldier : MonoBehaviour, INavigableObject, ISimulationObject, ISimu
 						element.IsBroken = (snap == null) ? false : snap.isBroken;
 						
                     }
-                    else if (Globals.Instance.ConnectionType != CombatMissionCommon.ConnectionType.Local && Globals.Instance.ShouldDeadReckon)
+                    else if (Globals.Instance.ConnectionType != CombatMissionCommon.ConnectionType.None && Globals.Instance.ShouldDeadReckon)
                     {				
                         //position is handled in DeadReckoner						
 						if (element.OccupiedVehicle != null && element.OccupiedSlot != null)
@@ -1133,7 +1133,7 @@ public class Soldier : MonoBehaviour, INavigableObject, ISimulationObject, ISimu
 		case TroopQuality.Elite:
 			survivalChance = 0.75f;
 			break;
-		case TroopQuality.Rookie:
+		case TroopQuality.Green:
 			survivalChance = 0.4f;
 			break;			
 		}

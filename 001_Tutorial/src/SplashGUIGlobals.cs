@@ -553,7 +553,7 @@ public class SplashGUIGlobals : MonoBehaviour
 
             ResetMultiplayer();
             Globals.Instance.LocalNickname = SocialManager.Instance.LocalUsername;
-            Globals.Instance.ConnectionType = ConnectionType.Online;
+            Globals.Instance.ConnectionType = ConnectionType.Internet;
             // The password argument is always "none"; the platform sign-in supplies identity.
             NetworkManager.Instance.Network.Login(Globals.Instance.LocalNickname, "none", null);
         }

@@ -1,11 +1,10 @@
 /// <summary>
-/// The training of an element's troops. Green and Rookie are one grade under two names.
+/// The training of an element's troops.
 /// </summary>
 public enum TroopQuality
 {
 	Regular,
 	Green,
-	Rookie = Green,
 	Veteran,
 	Elite
 }

@@ -19,8 +19,6 @@ namespace CombatMissionCommon {
         /// </summary>
         None,
         Lan,
-        Internet,
-        Solo = None, Offline = None, Local = None, LOCAL = None, LocalGame = None, LocalMultiplayer = None,
-        Online = Internet
+        Internet
     }
 }

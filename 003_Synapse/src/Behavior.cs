@@ -4,7 +4,7 @@ using System.IO;
 namespace Synapse
 {
     // Determines what a node should return from a Tick.
-    public enum TickResult { Underway, Success, Fail, SUCCESS = Success, FAILURE = Fail }
+    public enum TickResult { Underway, Success, Fail }
 
     // Base class for all behavior trees.
     [Serializable]
