@@ -7,11 +7,11 @@ namespace CombatMissionCommon
     {
         public ElementStatusDTO() { }
 
+        public int SimulationObjectId { get;set; }
+
         /// <summary>
         /// Short waypoint index caps at 32767 waypoints.
         /// </summary>
-        public int SimulationObjectId { get;set; }
-
         public short CurrentWaypointIndex {get;set;}
     }
 }
