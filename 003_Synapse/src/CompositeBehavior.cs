@@ -62,10 +62,9 @@ namespace Synapse
             int numChildren = reader.ReadInt32();
             for (int i = 0; i < numChildren; i++)
             {
-                Behavior branch = Behavior.Read(reader);
                 // Each child picks up this node's agent, which is still unset while reading, until
                 // the agent is set on the root.
-                AddChild(branch);
+                AddChild(Behavior.Read(reader));
             }
         }
     }
