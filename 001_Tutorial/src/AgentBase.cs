@@ -27,8 +27,8 @@ public class AgentBase : MonoBehaviour, IAgent {
 	/// Stored squared so AssessThreat can compare against sqrMagnitude without a square root; 70 m
 	/// becomes 4900.
 	/// </summary>
-	private const float infantryInteferenceDistanceSqr = 70.0f * 70.0f;
-	private const float otherInteferenceDistanceSqr = 100.0f * 100.0f;
+	private const float infantryInterferenceDistanceSqr = 70.0f * 70.0f;
+	private const float otherInterferenceDistanceSqr = 100.0f * 100.0f;
 
 	/// <summary>
 	/// Plain distances, not squared: IsDangerous compares them against magnitude.
@@ -173,12 +173,12 @@ public class AgentBase : MonoBehaviour, IAgent {
 				}
 				// pick a random plan to use for this battle
 				int numPlans = 0;
-				GameObject[] objs = GameObject.FindGameObjectsWithTag("Scripted");
-				foreach (GameObject obj in objs) {
-					ScriptedWaypoint wp = obj.GetComponent<ScriptedWaypoint>();
+				GameObject[] scriptedObjects = GameObject.FindGameObjectsWithTag("Scripted");
+				foreach (GameObject scriptedObject in scriptedObjects) {
+					ScriptedWaypoint wp = scriptedObject.GetComponent<ScriptedWaypoint>();
 					if (wp != null && wp.forceIndex == forceIndex && wp.planNumber > numPlans)
 						numPlans = wp.planNumber;
-					ScriptedSetupPosition sp = obj.GetComponent<ScriptedSetupPosition>();
+					ScriptedSetupPosition sp = scriptedObject.GetComponent<ScriptedSetupPosition>();
 					if (sp != null && sp.forceIndex == forceIndex) {
 						foreach (int planNumber in sp.planNumbers) {
 							if (planNumber > numPlans) {
@@ -203,8 +203,8 @@ public class AgentBase : MonoBehaviour, IAgent {
 					}
 				}
 				// at the start of each battle, kick off some permanent waypoints
-				foreach (GameObject obj in objs) {
-					ScriptedSetupPosition sp = obj.GetComponent<ScriptedSetupPosition>();
+				foreach (GameObject scriptedObject in scriptedObjects) {
+					ScriptedSetupPosition sp = scriptedObject.GetComponent<ScriptedSetupPosition>();
 					if (sp != null && sp.isPermanentWaypoint && sp.forceIndex == forceIndex) {
 						bool found = false;
 						foreach (int planNum in sp.planNumbers) {
@@ -331,9 +331,9 @@ public class AgentBase : MonoBehaviour, IAgent {
 			// with a null behavior in our units (wait for spot units)
 			if (scriptedWaypoints != null) {
 				writer.Write((UInt16)(scriptedWaypoints.Count));
-				foreach (ScriptedWaypoint sp in scriptedWaypoints) {
-					writer.Write(sp.endTime);
-					writer.Write(sp.HasBeenReached);
+				foreach (ScriptedWaypoint wp in scriptedWaypoints) {
+					writer.Write(wp.endTime);
+					writer.Write(wp.HasBeenReached);
 				}
 			}
 			else {
@@ -402,19 +402,19 @@ public class AgentBase : MonoBehaviour, IAgent {
                                     // random flat heading. With min 10, max 30 and a value of 0.5,
                                     // the unit lands 20 m out.
                                     float dist = original.randomMinRadius + UnityEngine.Random.value * (original.randomMaxRadius - original.randomMinRadius);
-                                    Vector3 n = Vector3.forward;
+                                    Vector3 dir = Vector3.forward;
                                     Quaternion q = Quaternion.AngleAxis(UnityEngine.Random.value * 360f, Vector3.up);
-                                    n = q * n;
-                                    pos += n * dist;
+                                    dir = q * dir;
+                                    pos += dir * dist;
                                 }
                                 // Facing is set before Place, and GetComponent<OrientableItem> is
                                 // assumed to be present.
                                 if (original.autoFacing) {
 									OrientableItem oi = GetComponent<OrientableItem>();
-									Vector3 placement = original.transform.forward;
-									placement.y = 0.0f;
-									placement.Normalize();
-									oi.Facing = placement;
+									Vector3 facing = original.transform.forward;
+									facing.y = 0.0f;
+									facing.Normalize();
+									oi.Facing = facing;
 									Soldier s = GetComponent<Soldier>();
 									if (s != null) {
 										s.AssumeDefaultSetupStance();
@@ -897,7 +897,7 @@ public class AgentBase : MonoBehaviour, IAgent {
 	}
 
 	/// <summary>
-	/// Returns a weight of 0 to 0.01. It takes the best armor threat among munitions in range (all
+	/// Returns a weight of 0 or more. It takes the best armor threat among munitions in range (all
 	/// of them when intendToClose), falls back to 0.05 for nearby or flanking threats, halves it if
 	/// unspotted, zeroes it for unmanned guns, then scales it down linearly to zero at 1000 m.
 	/// </summary>
@@ -932,7 +932,7 @@ public class AgentBase : MonoBehaviour, IAgent {
 				}
 			}
 			if (threatWeight == 0.0f) {
-				if (flanking || (threat.classification == Element.Classification.Infantry && distSqr < infantryInteferenceDistanceSqr) || (threat.classification != Element.Classification.Infantry && distSqr < otherInteferenceDistanceSqr)) {
+				if (flanking || (threat.classification == Element.Classification.Infantry && distSqr < infantryInterferenceDistanceSqr) || (threat.classification != Element.Classification.Infantry && distSqr < otherInterferenceDistanceSqr)) {
 					threatWeight = 0.05f;
 				}
 			}
@@ -952,8 +952,7 @@ public class AgentBase : MonoBehaviour, IAgent {
 					distSqr = 1000f * 1000f;
 				// Example: at 500 m distSqr is 250000, so 1 - 0.25 = 0.75 multiplies the weight.
 				// At 1000 m or more the weight becomes 0.
-				float inv = 1 - (distSqr / (1000f * 1000f));
-				threatWeight *= inv;
+				threatWeight *= 1 - (distSqr / (1000f * 1000f));
 			}
 
 			if (BattleGlobals.Instance.debugBehaviors) {
@@ -1262,7 +1261,7 @@ public class AgentBase : MonoBehaviour, IAgent {
 	bool HasLOF(Vector3 fromPos, Element target) {
 		float dist;
 		Munition.Quadrant quadrant;
-		return spotter.HasLOS(fromPos, ((Component)target).gameObject, target, true, out dist, out quadrant);
+		return spotter.HasLOS(fromPos, target.gameObject, target, true, out dist, out quadrant);
 	}
 
 	private IEnumerable<TickResult> FindSafePathToSirenThreat() {
@@ -1312,8 +1311,7 @@ public class AgentBase : MonoBehaviour, IAgent {
 			// Override script targeting weapon control
 			if (GetNextScriptedTarget() == null && spotter.HasSpotted(sirenThreat)) {
 				// Not normalized; UpdateFacing passes the raw offset to FaceDirection.
-				Vector3 threatDirection = sirenThreat.xform.position - xform.position;
-				newDesiredStationaryFacing = threatDirection;
+				newDesiredStationaryFacing = sirenThreat.xform.position - xform.position;
 				simObject.SetTarget(sirenThreat.gameObject);
 				target = sirenThreat;
 				if (BattleGlobals.Instance.debugBehaviors) {

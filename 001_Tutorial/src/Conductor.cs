@@ -120,7 +120,7 @@ public class Conductor : MonoBehaviour
         {
             // Assumes 60 seconds per turn plus a 20 second margin. For example, 2 turns remaining
             // and 30 seconds elapsed leave 110 seconds.
-            float timeRemaining = BattleGlobals.Instance.turnsRemaining * 60.0f - BattleGlobals.Instance.SimulationTimeElapsed;
+            float timeRemaining = BattleGlobals.Instance.turnsRemaining * BattleGlobals.TurnLength - BattleGlobals.Instance.SimulationTimeElapsed;
             timeRemaining += 20.0f;
             float speedRequired = distanceToCheck / timeRemaining;
 
@@ -242,10 +242,10 @@ public class Conductor : MonoBehaviour
                     // unit limit.
                     Vector3 delta = overwatchCandidate.xform.position - fromAgent.xform.position;
                     delta.y = 0.0f;
-                    float deltaSqr = delta.magnitude;
-                    if (deltaSqr < nearestDistance && deltaSqr < maxDistance)
+                    float distance = delta.magnitude;
+                    if (distance < nearestDistance && distance < maxDistance)
                     {
-                        nearestDistance = deltaSqr;
+                        nearestDistance = distance;
                         nearestOverwatcher = overwatchCandidate;
                     }
                 }

@@ -173,15 +173,15 @@ public class Munition : MonoBehaviour, ISimulator {
             normalDirection.y = 0;
             normalDirection = normalDirection.normalized;
             
-            Quadrant impactAngle = Quadrant.Front;
+            Quadrant impactQuadrant = Quadrant.Front;
             // |x| > 0.7 means more than about 44 degrees off the target's forward axis.
             if(Mathf.Abs(normalDirection.x) > .7f)
             {
-                impactAngle = Quadrant.Side;
+                impactQuadrant = Quadrant.Side;
             }
             else if(normalDirection.z < 0)
             {
-                impactAngle = Quadrant.Rear;
+                impactQuadrant = Quadrant.Rear;
             }
             
             float penLocal = penetration;
@@ -208,11 +208,11 @@ public class Munition : MonoBehaviour, ISimulator {
             penLocal += penLocal * (UnityEngine.Random.value * .5f - .5f) * .1f;
             
             float armor = armorData.armorFront;
-            if(impactAngle == Quadrant.Side)
+            if(impactQuadrant == Quadrant.Side)
             {
                 armor = armorData.armorSide;
             }
-            else if(impactAngle == Quadrant.Rear)
+            else if(impactQuadrant == Quadrant.Rear)
             {
                 armor = armorData.armorRear;
             }

@@ -86,7 +86,7 @@ public class Projectile {
         // Shortcut: if we set the munition so it doesn't interact with trees, or we are inside a tree zone, skip this section
         if(munition.isAffectedByTrees) {
 
-            bool onlyCheckFirstCollider = false;
+            bool isTouchingTreeGrove = false;
             RaycastHit[] allTreeHits = Physics.RaycastAll(ray, distanceToTravel, 1 << 24);
 
             // The grove RayCast will detect objects that are beyond the bounds of simulation
@@ -95,7 +95,7 @@ public class Projectile {
                 if(hit.distance <= distanceToTravel) {
                     // Any grove inside this step means the projectile is still in or touching
                     // trees, so hasBeenOutsideTreeGroves is not set below.
-                    onlyCheckFirstCollider = true;
+                    isTouchingTreeGrove = true;
 
                     if(hasBeenOutsideTreeGroves) {
                         TreeGrove grove = Utility.GetComponentInParents(hit.collider.gameObject, typeof(TreeGrove)) as TreeGrove;
@@ -119,7 +119,7 @@ public class Projectile {
 
             // The flag latches once a whole step passes with no grove, and from then on groves can
             // stop the shot.
-            if(!onlyCheckFirstCollider) {
+            if(!isTouchingTreeGrove) {
                 hasBeenOutsideTreeGroves = true;
             }
         }
@@ -231,7 +231,7 @@ public class Projectile {
 			
 		
         // Where we started
-        Vector3 hitPos = position;
+        Vector3 startPos = position;
 
         // Where we ended up
         Vector3 finalPos = Vector3.zero;
@@ -311,13 +311,13 @@ public class Projectile {
                     if(components != null) {
                         foreach(ElementComponent c in components) {
                             if(c.endurance > 0) {
-                                float uniform = 0.25f*damage + UnityEngine.Random.value*(0.75f*damage); // Slightly randomize component damage
-                                if(uniform > c.endurance) {
-                                    uniform = c.endurance;
+                                float componentDamage = 0.25f*damage + UnityEngine.Random.value*(0.75f*damage); // Slightly randomize component damage
+                                if(componentDamage > c.endurance) {
+                                    componentDamage = c.endurance;
                                 }
                                 
-                                c.AbsorbDamage(uniform);
-                                damage -= uniform;
+                                c.AbsorbDamage(componentDamage);
+                                damage -= componentDamage;
                             }
                         }
                     }
@@ -365,9 +365,9 @@ public class Projectile {
 						continue;
 					Element suppressedElement = Utility.GetComponentInParents(colliders[i].gameObject, typeof(Element)) as Element;
 
-					Vector3 pos = suppressedElement.xform.position - newImpactSnapshot.impactPos;
-					pos.y = 0;
-					float dist = pos.magnitude;
+					Vector3 offset = suppressedElement.xform.position - newImpactSnapshot.impactPos;
+					offset.y = 0;
+					float dist = offset.magnitude;
 					float distFactor = 1f - dist/munition.impactSuppressionRadius;
 
 					if(distFactor>0.0f){
@@ -396,19 +396,19 @@ public class Projectile {
 
 						//Disable vehicle
 						else if(suppressedElement.classification == Element.Classification.Gun){if(distFactor>0.9f){
-							Vehicle vehicle = ((Component)suppressedElement).GetComponent<Vehicle>();
+							Vehicle vehicle = suppressedElement.GetComponent<Vehicle>();
 							//Mobile AT Gun
 							if (vehicle.Propulsion != null) {
 								vehicle.Propulsion.AbsorbDamage (UnityEngine.Random.value * 100f);
 							}
 						}}else{if(distFactor>0.8f){
-							Vehicle vehicle = ((Component)suppressedElement).GetComponent<Vehicle>();
+							Vehicle vehicle = suppressedElement.GetComponent<Vehicle>();
 							//Mobile weapon
 							if (vehicle.Propulsion != null) {
 								vehicle.Propulsion.AbsorbDamage (UnityEngine.Random.value * 100f);
 							//Immobile weapon
 							} else {
-								ElementComponent[] ElementComponents=((Component)vehicle).GetComponentsInChildren<ElementComponent>();
+								ElementComponent[] ElementComponents=vehicle.GetComponentsInChildren<ElementComponent>();
 								for(int j=0; j<ElementComponents.Length; j++){
 									ElementComponents[j].AbsorbDamage (UnityEngine.Random.value * 100f);
 								}
@@ -445,7 +445,7 @@ public class Projectile {
 
         // Near-miss suppression: enemy infantry within 5 units of this step's path get a fixed
         // 0.1, whether or not the shot hit.
-        RaycastHit[] suppressionTargetHits = Physics.SphereCastAll(hitPos, 5f, direction, (finalPos-hitPos).magnitude, 1 << 11);
+        RaycastHit[] suppressionTargetHits = Physics.SphereCastAll(startPos, 5f, direction, (finalPos-startPos).magnitude, 1 << 11);
         for(int i = 0; i < suppressionTargetHits.Length; ++i) {
             if(suppressionTargetHits[i].collider == null)
                 continue;
@@ -454,7 +454,7 @@ public class Projectile {
                 Element suppressedElement=Utility.GetComponentInParents(hit.collider.gameObject, typeof(Element)) as Element;
                 if(suppressedElement!=null && (suppressedElement.classification == Element.Classification.Infantry && shooterElement.Force!=suppressedElement.Force)){
                     if((suppressedElement.OccupiedVehicle == null || suppressedElement.OccupiedVehicle.Element.classification == Element.Classification.Gun)){
-                        suppressedElement.Suppress((float)0.1f);
+                        suppressedElement.Suppress(0.1f);
                     }
                 }
             }

@@ -110,8 +110,8 @@ public class Soldier : MonoBehaviour, INavigableObject, ISimulationObject, ISimu
             InitializeRegisteredSimulationObject();
         }
 		
-		float v = Random.value;
-		if (v < 0.5f)
+		float roll = Random.value;
+		if (roll < 0.5f)
 		{
 			standIdleNameToUse = "StandIdleLooking";
 		}
@@ -120,12 +120,12 @@ public class Soldier : MonoBehaviour, INavigableObject, ISimulationObject, ISimu
 			standIdleNameToUse = "StandIdleNormal";
 		}
 		
-		v = Random.value;
-		if (v < 0.33f)
+		roll = Random.value;
+		if (roll < 0.33f)
 		{
 			deathNameToUse = "ShotInChest";
 		}
-		else if (v < 0.66f)
+		else if (roll < 0.66f)
 		{
 			deathNameToUse = "QuickDeath";
 		}
@@ -1140,12 +1140,12 @@ public class Soldier : MonoBehaviour, INavigableObject, ISimulationObject, ISimu
 		if (element.IsBroken)
 			survivalChance *= 0.2f;
 
-		float winnerDeathChance = Random.value;
+		float roll = Random.value;
 		
 		// Example for a Veteran: survival chance 0.6, or 0.12 when broken. A roll of 0.6 or lower
 		// kills the other soldier. Above it, this soldier dies only if the other has not already
 		// fought in the last 2 seconds, so one melee cannot kill both.
-		if (winnerDeathChance <= survivalChance)
+		if (roll <= survivalChance)
 		{
 			other.soldierComponent.AbsorbDamage(100.0f);
 		}
@@ -1362,11 +1362,11 @@ public class Soldier : MonoBehaviour, INavigableObject, ISimulationObject, ISimu
            
             bool isFastMoving = false;
 			// Followers take fast-move fatigue from their leader's waypoint.
-			Element firstElement = (element.Group == null || element.IsLeader) ? element : element.Group.leader.element;
+			Element leadElement = (element.Group == null || element.IsLeader) ? element : element.Group.leader.element;
 			isFastMoving = closeAssaultTargetElement == null && 
 				element.OccupiedVehicle == null && 
-				firstElement.CurrentWaypoint != null && 
-				firstElement.CurrentWaypoint.command == Command.MoveFast;
+				leadElement.CurrentWaypoint != null && 
+				leadElement.CurrentWaypoint.command == Command.MoveFast;
 			
             if (navigationState != Navigator.NavigationState.Idle && isFastMoving)
             {
@@ -1438,20 +1438,20 @@ public class Soldier : MonoBehaviour, INavigableObject, ISimulationObject, ISimu
                 // Accuracy factor: 1.0 when still, 0.25 when moving, 1.1 when prone or in a
                 // building. Fatigue lowers it by up to 0.2; for example, still with 0.5 fatigue
                 // gives 0.9.
-                float accuracyA = (currentSpeed > 0.01f) ? 0.25f : 1.0f;
+                float accuracyFactor = (currentSpeed > 0.01f) ? 0.25f : 1.0f;
 
                 if (element.BehaviorState == BehaviorStateSnapshot.BehaviorState.ProneIdle || 
                         element.BehaviorState == BehaviorStateSnapshot.BehaviorState.ProneShooting ||
                         element.OccupiedBuilding != null)
-                    accuracyA = 1.1f;
+                    accuracyFactor = 1.1f;
 
-                accuracyA -= fatigue * 0.2f;
+                accuracyFactor -= fatigue * 0.2f;
 
                 for (int i = 0; i < weapons.Length; ++i)
                 {
                     Weapon weapon = weapons[i];
                     weapon.SetIsTraversing(isTraversing);
-                    weapon.SetAccuracy(accuracyA);
+                    weapon.SetAccuracy(accuracyFactor);
                 }
 
                 // Colliders are swapped only when the state changes, and only on frames the

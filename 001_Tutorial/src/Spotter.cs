@@ -344,7 +344,7 @@ public class Spotter : MonoBehaviour, ISimulator
 		return haveLos;
 	}
 	
-	private bool IsBurning(GameObject go)
+	private bool IsBurningOrDead(GameObject go)
 	{
 		var element = go.GetComponent<Element>();
 		return (element != null &&
@@ -369,37 +369,37 @@ public class Spotter : MonoBehaviour, ISimulator
 	{
 		get
 		{
-			bool hasOrderedTarget = false;
+			bool hasLofInRange = false;
 
 			// Line of fire alone is not enough; at least one weapon must also reach the target by
 			// nominal max range, compared as squared distances.
 			if (element.OrderedTarget != null)
 			{
 				float distOut;
-				Munition.Quadrant direction;
+				Munition.Quadrant quadrant;
 				var targetHasLof = HasLOS(element.OrderedTarget, element.OrderedTargetElement,
 				                          true /*check lof*/,
 				                                     out distOut,
-				                                     out direction);
+				                                     out quadrant);
 
 				if (targetHasLof)
 				{
-					hasOrderedTarget = false;
-					Vector3 dist = element.OrderedTarget.transform.position - xform.position;
-					float sqrDist = dist.sqrMagnitude;
+					hasLofInRange = false;
+					Vector3 toTarget = element.OrderedTarget.transform.position - xform.position;
+					float sqrDist = toTarget.sqrMagnitude;
 
 					foreach (Weapon weapon in weapons)
 					{
 						if (weapon.nominalMaxRangeSqr > sqrDist)
 						{
-							hasOrderedTarget = true;
+							hasLofInRange = true;
 							break;
 						}
 					}
 				}
 			}
 
-			return hasOrderedTarget;
+			return hasLofInRange;
 		}
 	}
 
@@ -504,7 +504,7 @@ public class Spotter : MonoBehaviour, ISimulator
 					previousSpotTime = BattleGlobals.Instance.SimulationTimeTotal;
 
 					float distToTarget = 0f;
-					float distToVehicle = 0f;
+					float sightDistance = 0f;
 					Munition.Quadrant quadrant = Munition.Quadrant.Top;
 					
 					// instead of casting a ray every time on the ground element to check spot locations (which is expensive because
@@ -517,7 +517,7 @@ public class Spotter : MonoBehaviour, ISimulator
 					if (element.OrderedTarget != null)
 					{
 						if (HasLOS(element.OrderedTarget, element.OrderedTarget.GetComponentInChildren<Element>(),
-						           false, out distToVehicle, out quadrant) && !IsBurning(element.OrderedTarget))
+						           false, out sightDistance, out quadrant) && !IsBurningOrDead(element.OrderedTarget))
 						{
 							target = element.OrderedTarget.gameObject;
 						}
@@ -540,16 +540,16 @@ public class Spotter : MonoBehaviour, ISimulator
 						{
 							// Sight is tested to the group leader's element, but the spot roll and
 							// the registration use the member itself.
-							Element active2 = active;
+							Element sightElement = active;
 							if (active.Group != null &&
 							    !active.IsLeader &&
 							    active.Group.leader != null)
 							{
-								active2 = active.Group.leader.element;
+								sightElement = active.Group.leader.element;
 							}
-							if (HasLOS(active2.gameObject, active2, false, out distToVehicle, out quadrant))
+							if (HasLOS(sightElement.gameObject, sightElement, false, out sightDistance, out quadrant))
 							{
-								if (Spot(active, distToVehicle, quadrant))
+								if (Spot(active, sightDistance, quadrant))
 								{
 									HandleSpotted(active, true);
 									
@@ -563,7 +563,7 @@ public class Spotter : MonoBehaviour, ISimulator
 										candidateTargets.Add(new CandidateTarget()
 										                     {
 											Element = active,
-											Distance = distToVehicle
+											Distance = sightDistance
 										});
 									}
 
@@ -701,9 +701,9 @@ public class Spotter : MonoBehaviour, ISimulator
 					if (candidate.Element.classification != Element.Classification.Infantry)
 					{
 						// check for close-assault
-						Vector3 dist = candidate.Element.xform.position - xform.position;
-						dist.y = 0;
-						float flatDist = dist.magnitude;
+						Vector3 toCandidate = candidate.Element.xform.position - xform.position;
+						toCandidate.y = 0;
+						float flatDist = toCandidate.magnitude;
 
 						if (flatDist < 10f &&
 							flatDist < closeAssaultDist)
@@ -815,7 +815,7 @@ public class Spotter : MonoBehaviour, ISimulator
 				// if no target has been prioritized select the closest target periodically
 				if (Random.value < 0.01f)
 				{
-					var closestTarget = candidates.Cast<CandidateTarget>().OrderBy(c => c.Distance).FirstOrDefault();
+					var closestTarget = candidates.OrderBy(c => c.Distance).FirstOrDefault();
 					if (closestTarget != null)
 					{
 						target = closestTarget.Element.gameObject;
@@ -824,7 +824,7 @@ public class Spotter : MonoBehaviour, ISimulator
 			}
 			else
 			{
-				var weightedCandidate = candidates.Cast<CandidateTarget>().OrderByDescending(c => c.Score).FirstOrDefault();
+				var weightedCandidate = candidates.OrderByDescending(c => c.Score).FirstOrDefault();
 				if (weightedCandidate != null)
 				{
 					target = weightedCandidate.Element.gameObject;
@@ -869,28 +869,28 @@ public class Spotter : MonoBehaviour, ISimulator
 		
 		// The doubled base chance is then scaled by the modifiers below; it may exceed 1, which
 		// makes a spot certain.
-		float spot = spottingBaseChance * 2f;
+		float spotChance = spottingBaseChance * 2f;
 		if (elementToSpot.classification == Element.Classification.Gun && !elementShotRecently)
 		{
-			spot *= 0.1f;
+			spotChance *= 0.1f;
 		}
 		else if (elementToSpot.classification == Element.Classification.Infantry)
 		{
 			if (elementToSpot.IsHiding)
 			{
-				spot *= 0.025f;
+				spotChance *= 0.025f;
 			}
 			else if (elementToSpot.BehaviorState == BehaviorStateSnapshot.BehaviorState.ProneIdle ||
 			         elementToSpot.BehaviorState == BehaviorStateSnapshot.BehaviorState.PronePanic ||
 			         elementToSpot.BehaviorState == BehaviorStateSnapshot.BehaviorState.ProneShooting)
 			{
-				spot *= 0.25f;
+				spotChance *= 0.25f;
 			}
 		}
 		else if (elementToSpot.classification != Element.Classification.Infantry)
 		{
 			// to look for infantry
-			spot *= 100;
+			spotChance *= 100;
 		}
 
 		// range of a spotting kill is about 800 meters. Actualy with full range use, the enemy can even shoot a enemy 800m + distance away
@@ -903,7 +903,7 @@ public class Spotter : MonoBehaviour, ISimulator
 		if (distance > 800) distance = 800;
 		
 		float relativeDistance = 1f - distance / 800f;
-		spot *= relativeDistance * relativeDistance;
+		spotChance *= relativeDistance * relativeDistance;
 
 		// modify visibility based on unit behavior
 		if (!elementToSpot.IsHiding ||
@@ -911,7 +911,7 @@ public class Spotter : MonoBehaviour, ISimulator
 		{
 			if (BattleGlobals.Instance.SimulationTimeTotal - elementToSpot.PreviousMoveTime <= spottingFrequency)
 			{
-				spot *= 2f;
+				spotChance *= 2f;
 			}
 		}
 
@@ -920,16 +920,16 @@ public class Spotter : MonoBehaviour, ISimulator
 			if (elementToSpot.isConspicuousShooter)
 			{
 				// enemy sniper will get alerted almost immediately!
-				spot *= 100000f;
+				spotChance *= 100000f;
 			}
 			else
 			{
-				spot *= 8;
+				spotChance *= 8;
 			}
 		}
 		else if (elementToSpot.OccupiedBuilding != null && !elementShotRecently)
 		{
-			spot *= 0.005f;
+			spotChance *= 0.005f;
 		}
 
 		// modify the spottability by position to the viewer
@@ -937,22 +937,22 @@ public class Spotter : MonoBehaviour, ISimulator
 		{
 			if (element.classification == Element.Classification.Infantry)
 			{
-				spot *= 0.75f;
+				spotChance *= 0.75f;
 			}
 			else
 			{
-				spot *= 0.3f;
+				spotChance *= 0.3f;
 			}
 		}
 		else if (quadrant == Munition.Quadrant.Rear && !elementShotRecently)
 		{
 			if (element.classification == Element.Classification.Infantry)
 			{
-				spot *= 0.25f;
+				spotChance *= 0.25f;
 			}
 			else
 			{
-				spot *= 0.1f;
+				spotChance *= 0.1f;
 			}
 		}
 
@@ -969,10 +969,10 @@ public class Spotter : MonoBehaviour, ISimulator
 			{
 				if (grove.isThicket)
 				{
-					spot = -1f;
+					spotChance = -1f;
 					break;
 				}
-				spot *= (1f - grove.cover) * 0.1f;
+				spotChance *= (1f - grove.cover) * 0.1f;
 			}
 			else
 			{
@@ -980,7 +980,7 @@ public class Spotter : MonoBehaviour, ISimulator
 			}
 		}
 		
-		if (spot > 0f)
+		if (spotChance > 0f)
 		{
 			// Anything spotted within the last 6 seconds is kept without a new roll.
 			if (GetTimeSinceSpotted(elementToSpot) < 6.0f)
@@ -989,7 +989,7 @@ public class Spotter : MonoBehaviour, ISimulator
 			}
 			else
 			{
-				hasSpotted = Random.value <= spot;
+				hasSpotted = Random.value <= spotChance;
 			}
 		}
 

@@ -222,8 +222,8 @@ public class Weapon : MonoBehaviour, ISimulator {
 	public void Read(BinaryReader reader) {
 		// Skips the weapon id that Write puts first.
 		reader.ReadInt32();
-		int num = reader.ReadInt32();
-		for (int i = 0; i < num; i++) {
+		int count = reader.ReadInt32();
+		for (int i = 0; i < count; i++) {
 			ImpactSnapshot impactSnapshot = new ImpactSnapshot();
 			impactSnapshot.announcementType = (ImpactSnapshot.AnnouncementType)reader.ReadByte();
 			impactSnapshot.impactPos = new Vector3(reader.ReadSingle(), reader.ReadSingle(), reader.ReadSingle());
@@ -234,8 +234,8 @@ public class Weapon : MonoBehaviour, ISimulator {
 			// read ones.
 			impactSnapshots.Add(impactSnapshot);
 		}
-		num = reader.ReadInt32();
-		for (int i = 0; i < num; i++) {
+		count = reader.ReadInt32();
+		for (int i = 0; i < count; i++) {
 			ShotSnapshot shotSnapshot = new ShotSnapshot();
 			shotSnapshot.munitionId = reader.ReadInt32();
 			shotSnapshot.duration = reader.ReadSingle();
@@ -615,8 +615,8 @@ public class Weapon : MonoBehaviour, ISimulator {
 					worthFiring = true;
 				} else if (target != null) {
 					Vector3 toTarget = target.transform.position - xform.position;
-					float distance = toTarget.sqrMagnitude;
-					if (distance <= nominalMaxRangeSqr) {
+					float distanceSqr = toTarget.sqrMagnitude;
+					if (distanceSqr <= nominalMaxRangeSqr) {
 						// A hiding element holds fire until the target is within ambush range or
 						// it is suppressed above 0.05. Non-leaders in a group use their leader's
 						// ambush range. Firing ends the hiding.
@@ -625,7 +625,7 @@ public class Weapon : MonoBehaviour, ISimulator {
 							if (owningElement.Group != null && !owningElement.IsLeader) {
 								range = owningElement.Group.leader.element.AmbushRange;
 							}
-							if (EffectiveSuppression > 0.05f || distance <= range * range) {
+							if (EffectiveSuppression > 0.05f || distanceSqr <= range * range) {
 								worthFiring = true;
 								owningElement.IsHiding = false;
 							}
@@ -808,11 +808,11 @@ public class Weapon : MonoBehaviour, ISimulator {
 				}
 				// Time on target scales spread down linearly, capped at 40 s and floored at 0.15.
 				// 20 s gives 0.5, so 0.17 becomes 0.085. 34 s or more gives 0.15, so 0.0255.
-				float newDistance = 1f - compareTime / 40f;
-				if (newDistance < 0.15f) {
-					newDistance = 0.15f;
+				float spreadScale = 1f - compareTime / 40f;
+				if (spreadScale < 0.15f) {
+					spreadScale = 0.15f;
 				}
-				spreadDistance *= newDistance;
+				spreadDistance *= spreadScale;
 
 				if (spreadDistance < minSpread) {
 					spreadDistance = minSpread;
