@@ -212,8 +212,8 @@ public class BattleGUI : MonoBehaviour
 			{
 				// The sprite switches to the pause icon at once, before Update recomputes it on
 				// the next frame.
-				UISprite buttonTexture = endTurnButton.gameObject.GetComponentInChildren<UISprite>();
-				buttonTexture.spriteName = "PauseButton";
+				UISprite buttonSprite = endTurnButton.gameObject.GetComponentInChildren<UISprite>();
+				buttonSprite.spriteName = "PauseButton";
 
 				BattleGlobals.Instance.AdvancePhase();
 			}
@@ -291,23 +291,23 @@ public class BattleGUI : MonoBehaviour
 					{
 						// In realtime games turnsRemaining is shown with the minutes-remaining
 						// text, so the same counter is read as minutes there.
-						string text = string.Format (LocalizationManager.Instance.GetString ("MinutesRemaining"), BattleGlobals.Instance.turnsRemaining);
+						string statusText = string.Format (LocalizationManager.Instance.GetString ("MinutesRemaining"), BattleGlobals.Instance.turnsRemaining);
 						if (BattleGlobals.Instance.HaveReinforcementsArrivedThisTurn)
 						{
-							text += "\n\nReinforcements have arrived";
+							statusText += "\n\nReinforcements have arrived";
 						}
 
-						gameStatusTextLabel.text = text;
+						gameStatusTextLabel.text = statusText;
 					}
 					else
 					{
-						string text = string.Format (LocalizationManager.Instance.GetString ("TurnsRemaining"), BattleGlobals.Instance.turnsRemaining);
+						string statusText = string.Format (LocalizationManager.Instance.GetString ("TurnsRemaining"), BattleGlobals.Instance.turnsRemaining);
 						if (BattleGlobals.Instance.HaveReinforcementsArrivedThisTurn)
 						{
-							text += "\n\n" + LocalizationManager.Instance.GetString ("ReinforcementsArrived");
+							statusText += "\n\n" + LocalizationManager.Instance.GetString ("ReinforcementsArrived");
 						}
 						
-						gameStatusTextLabel.text = text;
+						gameStatusTextLabel.text = statusText;
 					}
 				}
 				else if(!BattleGlobals.Instance.OpponentPlayer.WantsSurrender && BattleGlobals.Instance.turnsRemaining == 1)
@@ -318,18 +318,18 @@ public class BattleGUI : MonoBehaviour
 				else
 				{
 					gameStatusTextLabel.gameObject.SetActive(true);
-					string text = LocalizationManager.Instance.GetString("GameOver");
+					string statusText = LocalizationManager.Instance.GetString("GameOver");
 					
 					if(BattleGlobals.Instance.LocalPlayer.HasSurrendered || BattleGlobals.Instance.LocalPlayer.WantsSurrender)
 					{
-						text = text + " - " + LocalizationManager.Instance.GetString("YouSurrendered");
+						statusText = statusText + " - " + LocalizationManager.Instance.GetString("YouSurrendered");
 					}
 					else if(BattleGlobals.Instance.OpponentPlayer.HasSurrendered || BattleGlobals.Instance.OpponentPlayer.WantsSurrender)
 					{
-						text = text + " - " + string.Format(LocalizationManager.Instance.GetString("OpponentSurrendered"), BattleGlobals.Instance.OpponentPlayer.Nickname);
+						statusText = statusText + " - " + string.Format(LocalizationManager.Instance.GetString("OpponentSurrendered"), BattleGlobals.Instance.OpponentPlayer.Nickname);
 					}
 					
-					gameStatusTextLabel.text = text;
+					gameStatusTextLabel.text = statusText;
 				}
 			}
 			else
@@ -463,10 +463,10 @@ public class BattleGUI : MonoBehaviour
 	/// </summary>
 	void LoadQuotes()
 	{
-		SystemLanguage browserLang = Application.systemLanguage;
+		SystemLanguage systemLang = Application.systemLanguage;
 		
 		// Try and load the quotes
-		TextAsset loadedQuoteFile = Resources.Load("Quotes_" + browserLang) as TextAsset;
+		TextAsset loadedQuoteFile = Resources.Load("Quotes_" + systemLang) as TextAsset;
 		if (loadedQuoteFile == null)
 		{
 			loadedQuoteFile = Resources.Load("Quotes_English") as TextAsset;
@@ -476,24 +476,22 @@ public class BattleGUI : MonoBehaviour
 			}
 		}
 		
-		string quoteText = loadedQuoteFile.text;
-		
 		// Each non-empty line is one quote; text from the first "--" onward is kept as an
 		// attribution below the quote after two line breaks, and only the quote body is wrapped at
 		// 50.
-		quotes = quoteText.Split (new char[] { '\n' }, System.StringSplitOptions.RemoveEmptyEntries).ToList ();
+		quotes = loadedQuoteFile.text.Split (new char[] { '\n' }, System.StringSplitOptions.RemoveEmptyEntries).ToList ();
 		
 		for (int i = 0; i < quotes.Count; i++)
 		{
 			string quote = quotes[i];
-			string header = string.Empty;
+			string attribution = string.Empty;
 			int dashIndex = quote.IndexOf("--");
 			// A "--" at index 0 is not treated as an attribution, so the whole line is wrapped as
 			// the quote.
 			if (dashIndex > 0)
 			{
 				quote = quote.Substring(0, dashIndex).WordWrap(50);
-				header = quotes[i].Substring(dashIndex);
+				attribution = quotes[i].Substring(dashIndex);
 			}
 			else
 			{
@@ -502,9 +500,9 @@ public class BattleGUI : MonoBehaviour
 
 			quotes[i] = quote;
 			
-			if (header.Length > 0)
+			if (attribution.Length > 0)
 			{
-				quotes[i] = quotes[i] + "\n\n" + header;
+				quotes[i] = quotes[i] + "\n\n" + attribution;
 			}
 		}
 		
@@ -586,9 +584,7 @@ public class BattleGUI : MonoBehaviour
 	
 	void HandleCalculationMessage (NetworkMessage msg)
 	{
-		CalculationMessage cmsg = (CalculationMessage)msg;
-		
-		networkCalculationProgress  = cmsg.Progress;
+		networkCalculationProgress  = ((CalculationMessage)msg).Progress;
 	}
 	
 	public float NetworkCalculationProgress
@@ -902,7 +898,7 @@ public class BattleGUI : MonoBehaviour
 					
 					// Progress is simulated time over 60 seconds, so for example 45 seconds fills
 					// six of the eight lights.
-					float percent = BattleGlobals.Instance.SimulationTimeElapsed / 60f;
+					float calculationProgress = BattleGlobals.Instance.SimulationTimeElapsed / BattleGlobals.TurnLength;
 					
 					// The increment per progress "light"
 					float progressIncrement = 1.0f / (progressLevels.Length - 1);
@@ -910,14 +906,14 @@ public class BattleGUI : MonoBehaviour
 					// Don't handle very first progress level as it acts as the background
 					for (int i = 1; i < progressLevels.Length; ++i)
 					{
-						if(percent >= i * progressIncrement)
+						if(calculationProgress >= i * progressIncrement)
 						{
 							progressLevels[i].guiTexture.color = new Color(0.5f, 0.5f, 0.5f, 0.5f);
 						}
-						else if(percent > (i-1) * progressIncrement)
+						else if(calculationProgress > (i-1) * progressIncrement)
 						{
 							// Tween smoothly between levels
-							progressLevels[i].guiTexture.color = new Color(0.5f, 0.5f, 0.5f, (1.0f - ((i * progressIncrement - percent)/progressIncrement)) * 0.5f);
+							progressLevels[i].guiTexture.color = new Color(0.5f, 0.5f, 0.5f, (1.0f - ((i * progressIncrement - calculationProgress)/progressIncrement)) * 0.5f);
 						}
 						else
 						{
@@ -969,7 +965,7 @@ public class BattleGUI : MonoBehaviour
 			
 			// Live turns play back over 60 seconds; replays use the playback manager's length, and
 			// a zero length pins the slider at 0 to avoid dividing by zero.
-			float maxTime = Globals.Instance.ReplayFilename == null ? 60f : BattleGlobals.Instance.PlaybackManager.MaxTime;
+			float maxTime = Globals.Instance.ReplayFilename == null ? BattleGlobals.TurnLength : BattleGlobals.Instance.PlaybackManager.MaxTime;
 			if(maxTime == 0f)
 			{
 				timeSlider.value = 0f;
@@ -999,7 +995,7 @@ public class BattleGUI : MonoBehaviour
 	{
 		// The same 60 second or replay-length scale as in Update is used so the slider maps back
 		// to the same playback time.
-		float maxTime = Globals.Instance.ReplayFilename == null ? 60f : BattleGlobals.Instance.PlaybackManager.MaxTime;
+		float maxTime = Globals.Instance.ReplayFilename == null ? BattleGlobals.TurnLength : BattleGlobals.Instance.PlaybackManager.MaxTime;
 		BattleGlobals.Instance.PlaybackTime = timeSlider.value * maxTime;
 	}
 

@@ -212,8 +212,8 @@ public class ElementInfoGUI : MonoBehaviour
 			ammo.text = ammoString;
 
 			string componentsString = string.Empty;
-			foreach (var name in damageDisplays) {
-				componentsString += name.Label + "\n";
+			foreach (var damageDisplay in damageDisplays) {
+				componentsString += damageDisplay.Label + "\n";
 			}
 			if (componentsString.Length > 0) {
 				componentsString = componentsString.Substring (0, componentsString.Length - 1); // chop off the last newline char

@@ -67,7 +67,7 @@ public class Fader : MonoBehaviour
 	
 
 	/// <summary>
-	/// Our current color. It is swapped into affectedGUILabel's color.
+	/// Our current color. It is swapped into affectedGuiLabel's color.
 	/// </summary>
 	Color currentColor;
 

@@ -13,13 +13,13 @@ public class NGUIWidgetTutorialStep : Tutorial.TutorialStep
 
             if (widget != null)
             {
-                var selectEra1Sprite = widget.GetComponentInChildren<UISprite>();
-                var selectEra1ScreenPos = uiCamera.WorldToScreenPoint(selectEra1Sprite.transform.position);
+                var widgetSprite = widget.GetComponentInChildren<UISprite>();
+                var widgetScreenPos = uiCamera.WorldToScreenPoint(widgetSprite.transform.position);
 
                 // The hint moves from 90 pixels left and 40 below the sprite to 40 pixels left at
                 // the same height. These are screen positions, as IsScreenPositioned is set.
-                step.AnimationStartWorldPos = new Vector3(selectEra1ScreenPos.x - 90.0f, selectEra1ScreenPos.y - 40.0f, 1);
-                step.AnimationEndWorldPos = new Vector3(selectEra1ScreenPos.x - 40.0f, selectEra1ScreenPos.y - 0.0f, 1);
+                step.AnimationStartWorldPos = new Vector3(widgetScreenPos.x - 90.0f, widgetScreenPos.y - 40.0f, 1);
+                step.AnimationEndWorldPos = new Vector3(widgetScreenPos.x - 40.0f, widgetScreenPos.y - 0.0f, 1);
             }
         };
 

@@ -203,8 +203,8 @@ public class SelectionManager : MonoBehaviour {
 			
 			// Iterates over a copy because IsSelected setters can call back into this manager
 			// while the list is being walked.
-			List<SelectableItem> woops = new List<SelectableItem>(selectedItems);
-			foreach (SelectableItem item in woops) {
+			List<SelectableItem> itemsToUnselect = new List<SelectableItem>(selectedItems);
+			foreach (SelectableItem item in itemsToUnselect) {
 				item.IsSelected = false;
 			}
 			selectedItems.Clear();

@@ -376,7 +376,7 @@ public class SplashGUIGlobals : MonoBehaviour
                 pos.x = Mathf.SmoothDamp(pos.x, 0, ref currentArrivalSpeed, transitionTime);
                 go.transform.position = pos;
                 // The transition ends once every arriving object is within 0.01 of x = 0.
-                if (Mathf.Abs(pos.x - 0) >= 0.01f)
+                if (Mathf.Abs(pos.x) >= 0.01f)
                 {
                     allDone = false;
                 }
