@@ -125,8 +125,7 @@ public class DeadReckonBroadcaster : MonoBehaviour
                 if (vehicle != null)
                 {
                     // The turret angle rides on the same period as the position.
-                    float ang = vehicle.TurretAngle;
-                    turretAngleMsg.CurrentAngle = ang;
+                    turretAngleMsg.CurrentAngle = vehicle.TurretAngle;
                     NetworkManager.Instance.Network.SendMessage(turretAngleMsg);
                 }
 

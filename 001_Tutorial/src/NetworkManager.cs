@@ -42,7 +42,7 @@ public class NetworkManager : MonoBehaviour {
 		if(network==null)
 		{
 			// Photon is the default back end, used only when the host object has none.
-			network = this.gameObject.AddComponent<PhotonNetwork>() as NetworkBase;
+			network = this.gameObject.AddComponent<PhotonNetwork>();
 		}
 		
 		network.Init();

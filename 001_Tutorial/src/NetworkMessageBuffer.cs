@@ -52,14 +52,10 @@ public class NetworkMessageBuffer
             // Frame layout: 4-byte big-endian length of the payload, then the payload. A 300-byte
             // payload gets the prefix 00 00 01 2C.
             uint length = (uint)msgData.Length;
-            byte b11 = (byte)((length & 0xff000000) >> 24);
-            bw.Write(b11);
-            byte b12 = (byte)((length & 0x00ff0000) >> 16);
-            bw.Write(b12);
-            byte b13 = (byte)((length & 0x0000ff00) >> 8);
-            bw.Write(b13);
-            byte b14 = (byte)(length & 0x000000ff);
-            bw.Write(b14);
+            bw.Write((byte)((length & 0xff000000) >> 24));
+            bw.Write((byte)((length & 0x00ff0000) >> 16));
+            bw.Write((byte)((length & 0x0000ff00) >> 8));
+            bw.Write((byte)(length & 0x000000ff));
             foreach (byte b in msgData)
             {
                 bw.Write(b);

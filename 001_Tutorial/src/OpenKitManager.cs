@@ -59,8 +59,7 @@ public class OpenKitManager : MonoBehaviour, ISocialService {
 
     public bool IsAuthenticated {
         get {
-            bool result = OKManager.IsCurrentUserAuthenticated();
-            return result;
+            return OKManager.IsCurrentUserAuthenticated();
         }
     }
 
@@ -93,9 +92,9 @@ public class OpenKitManager : MonoBehaviour, ISocialService {
     /// <summary>
     /// The one-second wait gives a fresh login time to settle before the result is read.
     /// </summary>
-    IEnumerator CallDeferred(Action<bool> a) {
+    IEnumerator CallDeferred(Action<bool> handler) {
         yield return new WaitForSeconds(1);
-        a(IsAuthenticated);
+        handler(IsAuthenticated);
     }
 
     public void ShowLeaderboardGUI(SocialManager.Leaderboard leaderboard) {

@@ -58,7 +58,7 @@ public class PhotonClient : LoadBalancingClient
 			}
 			// A non-zero return code, e.g. when no room matched, reports false so the caller can
 			// create a room.
-			if (operationResponse.ReturnCode != 0)
+			if (operationResponse.ReturnCode != ErrorCode.Ok)
 			{
 				UnityEngine.Debug.Log("Didn't find a matching room");
 			}

@@ -17,7 +17,7 @@ public class PhotonNetwork : NetworkBase
 	public override float Ping	{
 		get		{			
 			// Half the round-trip time in seconds, e.g. 200 ms round trip gives 0.1.
-			return client == null ? 0f : (float)((float)client.loadBalancingPeer.RoundTripTime / 1000f) * 0.5f;
+			return client == null ? 0f : ((float)client.loadBalancingPeer.RoundTripTime / 1000f) * 0.5f;
 		}
 	}
 	

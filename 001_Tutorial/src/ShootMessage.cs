@@ -39,7 +39,7 @@ public class ShootMessage : NetworkMessage
     }
 
     /// <summary>
-    /// Fixed 26 bytes: ushort, two bytes, then six floats.
+    /// Fixed 28 bytes: ushort, two bytes, then six floats.
     /// </summary>
     public override void Write(BinaryWriter writer)
     {

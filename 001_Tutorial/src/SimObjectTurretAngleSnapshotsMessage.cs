@@ -34,8 +34,8 @@ public class SimObjectTurretAngleSnapshotsMessage : NetworkMessage
         writer.Write((UInt16)Snapshots.Count);
         foreach (var snap in Snapshots)
         {
-            writer.Write((Single)snap.time);
-            writer.Write((Single)snap.angle);
+            writer.Write(snap.time);
+            writer.Write(snap.angle);
         }
     }
 

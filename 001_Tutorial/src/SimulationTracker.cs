@@ -389,20 +389,20 @@ public class SimulationTracker {
 		// Read Visibility snapshot:
 		int visibilityCount = reader.ReadByte();
 		for (int i = 0; i < visibilityCount; i++) {
-			int objectId = reader.ReadByte();
+			int playerId = reader.ReadByte();
 			
 			List<VisibilitySnapshot> subVisibilitySnapshots = null;
-			if (visibilitySnapshots.ContainsKey(objectId)) {
-				subVisibilitySnapshots = visibilitySnapshots[objectId];
+			if (visibilitySnapshots.ContainsKey(playerId)) {
+				subVisibilitySnapshots = visibilitySnapshots[playerId];
 			} else {
 				subVisibilitySnapshots = new List<VisibilitySnapshot>();
-				visibilitySnapshots[objectId] = subVisibilitySnapshots;
+				visibilitySnapshots[playerId] = subVisibilitySnapshots;
 			}
 			
 			int subVisibilityCount = reader.ReadInt32();
 			for (int j = 0; j < subVisibilityCount; j++) {
 				VisibilitySnapshot snap = new VisibilitySnapshot();
-				snap.PlayerId = objectId;
+				snap.PlayerId = playerId;
 				snap.time = reader.ReadSingle();
 				snap.isVisible = reader.ReadBoolean();
 				

@@ -25,7 +25,7 @@ public class SuppressionMessage : NetworkMessage
     public override void Write(BinaryWriter writer)
     {
         writer.Write((UInt16)SimulationObjectId);
-        writer.Write((Single)Suppression);
+        writer.Write(Suppression);
         // The flag is sent as a byte, and only exactly 1 reads back as true.
         writer.Write((byte)(IsBroken ? 1 : 0));
     }

@@ -26,9 +26,9 @@ public class TargetObjectMessage : NetworkMessage
     public override void Write(BinaryWriter writer)
     {
         // Read expects the same order: shooter, building, object.
-        writer.Write((UInt16)SimulationObjectId);
-        writer.Write((UInt16)TargetBuildingId);
-        writer.Write((UInt16)TargetObjectId);
+        writer.Write(SimulationObjectId);
+        writer.Write(TargetBuildingId);
+        writer.Write(TargetObjectId);
     }
 
     public override void Read(BinaryReader reader)

@@ -23,10 +23,10 @@ public class TargetPositionMessage : NetworkMessage
 
     public override void Write(BinaryWriter writer)
     {
-        writer.Write((UInt16)SimulationObjectId);
-        writer.Write((float)targetPos.x);
-        writer.Write((float)targetPos.y);
-        writer.Write((float)targetPos.z);
+        writer.Write(SimulationObjectId);
+        writer.Write(targetPos.x);
+        writer.Write(targetPos.y);
+        writer.Write(targetPos.z);
     }
 
     /// <summary>
