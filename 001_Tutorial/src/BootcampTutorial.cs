@@ -383,10 +383,10 @@ public class BootcampTutorial : MonoBehaviour
                 bool complete = false;
                 // The camera counts as facing east once its flattened facing has a normalized x
                 // component above 0.8, which is roughly within 37 degrees of the +x axis.
-                Vector3 dist = BattleGlobals.Instance.CameraController.TargetFacing;
-                dist.y = 0;
-                dist.Normalize();
-                if (dist.x > .8f)
+                Vector3 facing = BattleGlobals.Instance.CameraController.TargetFacing;
+                facing.y = 0;
+                facing.Normalize();
+                if (facing.x > .8f)
                 {
                     complete = true;
                 }
@@ -831,10 +831,10 @@ public class BootcampTutorial : MonoBehaviour
                 BattleGlobals.Instance.BattleGUI.IsEndTurnEnabled = true;
                 step.CameraTargetPos = sherman.transform.position;
                 //Look at Jerry on the ridge
-                Vector3 dist = panzer1.transform.position - sherman.transform.position;
-                dist.y = 0;
-                dist.Normalize();
-                step.CameraFacing = dist;
+                Vector3 facing = panzer1.transform.position - sherman.transform.position;
+                facing.y = 0;
+                facing.Normalize();
+                step.CameraFacing = facing;
             },
             IsComplete = step =>
             {
@@ -1470,9 +1470,9 @@ public class BootcampTutorial : MonoBehaviour
                 if (panzer3.BehaviorState != BehaviorStateSnapshot.BehaviorState.Dead &&
                     panzer3.BehaviorState != BehaviorStateSnapshot.BehaviorState.Burning)
                 {
-                    foreach (ElementComponent element in panzer3.GetComponentsInChildren<ElementComponent>())
+                    foreach (ElementComponent child in panzer3.GetComponentsInChildren<ElementComponent>())
                     {
-                        element.AbsorbDamage(1000);
+                        child.AbsorbDamage(1000);
                     }
                 }
                 foreach (GameObject squad in reinforcements)

@@ -65,7 +65,7 @@ public class CameraController : MonoBehaviour
 	/// <summary>
 	/// Set while a script moves the camera rather than the player; cleared when the move is done.
 	/// </summary>
-	public bool IsCoreographed { get; set; }
+	public bool IsChoreographed { get; set; }
 
 	void Awake()
 	{
@@ -378,7 +378,7 @@ public class CameraController : MonoBehaviour
 		isPinching = false;
 		SelectableItem item = SelectableItem.RaycastAllActive(Camera.main.ScreenPointToRay(pointer), true);
 		dragItem = item != null && item.group != null ? item.group.leader.selectableItem : item;
-		isIgnoringTouch = IsCoreographed || BattleGlobals.Instance.CurrentPhase == BattleGlobals.Phase.Calculation
+		isIgnoringTouch = IsChoreographed || BattleGlobals.Instance.CurrentPhase == BattleGlobals.Phase.Calculation
 			|| BattleGlobals.Instance.InputGUIChecker.isMouseOnGUI || SetupPositioner.IsAnyDragging || TargetPlacement.IsAnyDragging
 			|| (item != null && BattleGlobals.Instance.CurrentPhase == BattleGlobals.Phase.Setup);
 	}
@@ -532,9 +532,9 @@ public class CameraController : MonoBehaviour
 		orbitTarget = toDestination.magnitude < 0.1f ? destination : orbitTarget + toDestination * Math.Min(1f, Time.deltaTime / MoveSmoothTime);
 		float turn = Mathf.DeltaAngle(Mathf.Atan2(facing.x, facing.z) * Mathf.Rad2Deg, Mathf.Atan2(targetFacing.x, targetFacing.z) * Mathf.Rad2Deg);
 		facing = Math.Abs(turn) < 1f ? targetFacing : Quaternion.AngleAxis(turn * Math.Min(1f, Time.deltaTime / MoveSmoothTime), Vector3.up) * facing;
-		if (IsCoreographed && orbitTarget == destination && facing == targetFacing)
+		if (IsChoreographed && orbitTarget == destination && facing == targetFacing)
 		{
-			IsCoreographed = false;
+			IsChoreographed = false;
 		}
 		PlaceCamera();
 	}

@@ -218,13 +218,13 @@ public class Tutorial : MonoBehaviour
 					BattleGlobals.Instance.CameraController.UnlockView();
 				}
 				
-				BattleGlobals.Instance.CameraController.IsCoreographed = true;
+				BattleGlobals.Instance.CameraController.IsChoreographed = true;
 				BattleGlobals.Instance.CameraController.MoveTo(CameraTargetPos);
 			}
 			
 			if(CameraZoom != 0)
 			{
-				BattleGlobals.Instance.CameraController.IsCoreographed = true;
+				BattleGlobals.Instance.CameraController.IsChoreographed = true;
 				BattleGlobals.Instance.CameraController.Zoom = CameraZoom;
 			}
             startTime = UnityEngine.Time.time;
@@ -411,7 +411,7 @@ public class Tutorial : MonoBehaviour
 					
 					if(currentStep.CameraFacing != Vector3.zero)
 					{
-						BattleGlobals.Instance.CameraController.IsCoreographed = true;
+						BattleGlobals.Instance.CameraController.IsChoreographed = true;
 						BattleGlobals.Instance.CameraController.TargetFacing = currentStep.CameraFacing;
 					}
 					

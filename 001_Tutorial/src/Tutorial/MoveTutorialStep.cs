@@ -29,12 +29,12 @@ using static Tutorial;
         {
             var complete = false;
 
-            Vector3 ps1 = Vector3.zero;
+            Vector3 offset = Vector3.zero;
 
             if (element.CurrentWaypoint != null)
             {
-                ps1 = element.CurrentWaypoint.transform.position - step.AnimationEndWorldPos;
-                ps1.y = 0;
+                offset = element.CurrentWaypoint.transform.position - step.AnimationEndWorldPos;
+                offset.y = 0;
             }
 
             // The wrong command clears the waypoint, but only after the finger is lifted or
@@ -44,7 +44,7 @@ using static Tutorial;
                 step.CurrentFeedback = TutorialStep.Feedback.WrongOrder;
                 element.ClearWaypoints();
             }
-            else if (EasyTouch.GetTouchCount() != 1 && element.CurrentWaypoint != null && ps1.magnitude >= 20f)
+            else if (EasyTouch.GetTouchCount() != 1 && element.CurrentWaypoint != null && offset.magnitude >= 20f)
             {
                 step.CurrentFeedback = TutorialStep.Feedback.WrongLocation;
                 element.ClearWaypoints();
@@ -55,7 +55,7 @@ using static Tutorial;
             complete = EasyTouch.GetTouchCount() == 0
                 && element.CurrentWaypoint != null
                 && element.CurrentWaypoint.command == command
-                && ps1.magnitude < 20f;
+                && offset.magnitude < 20f;
 
             if (complete)
             {
