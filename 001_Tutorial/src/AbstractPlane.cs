@@ -18,7 +18,7 @@ public struct AbstractPlane {
     {
         Vector3 v1 = new Vector3();
         Vector3 v2 = new Vector3();
-        Vector3 c3 = new Vector3();
+        Vector3 normal = new Vector3();
 
         v1.x = p2.x - p1.x;
         v1.y = p2.y - p1.y;
@@ -29,14 +29,14 @@ public struct AbstractPlane {
         v1.Normalize();
         v2.Normalize();
 
-        c3.x = v1.y * v2.z - v2.y * v1.z;
-        c3.y = v2.x * v1.z - v1.x * v2.z;
-        c3.z = v1.x * v2.y - v2.x * v1.y;
-        c3.Normalize();
+        normal.x = v1.y * v2.z - v2.y * v1.z;
+        normal.y = v2.x * v1.z - v1.x * v2.z;
+        normal.z = v1.x * v2.y - v2.x * v1.y;
+        normal.Normalize();
 
-        a = c3.x;
-        b = c3.y;
-        c = c3.z;
+        a = normal.x;
+        b = normal.y;
+        c = normal.z;
         // Choosing d this way puts p1 exactly on the plane.
         d = -(a * p1.x + b * p1.y + c * p1.z);
     }

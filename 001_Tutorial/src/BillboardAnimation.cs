@@ -115,7 +115,7 @@ public class BillboardAnimation : MonoBehaviour
                 else if (facing == FixedFacing.UpLeft) { textureOffset.y = 0.375f; }
 
                 // For example, frame 3 gives x 0.375.
-                textureOffset.x = currentFrame * 0.125f;
+                textureOffset.x = currentFrame * textureFrameSize.x;
 
                 // Corner order is top-right, top-left, bottom-left, bottom-right and must match
                 // the quad's vertex order.

@@ -346,13 +346,13 @@ public class ElementComponent : MonoBehaviour
 		damageSnapshots.Add (snap);
 	}
 
-	private ElementComponent GetElementComponent (GameObject ob, string name)
+	private ElementComponent GetElementComponent (GameObject root, string name)
 	{
 		ElementComponent theComponent = null;
 		
 		// Returns the first child component with a matching name, this object included, or null if
 		// there is none.
-		foreach (ElementComponent comp in ob.GetComponentsInChildren<ElementComponent>()) {
+		foreach (ElementComponent comp in root.GetComponentsInChildren<ElementComponent>()) {
 			if (comp.componentName == name) {
 				theComponent = comp;
 				break;

@@ -59,10 +59,10 @@ public class RayIntersection
 	
 	public static float Intersect(Ray ray, Box box, ref Vector3 hitPoint, float rayLength)
 	{
-		// Slab method: [l1,l2] is narrowed axis by axis to the span of the ray that lies inside
+		// Slab method: [tNear,tFar] is narrowed axis by axis to the span of the ray that lies inside
 		// the box.
-		float l1 = float.MinValue;
-		float l2 = float.MaxValue;
+		float tNear = float.MinValue;
+		float tFar = float.MaxValue;
 
 		
 		//X
@@ -86,16 +86,16 @@ public class RayIntersection
 			t1 = temp;
 		}
 
-		if (t0 > l1)
-			l1 = t0;
+		if (t0 > tNear)
+			tNear = t0;
 
-		if (t1 < l2)
-			l2 = t1;
+		if (t1 < tFar)
+			tFar = t1;
 
-		if (l1 > l2)
+		if (tNear > tFar)
 			return -1;
 		
-		if (l2 < 0)
+		if (tFar < 0)
 			return -1;
 			
 		//Y
@@ -117,16 +117,16 @@ public class RayIntersection
 			t1 = temp;
 		}
 
-		if (t0 > l1)
-			l1 = t0;
+		if (t0 > tNear)
+			tNear = t0;
 
-		if (t1 < l2)
-			l2 = t1;
+		if (t1 < tFar)
+			tFar = t1;
 
-		if (l1 > l2)
+		if (tNear > tFar)
 			return -1;
 		
-		if (l2 < 0)
+		if (tFar < 0)
 			return -1;
 		
 		//Z
@@ -148,30 +148,30 @@ public class RayIntersection
 			t1 = temp;
 		}
 
-		if (t0 > l1)
-			l1 = t0;
+		if (t0 > tNear)
+			tNear = t0;
 
-		if (t1 < l2)
-			l2 = t1;
+		if (t1 < tFar)
+			tFar = t1;
 
-		if (l1 > l2)
+		if (tNear > tFar)
 			return -1;
 		
-		if (l2 < 0)
+		if (tFar < 0)
 			return -1;
 
 		// A ray that starts inside the box hits where it leaves it.
-		if (l1 < 0)
-			l1 = l2;
+		if (tNear < 0)
+			tNear = tFar;
 
 		//Only change hitPoint if in clipping range
-		if(l1<=rayLength){
+		if(tNear<=rayLength){
 			
-			hitPoint.x = ray.origin.x+l1*ray.direction.x;
-			hitPoint.y = ray.origin.y+l1*ray.direction.y;
-			hitPoint.z = ray.origin.z+l1*ray.direction.z;
+			hitPoint.x = ray.origin.x+tNear*ray.direction.x;
+			hitPoint.y = ray.origin.y+tNear*ray.direction.y;
+			hitPoint.z = ray.origin.z+tNear*ray.direction.z;
 			
-			return l1;
+			return tNear;
 		}
 		
 		return -1;

@@ -379,9 +379,9 @@ public static class Utility
 	public static bool IsWithin2D (Vector3 v1, Vector3 v2, float threshold)
 	{
 		// Ignores height: distance is measured on the x-z plane only.
-		Vector3 v3 = v2 - v1;
-		v3.y = 0.0f;
-		return v3.magnitude <= threshold;
+		Vector3 offset = v2 - v1;
+		offset.y = 0.0f;
+		return offset.magnitude <= threshold;
 	}
 	public static bool AreEqual2D (Vector3 v1, Vector3 v2, float threshold)
 	{
